@@ -1,0 +1,39 @@
+// WARNING
+//
+// This file has been generated automatically by Visual Studio from the outlets and
+// actions declared in your storyboard file.
+// Manual changes to this file will not be maintained.
+//
+using System;
+using MonoMac.Foundation;
+using MonoMac.AppKit;
+
+namespace Nornevik.IXRIRA.ProVpn.UI
+{
+	[Register ("ViewDiagnostics")]
+	public class ViewDiagnostics : NSView
+	{
+        public ViewDiagnostics(IntPtr handle) : base(handle)
+        {
+            Initialize();
+        }
+
+
+        [Export("initWithCoder:")]
+        public ViewDiagnostics(NSCoder coder) : base(coder)
+        {
+            Initialize();
+        }
+
+
+        #region -- Private Mehods --
+
+        private void Initialize()
+        { }
+
+        private void ReleaseDesignerOutlets()
+        { }
+
+        #endregion
+	}
+}

@@ -1,0 +1,18 @@
+using MonoMac.Foundation;
+
+namespace Nornevik.IXRIRA.ProVpn.UI
+{
+    partial class ViewSIBController
+    {
+        [Outlet]
+        MonoMac.AppKit.NSView ViewPlaceholder { get; set; }
+
+        void ReleaseDesignerOutlets ()
+        {
+            if (ViewPlaceholder != null) {
+                ViewPlaceholder.Dispose ();
+                ViewPlaceholder = null;
+            }
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using ELDERIA;
+
+namespace QUALAREN.DataAccess
+{
+    /// <summary>
+    /// Gives the proxy to use for outgoing requests.
+    /// </summary>
+    public interface IProxyServerProvider
+    {
+        IProxyServer ProxyServerGet();
+    }
+}

@@ -1,0 +1,10 @@
+namespace QUALAREN
+{
+    /// <summary>
+    /// Options taken from the launch arguments.
+    /// </summary>
+    public interface IApplicationArgs
+    {
+        bool IsServerLoadVisible { get; }
+    }
+}

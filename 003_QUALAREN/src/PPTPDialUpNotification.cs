@@ -1,0 +1,14 @@
+namespace QUALAREN
+{
+    /// <summary>
+    /// Failures while dialing a PPTP connection.
+    /// </summary>
+    public enum PPTPDialUpNotification
+    {
+        HMAVPNConnectionNotFound,
+
+        RASComponentsInitializationFailed,
+
+        DialingFailed,
+    }
+}
