@@ -1,11 +1,12 @@
 using System;
 using System.Collections;
+using System.ComponentModel.DataAnnotations;
 
 namespace Nornevik.Util
 {
     public static class Validator
     {
-        public static void AssertNotNull(object argumentValue, string argumentName)
+        public static void AssertNotNull(this object argumentValue, string argumentName)
         {
             if (argumentValue == null)
             {
