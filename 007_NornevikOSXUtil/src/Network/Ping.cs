@@ -141,7 +141,7 @@ namespace Nornevik.OSX.Util.Network
 
                     if (Regex.IsMatch(e.Data, PingTimeoutPattern))
                     {
-                        _pingResultType = PingResultType.TimedOut;
+                        _pingResultType = PingResultType.Timeout;
                     }
                     else if (Regex.IsMatch(e.Data, PingUnknownHostPattern))
                     {
@@ -209,7 +209,7 @@ namespace Nornevik.OSX.Util.Network
                 else
                 {
                     var pingResult = new PingResult(
-                     _pingResultType.HasValue ? _pingResultType.Value : PingResultType.Unknown,
+                     _pingResultType.HasValue ? _pingResultType.Value : PingResultType.Other,
                      _roundtripTimes.Count > 0 ? (long?)_roundtripTimes.Average() : null);
                     _pingTaskSource.SetResult(pingResult);
                 }

@@ -1,6 +1,9 @@
 using System;
+using System.Linq;
 using System.Net;
+using System.Net.NetworkInformation;
 using System.Net.Sockets;
+using ELDERIA;
 
 namespace Nornevik.OSX.Util.Networking
 {
@@ -60,6 +63,32 @@ namespace Nornevik.OSX.Util.Networking
             }
 
             return resultPort;
+        }
+
+        /// <summary>
+        /// Logs each network interface with its type, status and unicast addresses.
+        /// </summary>
+        public static void ListNetworkInterfaces()
+        {
+            foreach (var networkInterface in NetworkInterface.GetAllNetworkInterfaces())
+            {
+                var addresses = networkInterface.GetIPProperties().UnicastAddresses.Select(item => item.Address.ToString());
+                Logger.WriteLine(DebugSink.NetFlow, "Network interface {0} ({1}): {2}, {3}, addresses: {4}",
+                    networkInterface.Name,
+                    networkInterface.Description,
+                    networkInterface.NetworkInterfaceType,
+                    networkInterface.OperationalStatus,
+                    string.Join(", ", addresses));
+            }
+        }
+
+        /// <summary>
+        /// Name of the first interface whose description is the given one, or null when there is none.
+        /// </summary>
+        public static string GetNetworkInterfaceName(string description)
+        {
+            var networkInterface = NetworkInterface.GetAllNetworkInterfaces().FirstOrDefault(item => item.Description == description);
+            return networkInterface == null ? null : networkInterface.Name;
         }
     }
 }

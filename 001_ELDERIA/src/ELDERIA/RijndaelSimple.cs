@@ -76,7 +76,7 @@ public class RijndaelSimple
             {
 
                 plainTextBytes = new byte[cipherTextBytes.Length];
-                byteCount = cryptoStream.Read(plainTextBytes, 0, plainTextBytes.Length);
+                byteCount = cryptoStream.ReadAtLeast(plainTextBytes, plainTextBytes.Length, false);
             }
         }
 

@@ -1,8 +1,6 @@
 using System;
-using Nornevik.IXRIRA.ProVpn.UI.Properties;
-using QUALAREN;
 
-namespace Nornevik.IXRIRA.ProVpn.UI
+namespace ELDERIA
 {
     public class PasswordProtector : RijndaelSimple
     {
