@@ -10,7 +10,9 @@ ROOT="$(cd "$(dirname "${BASH_SOURCE[0]}")/.." && pwd)"
 RUN_DIR="${IXRIRA_STUBS_RUN:-${XDG_RUNTIME_DIR:-/tmp}/ixrira-stubs}"
 CERT_DIR="$RUN_DIR/certs"
 API_PROJECT="$ROOT/stubs/api/Api.csproj"
-API_DATA="$ROOT/stubs/api/data.json"
+# The API's accounts, servers and billing: a copy of stubs/api/data.json that the API reads on every request. Its
+# accounts start unpaid (BILL_popup 2); only a test's own edit of this copy makes one paid.
+API_DATA="$RUN_DIR/data.json"
 API_BIN="$RUN_DIR/api-bin"
 API_LOG="$RUN_DIR/api.log"
 API_PID="$RUN_DIR/api.pid"
@@ -24,6 +26,7 @@ export IXRIRA_STUBS_RUN="$RUN_DIR" IXRIRA_STUBS_CA="$CERT_DIR/ca.pem" IXRIRA_OPE
 SUDO=""
 if [ "$(id -u)" -ne 0 ]; then SUDO="sudo"; fi
 mkdir -p "$RUN_DIR" "$CERT_DIR"
+[ -f "$API_DATA" ] || cp "$ROOT/stubs/api/data.json" "$API_DATA"
 
 # Packages, only those missing.
 missing=()

@@ -190,12 +190,12 @@ namespace QUALAREN
 		{
 			// The value is encrypted here and then goes through EncryptedPassword, which may
 			// persist it and raise PasswordEncryptedChanged.
-			EncryptedPassword = RijndaelEncryptor.Encrypt(value);
+			EncryptedPassword = PasswordProtector.EncryptPassword(value);
 		}
 
 		public string PasswordGet()
 		{
-			return RijndaelEncryptor.Decrypt(EncryptedPassword);
+			return PasswordProtector.DecryptPassword(EncryptedPassword);
 		}
 
 		/// <summary>

@@ -1,4 +1,3 @@
-using NORNEVIK_CORE_DTO;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -62,5 +61,17 @@ namespace QUALAREN
             // flags always gives zero.
             return Servers.Where(server => (server.Protocols & protocols) > 0).Count();
         }
+
+        /// <summary>
+        /// A group connects through one of its servers, picked at random as ServerManager picks
+        /// from a selected group; an empty group gives null.
+        /// </summary>
+        public override Server ConnectionInfoGet()
+        {
+            var servers = Servers;
+            return servers.Count == 0 ? null : servers[_random.Next(servers.Count)].ConnectionInfoGet();
+        }
+
+        private static readonly Random _random = new Random();
     }
 }

@@ -165,6 +165,13 @@ namespace QUALAREN
             }
         }
 
+        /// <summary>
+        /// Set while the tunnel runs through a proxy route of the user's own, so the peer address
+        /// that OpenVPN reports is not the server's and must not be used to find the connected
+        /// server.
+        /// </summary>
+        public bool IsInternalProxyServerConnectionCustomized { get; set; }
+
         public Server ConnectedServer
         {
             get

@@ -236,7 +236,7 @@ namespace QUALAREN
 
             switch (pingResult.PingResultType)
             {
-                case PingResultType.IcmpSuccess:
+                case PingResultType.Success:
                     // A lower round trip scores more, e.g. an average of 120 ms adds 1000 - 120 =
                     // 880. Max keeps a round trip of 1000 ms or more from subtracting.
                     _score += (int)Math.Max(PingTimeout - pingResult.AverageRoundtripTime.Value, 0L);

@@ -48,7 +48,12 @@ namespace QUALAREN
         /// <summary>
         /// Append new messages here so that existing indexes stay the same.
         /// </summary>
-        ConnectionReset_Restarting
+        ConnectionReset_Restarting,
+
+        /// <summary>
+        /// OpenVPN could not send for lack of buffer space (ENOBUFS); reported once a connection.
+        /// </summary>
+        NoBufferSpaceAvailable
 	}
 
 

@@ -9,6 +9,7 @@ namespace QUALAREN
         public event EventHandler ConnectionClosedExternally;
         public event EventHandler LoginFailed;
         public event EventHandler DisposalRequested;
+        public event EventHandler ConnectionCancelled;
         public event EventHandler<OutputReceivedEventArgs> OutputReceived;
         public event EventHandler<MessageReceivedEventArgs> MessageReceived;
 
@@ -45,6 +46,14 @@ namespace QUALAREN
             if (DisposalRequested != null)
             {
                 DisposalRequested(this, args);
+            }
+        }
+
+        protected void OnConnectionCancelled(EventArgs args)
+        {
+            if (ConnectionCancelled != null)
+            {
+                ConnectionCancelled(this, args);
             }
         }
 

@@ -9,9 +9,9 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
-using IXRIRA.VpnClientEngine;
-using IXRIRA.VpnClientEngine.Managers;
-using Nornevik.IXRIRA.ProVpn.Resources;
+using QUALAREN;
+using QUALAREN.Managers;
+using Resources = QUALAREN;
 using Nornevik.OSX.Util;
 using Nornevik.OSX.Util.Networking;
 
@@ -25,7 +25,7 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
   using MonoMac.Foundation;
   using Nornevik.OSX.Util;
   using Nornevik.OSX.Util.Networking;
-  using EldeRia;
+  using ELDERIA;
 
   public class OpenVpnClient : VpnClient
   {
@@ -143,11 +143,13 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
         Logger.WriteLine(DebugSink.CommandLine, "OpenVPNClient.StartConnection(). Request for connection to server: {0} was cancelled", server.IpAddress);
 
         OnConnectionCancelled(EventArgs.Empty);
+        _startConnectionCompleted.Set();
 
         return;
       }
 
       _state = StartingProcessState.ProcessNewStarted;
+      _startConnectionCompleted.Set();
     }
 
     public override async Task StopConnection()
@@ -174,7 +176,7 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
       }
       catch (ProcessManagerException processManagerException)
       {
-        throw new Exceptions.VpnClientDisconnectOperationException(processManagerException, "Open VPN");
+        throw new QUALAREN.Exceptions.VpnClientDisconnectOperationException(processManagerException, "Open VPN");
       }
     }
 
@@ -213,13 +215,13 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
 
     private string ConfigPathGet()
     {
-      string configPath = System.IO.Path.Combine(ServiceLocator.EnvironmentManager.AppDataPathGet(AppDataManagementType.Application), ConfigFileName);
+      string configPath = System.IO.Path.Combine(ServiceLocator.EnvironmentManager.AppDataPathGet(AppDataManagementType.ManagedByApp), ConfigFileName);
       return configPath;
     }
 
     private string ProxyCredentialsFilePathGet()
     {
-      string configPath = System.IO.Path.Combine(ServiceLocator.EnvironmentManager.AppDataPathGet(AppDataManagementType.Application), ProxyCredentialsFileName);
+      string configPath = System.IO.Path.Combine(ServiceLocator.EnvironmentManager.AppDataPathGet(AppDataManagementType.ManagedByApp), ProxyCredentialsFileName);
       return configPath;
     }
 
@@ -251,7 +253,7 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
       OnOutputReceived(new OutputReceivedEventArgs(string.Format("Connecting to OpenVPN server: {0}. IP address: {1}", server.Title, server.IpAddress)));
       Logger.WriteLine(DebugSink.CommandLine, "OpenVPNClient.StartConnection(). Connecting to server: ");
 
-      if (Resources.Properties.Settings.Default.AutoPath)
+      if (Resources.Properties.Settings.Default.IsAutoPathEnabled)
       {
         // With AutoPath, fallback <connection> blocks are tried in order: UDP on the server port
         // if one is set, then TCP, then UDP and TCP on random ports.
@@ -344,12 +346,12 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
       bool bAddProxy = false;
       switch(((IVpnClientEngine)_vpnClientManager).ProxyServerService.ProxyType)
       {
-      case WebProxyType.WebProxyNone:
+      case WebProxyType.None:
         break;
-      case WebProxyType.WebProxyHttp:
+      case WebProxyType.Http:
         bAddProxy = (protocol == TransportProtocol.TCP)? true : false;
         break;
-      case WebProxyType.WebProxySocks:
+      case WebProxyType.Socks:
         bAddProxy = true;
         break;
       default:
@@ -384,7 +386,7 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
 
       IVpnClientEngine vpnClientEngine = _vpnClientManager;
 
-      DataAccess.IProxyServerProvider proxyServerProvider = (DataAccess.IProxyServerProvider)vpnClientEngine.ProxyServerService;
+      QUALAREN.DataAccess.IProxyServerProvider proxyServerProvider = (QUALAREN.DataAccess.IProxyServerProvider)vpnClientEngine.ProxyServerService;
 
       IProxyServer proxyServer = proxyServerProvider.ProxyServerGet();
 
@@ -396,7 +398,7 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
 
       int proxyPort = webProxy.HostPortGet();
 
-      if (WebProxyType.WebProxyHttp == webProxyType)
+      if (WebProxyType.Http == webProxyType)
       {
         // indentLines puts a tab in front when the lines sit inside a <connection> block.
         proxyConfig += Environment.NewLine + (indentLines?"\t":string.Empty) + "http-proxy " + proxyHost + " " + proxyPort;
@@ -405,7 +407,7 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
 
         proxyConfig += Environment.NewLine + (indentLines?"\t":string.Empty) + "http-proxy-timeout 60";
       }
-      else if (WebProxyType.WebProxySocks == webProxyType)
+      else if (WebProxyType.Socks == webProxyType)
       {
         proxyConfig += Environment.NewLine + (indentLines?"\t":string.Empty) + "socks-proxy " + proxyHost + " " + proxyPort;
 
@@ -515,7 +517,7 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
       }
       catch (Exception ex)
       {
-        Nornevik.IXRIRA.ProVpn.Resources.ServiceLocator.ExceptionManager.Handle(ex);
+        QUALAREN.ServiceLocator.ExceptionManager.Handle(ex);
       }
     }
 
@@ -527,12 +529,12 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
                                                                                                             });
       switch (e.messageType)
       {
-      case StringTcpStreamMessageType.ConnectSucceed:
+      case StringTcpStreamMessageType.READ_NOT_ALLOWED:
         break;
-      case StringTcpStreamMessageType.Disconnected:
+      case StringTcpStreamMessageType.REMOTE_HOST_GRACEFULLY_CLOSED_CONNECTION:
         ManagementSocketClose();
         break;
-      case StringTcpStreamMessageType.NewString:
+      case StringTcpStreamMessageType.STRING_RECEIVED:
         ProcessString(e.newString);
         break;
       default:
@@ -608,7 +610,7 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
           if (++_retryCounter == 3)
           {
             _retryCounter = 0;
-            OnMessageReceived(new MessageReceivedEventArgs(VPNClientMessage.AutoPathNetworkProblem));
+            OnMessageReceived(new MessageReceivedEventArgs(VPNClientMessage.ConnectionFail));
           }
         }
         else if (Regex.Match(newString, "N: TCP: connect to \\[AF_INET\\](?<IP>[^:]+):(?<PORT>[0-9]+) failed(.*)Network is unreachable").Success)
@@ -618,7 +620,7 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
           if (++_retryCounter == 2)
           {
             _retryCounter = 0;
-            OnMessageReceived(new MessageReceivedEventArgs(VPNClientMessage.TimeoutError));
+            OnMessageReceived(new MessageReceivedEventArgs(VPNClientMessage.ProxyNetworkUnreachable));
           }
         }
         else if (newString.Contains("HOLD:Waiting for hold release"))
@@ -649,7 +651,7 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
         else if (newString.Contains("Need 'HTTP Proxy' username/password"))
         {
           // A null setting is sent as an empty quoted name rather than failing on Replace.
-          string proxyUsername = "username 'HTTP Proxy' \"" + (Resources.Properties.Settings.Default.ProxyHTTPUser ?? string.Empty).Replace("\"", "\\\"") + "\"";
+          string proxyUsername = "username 'HTTP Proxy' \"" + (Resources.Properties.Settings.Default.ProxyHttpUser ?? string.Empty).Replace("\"", "\\\"") + "\"";
 
           SendCommand(proxyUsername);
         }
@@ -663,7 +665,7 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
         }
         else if (newString.Contains("SUCCESS: 'HTTP Proxy' username entered, but not yet verified"))
         {
-          string proxyPassword = "password 'HTTP Proxy' \"" + (Resources.Properties.Settings.Default.ProxyHTTPPassword ?? string.Empty).Replace("\"", "\\\"") + "\"";
+          string proxyPassword = "password 'HTTP Proxy' \"" + (Resources.Properties.Settings.Default.ProxyHttpPassword ?? string.Empty).Replace("\"", "\\\"") + "\"";
 
           SendCommand(proxyPassword);
         }
@@ -671,13 +673,13 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
         {
           // This must stay ahead of the plain "Initialization Sequence Completed" check, because
           // that text also matches this line.
-          _vpnClientManager.HandleMessage(VPNClientMessage.PasswordIncorrect, string.Empty);
+          _vpnClientManager.HandleMessage(VPNClientMessage.InitializationSequenceCompletedWithErrors, string.Empty);
         }
         else if (newString.Contains("Initialization Sequence Completed"))
         {
           _waitingForTunTapInterfaceMessageCounter = 0;
 
-          _vpnClientManager.HandleMessage(VPNClientMessage.Connected, string.Empty);
+          _vpnClientManager.HandleMessage(VPNClientMessage.ConnectionEstablished, string.Empty);
         }
         else if (newString.Contains("All TAP-Win32 adapters") || newString.Contains("There are no TAP-Win32 adapters on this system"))
         {
@@ -685,15 +687,15 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
         }
         else if (newString.Contains("Inactivity timeout (--ping-exit), exiting"))
         {
-          _vpnClientManager.HandleMessage(VPNClientMessage.AutoPathInactivityTimeout, string.Empty);
+          _vpnClientManager.HandleMessage(VPNClientMessage.ExitedInactivityTimeout, string.Empty);
         }
         else if (newString.Contains("Connection reset, restarting"))
         {
-          _vpnClientManager.HandleMessage(VPNClientMessage.AutoPathUdpPortBlocked, string.Empty);
+          _vpnClientManager.HandleMessage(VPNClientMessage.ConnectionReset_Restarting, string.Empty);
         }
         else if (Regex.Match(newString, @"^N: TCP: connect to .* failed, will try again in \d* seconds: Permission denied \(WSAEACCES\)$").Success)
         {
-          _vpnClientManager.StateMachine.EnqueueEvent(new ConnectingFailedEvent(ConnectingFailedReason.PermissionIssueWithVpnClient, string.Empty));
+          _vpnClientManager.StateMachine.EnqueueEvent(new ConnectingFailedEvent(ConnectingFailedReason.OpenVpnError, string.Empty));
         }
         else if (newString.Contains(STR_PEER_CONNECTION_INITIATED_WITH))
         {
@@ -711,13 +713,13 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
               // proxy, the server that was requested is used instead.
               switch (ServiceLocator.SettingsProvider.ProxyType)
               {
-                case WebProxyType.WebProxyNone:
+                case WebProxyType.None:
                 serverManager.ConnectedServer = serverManager.GetServerByIp(serverIPAndPort[0]);
                 break;
-              case WebProxyType.WebProxyHttp:
+              case WebProxyType.Http:
                 serverManager.ConnectedServer = serverManager.GetServerByIp(_vpnServerToConnect.IpAddress);
                 break;
-              case WebProxyType.WebProxySocks:
+              case WebProxyType.Socks:
                 serverManager.ConnectedServer = serverManager.GetServerByIp(_vpnServerToConnect.IpAddress);
                 break;
               default:
@@ -743,7 +745,7 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
 
         if (newString.Contains("ERROR: --dev tun also requires --ifconfig"))
         {
-          _vpnClientManager.HandleMessage(VPNClientMessage.UnknownError, string.Empty);
+          _vpnClientManager.HandleMessage(VPNClientMessage.ConnectionFail, string.Empty);
         }
       }
     }
@@ -758,7 +760,7 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
         if ("auth-failure" == sigtermInfo.Message)
         {
           _isClosedInternally = true;
-          _vpnClientManager.HandleMessage(VPNClientMessage.UsernameOrPasswordError, string.Empty);
+          _vpnClientManager.HandleMessage(VPNClientMessage.AuthenticationFailed, string.Empty);
         }
         else if (!string.IsNullOrEmpty(sigtermInfo.Message))
         {
@@ -770,7 +772,7 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
           }
           else
           {
-            _vpnClientManager.HandleMessage(VPNClientMessage.GeneralErrorWithInformationDialog, sigtermInfo.Message);
+            _vpnClientManager.HandleMessage(VPNClientMessage.ExitedWithMessage, sigtermInfo.Message);
           }
         }
       }
@@ -788,7 +790,7 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
       }
       catch (Exception ex)
       {
-        Nornevik.IXRIRA.ProVpn.Resources.ServiceLocator.ExceptionManager.Handle(ex);
+        QUALAREN.ServiceLocator.ExceptionManager.Handle(ex);
       }
     }
 

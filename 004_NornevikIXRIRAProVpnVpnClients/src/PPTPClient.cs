@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Net.NetworkInformation;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
@@ -8,6 +9,7 @@ using QUALAREN.DataAccess;
 using QUALAREN.Exceptions;
 using ELDERIA;
 using Nornevik.OSX.Util;
+using Nornevik.OSX.Util.Networking;
 
 namespace Nornevik.IXRIRA.ProVpn.VpnClients
 {
@@ -69,6 +71,42 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
             Logger.WriteLine(DebugSink.Vpn, "Is network available: " + NetworkInterface.GetIsNetworkAvailable());
         }
 
+        /// <summary>
+        /// Starts PPPDProxy from the bundle with the server's address, the user name and the PPTP
+        /// password. PPPDProxy returns only after pppd exits, so the task completes with the message
+        /// that the exit code settles on; the link itself is reported from the output handler.
+        /// </summary>
+        private Task<VPNClientMessage> LaunchAndListenPppd(Server server)
+        {
+            _currentServer = server;
+            var completionSource = new TaskCompletionSource<VPNClientMessage>();
+            var pppdProxy = new Process();
+            var psi = pppdProxy.StartInfo;
+            psi.FileName = Path.Combine(FileManager.MainBundleResourcePathGet(), "VpnClients/PPPDProxy.APP/Contents/MacOS/PPPDProxy");
+            psi.ArgumentList.Add("-connect");
+            psi.ArgumentList.Add(server.IpAddress);
+            psi.ArgumentList.Add(_vpnClientManager.CredentialsManager.UserName);
+            psi.ArgumentList.Add(PasswordProtector.DecryptPassword(_pptpPassword));
+            psi.UseShellExecute = false;
+            psi.CreateNoWindow = true;
+            psi.RedirectStandardOutput = true;
+            pppdProxy.EnableRaisingEvents = true;
+            pppdProxy.OutputDataReceived += PppdProxy_OutputDataReceived;
+            pppdProxy.Exited += PppdProxy_Exited;
+            pppdProxy.Exited += (sender, e) =>
+            {
+                // Waiting again lets the asynchronous output reach its end, so the return code
+                // line has been read before the exit code is judged.
+                pppdProxy.WaitForExit();
+                VPNClientMessage vpnClientMessage;
+                ExitCodeProcess(pppdProxy.ExitCode, out vpnClientMessage);
+                completionSource.TrySetResult(vpnClientMessage);
+            };
+            pppdProxy.Start();
+            pppdProxy.BeginOutputReadLine();
+            return completionSource.Task;
+        }
+
         #endregion
 
         #region Public
@@ -123,7 +161,7 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
                 Logger.WriteLine(DebugSink.Vpn, "Exception caught. Message: " + e.Message);
                 // Every exception from launching, not only a missing binary, is reported with this
                 // message.
-                vpnClientMessage = VPNClientMessage.FAILED_BINARY_MISSING;
+                vpnClientMessage = VPNClientMessage.DialOperationFailed;
             }
             _vpnClientManager.HandleMessage(vpnClientMessage, string.Empty);
 
@@ -175,21 +213,21 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
                 switch ((PptpExitCode)_pppdErrorCode)
                 {
                     case PptpExitCode.GracefulTermination:
-                        exitReason = VpnClientExitReason.TerminatedGracefully;
+                        exitReason = VpnClientExitReason.GracefulTermination;
                         break;
                     case PptpExitCode.AuthenticationFailed:
-                        exitReason = VpnClientExitReason.Crashed;
-                        vpnClientMessage = VPNClientMessage.FAILED_BINARY_MISSING;
+                        exitReason = VpnClientExitReason.Error;
+                        vpnClientMessage = VPNClientMessage.DialOperationFailed;
                         break;
                     default:
-                        exitReason = VpnClientExitReason.Crashed;
+                        exitReason = VpnClientExitReason.Error;
                         break;
                 }
             }
             else
             {
                 // Failed
-                exitReason = VpnClientExitReason.Crashed;
+                exitReason = VpnClientExitReason.Error;
             }
             return exitReason;
         }
@@ -257,7 +295,7 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
                         // This reaches the UI only when pptp reports the address as added, which
                         // marks the link as up.
                         _vpnClientManager.ServerManager.ConnectedServer = _currentServer;
-                        _vpnClientManager.HandleMessage(VPNClientMessage.INFO_CONNECTED, string.Empty);
+                        _vpnClientManager.HandleMessage(VPNClientMessage.ConnectionEstablished, string.Empty);
                     }
                     else if (outMsg.Contains("pppd process return code:"))
                     {
@@ -313,7 +351,7 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
 		    else
 		    {
                 OnDisposalRequested(EventArgs.Empty);
-			    _vpnClientManager.StateMachine.EnqueueEvent(new PPTPAuthenticationCompletedEvent(true, PPTPAuthenticationCompletiondReason.Succeeded, String.Empty));
+			    _vpnClientManager.StateMachine.EnqueueEvent(new PPTPAuthenticationCompletedEvent(true, PPTPAuthenticationCompletiondReason.PPTPAuthenticationSuccess, String.Empty));
 		    }
 	    }
 
@@ -330,7 +368,7 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
 			    // response.
 			    if (fields.Length < 2)
 			    {
-				    _vpnClientManager.StateMachine.EnqueueEvent(new PPTPAuthenticationCompletedEvent(false, PPTPAuthenticationCompletiondReason.OperationError, response));
+				    _vpnClientManager.StateMachine.EnqueueEvent(new PPTPAuthenticationCompletedEvent(false, PPTPAuthenticationCompletiondReason.PPTPAuthenticationInvalidServerResponse, response));
 				    return;
 			    }
 
@@ -347,24 +385,24 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
 				    case "PPTP":
 					    var pptpPassword = fields[1];
 					    LoginVerified(true, pptpPassword);
-					    _vpnClientManager.StateMachine.EnqueueEvent(new PPTPAuthenticationCompletedEvent(true, PPTPAuthenticationCompletiondReason.Succeeded, pptpPassword));
+					    _vpnClientManager.StateMachine.EnqueueEvent(new PPTPAuthenticationCompletedEvent(true, PPTPAuthenticationCompletiondReason.PPTPAuthenticationSuccess, pptpPassword));
 					    break;
 				    case "WRONGCASE":
 					    var newUsername = fields[1];
-					    _vpnClientManager.StateMachine.EnqueueEvent(new PPTPAuthenticationCompletedEvent(true, PPTPAuthenticationCompletiondReason.WrongCase, newUsername));
+					    _vpnClientManager.StateMachine.EnqueueEvent(new PPTPAuthenticationCompletedEvent(true, PPTPAuthenticationCompletiondReason.PPTPAuthenticationWrongCase, newUsername));
 					    break;
 				    case "ERROR":
 					    var errorMessage = fields[1];
-					    _vpnClientManager.StateMachine.EnqueueEvent(new PPTPAuthenticationCompletedEvent(false, PPTPAuthenticationCompletiondReason.RemoteError, errorMessage));
+					    _vpnClientManager.StateMachine.EnqueueEvent(new PPTPAuthenticationCompletedEvent(false, PPTPAuthenticationCompletiondReason.PPTPAuthenticationFailed, errorMessage));
 					    break;
 				    default:
-					    _vpnClientManager.StateMachine.EnqueueEvent(new PPTPAuthenticationCompletedEvent(false, PPTPAuthenticationCompletiondReason.OperationError, response));
+					    _vpnClientManager.StateMachine.EnqueueEvent(new PPTPAuthenticationCompletedEvent(false, PPTPAuthenticationCompletiondReason.PPTPAuthenticationInvalidServerResponse, response));
 					    break;
 			    }
 		    }
 		    else
 		    {
-			    _vpnClientManager.StateMachine.EnqueueEvent(new PPTPAuthenticationCompletedEvent(false, PPTPAuthenticationCompletiondReason.Failed, String.Empty));
+			    _vpnClientManager.StateMachine.EnqueueEvent(new PPTPAuthenticationCompletedEvent(false, PPTPAuthenticationCompletiondReason.PPTPAuthenticationServerResponseNotObtained, String.Empty));
 		    }
 	    }
 
@@ -375,11 +413,11 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
 				_lastConnectUsername = _vpnClientManager.CredentialsManager.UserName;
                 _lastConnectPassword = _vpnClientManager.CredentialsManager.EncryptedPassword;
                 // Only the encrypted form of the connection password is kept.
-                _pptpPassword = RijndaelEncryptor.Encrypt(pptpPassword);
+                _pptpPassword = PasswordProtector.EncryptPassword(pptpPassword);
 			}
 			else
 			{
-				_vpnClientManager.HandleMessage(VPNClientMessage.FAILED_INVALID_CREDENTIALS, string.Empty);
+				_vpnClientManager.HandleMessage(VPNClientMessage.LoginVerificationFailed, string.Empty);
 			}
 		}
 
@@ -391,7 +429,7 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
             // actually cancelled.
             if (ret)
             {
-                _vpnClientManager.StateMachine.EnqueueEvent(new PPTPAuthenticationCompletedEvent(false, PPTPAuthenticationCompletiondReason.Cancelled, String.Empty));
+                _vpnClientManager.StateMachine.EnqueueEvent(new PPTPAuthenticationCompletedEvent(false, PPTPAuthenticationCompletiondReason.PPTPAuthenticationCanceled, String.Empty));
             }
         }
         #endregion

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using QUALAREN.Managers;
 using MonoMac.Foundation;
 using Nornevik.OSX.Util;
-using IXRIRA.ProVpn.Engine.OSX;
 using ELDERIA;
 
 

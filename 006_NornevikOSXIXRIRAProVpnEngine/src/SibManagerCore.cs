@@ -117,7 +117,7 @@ namespace Nornevik.OSX.IXRIRA.ProVpn.Engine
 		{
 			foreach (string processName in processNameCollection)
 			{
-				await _sibSocketFilterManager.ApplicationSocketFilterEnableAsync(processName);
+				await _sibSocketFilterManager.ApplicationSocketFilterEnableAsync(processName, true);
 			}
 		}
 		#endregion

@@ -212,7 +212,7 @@ namespace Nornevik.Stubs.Api
             JsonNode account = AccountFind(user, StringComparison.OrdinalIgnoreCase);
             if (account == null || (string)account["password"] != password)
             {
-                return Results.Text("ERROR|Invalid user name or password");
+                return Results.Text("ERROR|Login incorrect");
             }
 
             if ((string)account["user"] != user)

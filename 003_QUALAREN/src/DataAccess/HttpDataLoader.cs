@@ -1,7 +1,6 @@
 using Nornevik.IXRIRA.ProVpn.Engine.Configuration;
 using Nornevik.IXRIRA.ProVpn.Engine.DataAccess;
 using QUALAREN.Exceptions;
-using QUALAREN.Http;
 using ELDERIA;
 using System;
 using System.Configuration;
@@ -92,7 +91,7 @@ namespace QUALAREN.DataAccess
             ServiceLocator.ClientLogger.WriteLine("Loading IP info...");
 
             string url = "https://DOMAIN_TO_BE_REPLACED/json/?t=" + DateTime.Now.Millisecond;
-            if (_vpnClientManager.Connected() && Properties.Settings.Default.IPBindEnabled)
+            if (_vpnClientManager.Connected() && Properties.Settings.Default.IsSIBEnabled)
             {
                 url += "&bind=1";
             }
@@ -171,7 +170,7 @@ namespace QUALAREN.DataAccess
             ServiceLocator.ClientLogger.WriteLine("Loading IP info...");
 
             string url = "https://DOMAIN_TO_BE_REPLACED/json/?t=" + DateTime.Now.Millisecond;
-            if (_vpnClientManager.Connected() && Properties.Settings.Default.IPBindEnabled)
+            if (_vpnClientManager.Connected() && Properties.Settings.Default.IsSIBEnabled)
             {
                 url += "&bind=1";
             }

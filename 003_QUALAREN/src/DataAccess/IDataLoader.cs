@@ -10,7 +10,7 @@ namespace QUALAREN.DataAccess
     /// </summary>
     public interface IDataLoader
     {
-        Task<TaskResult<BillingInfo>> BillingInfoLoad(BillingInfoLoadArgs args, bool retryOnFail = true);
+        Task<TaskResult<DataTypes.BillingInfo>> BillingInfoLoad(BillingInfoLoadArgs args, bool retryOnFail = true);
 
         void LoadIpInfo();
 

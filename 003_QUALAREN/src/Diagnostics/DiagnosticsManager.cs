@@ -5,6 +5,7 @@ using System.IO;
 using System.Collections.ObjectModel;
 using QUALAREN.Exceptions;
 using System.Linq;
+using System.Runtime.Serialization;
 
 namespace QUALAREN.Diagnostics
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using QUALAREN.Properties;
 using QUALAREN.Services;
 using QUALAREN.StateMachine;
-using QUALAREN.Util;
 
 namespace QUALAREN.Diagnostics
 {

@@ -16,6 +16,11 @@ namespace QUALAREN.Managers
 			_vpnClientGui = vpnClientGUI;
 		}
 
+		public IVPNClientGUI VpnClientGui
+		{
+			get { return _vpnClientGui; }
+		}
+
 		public void VpnClientGuiSet(IVPNClientGUI vpnClientGui)
 		{
 			if ( vpnClientGui == null )

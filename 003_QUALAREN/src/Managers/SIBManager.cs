@@ -200,7 +200,7 @@ namespace QUALAREN.Managers
                 {
                     // The feature is switched on before the stored state is updated; if this call
                     // throws, IsSIBEnabled keeps its old value.
-                    await _sibManagerCore.SibEnableAsync(true);
+                    await _sibManagerCore.SibEnableAsync(new Application[0]);
 
                     _sibEnabledSetting.SibEnabledSet(true, persistSibEnableValue);
 
@@ -240,7 +240,7 @@ namespace QUALAREN.Managers
 
                 try
                 {
-                    await _sibManagerCore.SibEnableAsync(false);
+                    await _sibManagerCore.SibDisableAsync();
 
                     _sibEnabledSetting.SibEnabledSet(false, persistSibEnableValue);
                 }

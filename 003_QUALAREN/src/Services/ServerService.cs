@@ -1,7 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
 using QUALAREN.StateMachine;
-using QUALAREN.Util;
 
 namespace QUALAREN.Services
 {

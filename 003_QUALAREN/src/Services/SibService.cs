@@ -44,10 +44,24 @@ namespace QUALAREN.Services
             _exc = exc;
         }
 
+        /// <summary>
+        /// Wraps any failure of an enable (true) or disable (false) request; an error that is not
+        /// a SIBException keeps its message.
+        /// </summary>
+        public SibStatusChangingFailedArgs(bool enabling, Exception exc)
+            : this(exc as SIBException ?? new SIBException(exc.Message))
+        {
+        }
+
         public SIBException SIBException
         {
             get { return _exc; }
         }
+
+        /// <summary>
+        /// A listener sets this to have the failure swallowed instead of rethrown.
+        /// </summary>
+        public bool CatchExceptionAndIgnore { get; set; }
     }
     
     /// <summary>

@@ -1,5 +1,4 @@
 using Nornevik.IXRIRA.ProVpn.Engine;
-using Nornevik.Ixrira.Vpn.Base;
 
 namespace QUALAREN.StateMachine
 {

@@ -1,9 +1,6 @@
 using System.Linq;
-using QUALAREN.Configurator;
 using QUALAREN.Diagnostics;
-using QUALAREN.Enums;
 using QUALAREN.Managers;
-using QUALAREN.OpenVpn;
 using QUALAREN.Properties;
 using GARVELIN;
 using ELDERIA;
@@ -40,7 +37,7 @@ namespace QUALAREN.StateMachine
       {
         case DisconnectRequestReason.LoadingCompleted:
           {
-            if (Settings.Default.AutoConnect && 
+            if (Settings.Default.IsAutoConnect && 
                 ManagerProvider.ProfileManager.HasActiveProfile)
             {
               OnEventEnqueueRequest(new EventEnqueueRequestEventArgs(new ConnectRequestedEvent(EventSource.Engine)));
@@ -58,7 +55,7 @@ namespace QUALAREN.StateMachine
             {
               // Saving the protocol before queuing the connect request means the retry and later
               // sessions use it.
-              Settings.Default.ProtocolType2 = (int)ProtocolType.TcpTunIpsec4500Msmppc;
+              ManagerProvider.VpnClientManager.VpnClientSelected = Constants.VpnClientNames.Pptp;
               Settings.Default.Save();
 
               OnEventEnqueueRequest(new EventEnqueueRequestEventArgs(new ConnectRequestedEvent(EventSource.Engine)));
@@ -84,7 +81,7 @@ namespace QUALAREN.StateMachine
 
               if (dialogResult == DialogResult.Yes)
               {
-                Settings.Default.ProtocolType2 = (int)ProtocolType.TcpTunIpsec4500Msmppc;
+                ManagerProvider.VpnClientManager.VpnClientSelected = Constants.VpnClientNames.Pptp;
                 Settings.Default.Save();
 
                 OnEventEnqueueRequest(new EventEnqueueRequestEventArgs(new ConnectRequestedEvent(EventSource.Engine)));
@@ -206,11 +203,11 @@ namespace QUALAREN.StateMachine
             // OpenVPN goes straight to Connecting; other clients authenticate first.
             if (vcm.VpnClientSelected == "OpenVPN")
             {
-              transition = new TransitionToStateConnecting(eventSourceEngine? ConnectingReason.Engine : ConnectingReason.User);
+              transition = new TransitionToStateConnecting(eventSourceEngine? ConnectingReason.Engine : ConnectingReason.Manual);
             }
             else
             {
-              transition = new TransitionToStateAuthentication(eventSourceEngine ? AuthenticationReason.Engine : AuthenticationReason.User);
+              transition = new TransitionToStateAuthentication(eventSourceEngine ? AuthenticationReason.VPNConnectionAuto : AuthenticationReason.VPNConnectionManual);
             }
 
             break;

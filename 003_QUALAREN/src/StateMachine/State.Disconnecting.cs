@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using QUALAREN.Managers;
-using QUALAREN.OpenVpn;
 using ELDERIA;
 
 namespace QUALAREN.StateMachine
@@ -27,7 +26,7 @@ namespace QUALAREN.StateMachine
       Logger.WriteLine(DebugSink.DebugOutput, "\n*\n*\n* Entering DISCONNECTING state \n*\n*\ndisconnectReason = {0}, autoReconnect = {1}", _disconnectReason.ToString(), _autoReconnect.ToString());
 
       // SIB is turned off before the tunnel is stopped.
-      await ManagerProvider.SIBManager.SibEnableAsync(enable: false);
+      await ManagerProvider.SIBManager.SibDisableAsync(false);
 
       // The continuation runs whether StopConnection succeeds or fails, so a DisconnectedEvent is
       // always queued.

@@ -3,6 +3,7 @@ using QUALAREN.Properties;
 using ELDERIA;
 using System;
 using System.Timers;
+using Nornevik.OSX.Util.Networking;
 
 namespace QUALAREN.StateMachine
 {
@@ -34,7 +35,7 @@ namespace QUALAREN.StateMachine
 ");
             // Read before OnEntry. A later ScheduledIPAddressChangeEnabledEvent can only clear
             // this flag, never set it.
-            this.applyScheduledIPAddressChangeInCurrentSession = Settings.Default.IpCycleEnabled;
+            this.applyScheduledIPAddressChangeInCurrentSession = Settings.Default.IsIpCycleEnabled;
             // Ticks every second and drives the duration or countdown display. System.Timers
             // raises Elapsed on a thread-pool thread, not on the state machine thread.
             this.timerVPNConnectionDuration = new Timer(1000);
@@ -187,7 +188,7 @@ namespace QUALAREN.StateMachine
                 {
                     Logger.WriteLine(DebugSink.Progress, "Previous IP address: " + ManagerProvider.VpnClientManager.originalIP + "; New IP address: " + ipInfo.IP);
 
-                    if (Settings.Default.IPBindEnabled)
+                    if (Settings.Default.IsSIBEnabled)
                     {
                         ServiceLocator.ClientLogger.WriteLine("Secure IP Bind enabled");
                     }

@@ -18,7 +18,7 @@ namespace QUALAREN.StateMachine
         /// </summary>
         public override async void OnEntry()
         {
-            await ManagerProvider.SIBManager.SibDisableAsync();
+            await ManagerProvider.SIBManager.SibDisableAsync(false);
             OnEventEnqueueRequest(new EventEnqueueRequestEventArgs(new TerminatedEvent()));
         }
 

@@ -1,0 +1,15 @@
+using System;
+
+namespace QUALAREN.Plugins
+{
+    /// <summary>
+    /// Raised by a plugin data loader; PluginBehavior then repeats the call on the default loader.
+    /// </summary>
+    [Serializable]
+    public class PluginException : Exception
+    {
+        public PluginException(string message, Exception inner) : base(message, inner)
+        {
+        }
+    }
+}
