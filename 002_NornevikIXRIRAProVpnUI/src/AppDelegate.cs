@@ -7,7 +7,6 @@ namespace Nornevik.IXRIRA.ProVpn.UI
     using MonoMac.Foundation;
     using Nornevik.IXRIRA.ProVpn.Engine;
     using Nornevik.IXRIRA.ProVpn.UI.Properties;
-    using ELDERIA.Network;
     using QUALAREN;
 
     [Register("AppDelegate")]

@@ -2,7 +2,6 @@ using System;
 using MonoMac.AppKit;
 using MonoMac.Foundation;
 using Nornevik.Util;
-using OSX.Util.UI;
 using QUALAREN.DataTypes;
 
 namespace Nornevik.IXRIRA.ProVpn.UI

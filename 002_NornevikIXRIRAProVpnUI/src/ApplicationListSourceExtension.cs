@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using QUALAREN.DataTypes;
 using Nornevik.Util;
-using OSX.Util.UI;
 
 namespace Nornevik.IXRIRA.ProVpn.UI
 {

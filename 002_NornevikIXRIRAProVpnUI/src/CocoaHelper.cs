@@ -1,4 +1,3 @@
-using QUALAREN.Applications;
 using GARVELIN;
 using MonoMac.AppKit;
 using MonoMac.Foundation;
@@ -14,8 +13,6 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using QUALAREN;
-using GARVELIN.Controls;
-using IXRIRA_CLIENT_VPN.NetworkInterfaces;
 using FileManager = Nornevik.OSX.Util.FileManager;
 
 namespace Nornevik.IXRIRA.ProVpn.UI

@@ -21,12 +21,12 @@ namespace Nornevik.IXRIRA.ProVpn.UI
         {
             _title = Properties.Resources.Random;
 
-            // Children are listed in display order: Status, Recent, All.
+            // Children are listed in display order: Manual, Random, RandomCustom.
             _children = new CountrySelectionServerListItem[]
             {
-                new CountrySelectionServerListItemSelectionMode(ServerSelectionMode.Status),
-                new CountrySelectionServerListItemSelectionMode(ServerSelectionMode.Recent),
-                new CountrySelectionServerListItemSelectionMode(ServerSelectionMode.All)
+                new CountrySelectionServerListItemSelectionMode(ServerSelectionMode.Manual),
+                new CountrySelectionServerListItemSelectionMode(ServerSelectionMode.Random),
+                new CountrySelectionServerListItemSelectionMode(ServerSelectionMode.RandomCustom)
             }.Cast<CountrySelectionServerListItem>().ToReadOnly();
         }
 

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using IXRIRA.ProVpn;
 using MonoMac.AppKit;
 using MonoMac.Foundation;
 using Mono.Unix.Native;

@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using IXRIRA.ProVpn;
 using MonoMac.AppKit;
 using Nornevik.IXRIRA.ProVpn;
 using Nornevik.Util;

@@ -84,7 +84,7 @@ namespace Nornevik.IXRIRA.ProVpn.UI
             string result;
             switch (value)
             {
-                case SpeedTestType.Ping:
+                case SpeedTestType.PingOnly:
                     result = Properties.Resources.SpeedGuideTestType_Ping;
                     break;
                 case SpeedTestType.Express:

@@ -56,7 +56,7 @@ namespace Nornevik.IXRIRA.ProVpn.UI
             return string.Format(timeFormatStr, seconds);
         }
 
-        public static string PercentageToString(int value)
+        public static string PercentageToString(this int value)
         {
             return string.Format(Nornevik.IXRIRA.ProVpn.UI.Properties.Resources.Percentage, value);
         }

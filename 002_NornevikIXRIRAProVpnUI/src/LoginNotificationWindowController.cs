@@ -89,7 +89,7 @@ namespace Nornevik.IXRIRA.ProVpn.UI
 			WarnAgain.State = NSCellStateValue.Off;
 
 		    float height;
-			if (billingInfo.NotificationType == BillingNotificationType.Expiring)
+			if (billingInfo.NotificationType == BillingNotificationType.DialogOptional)
 		    {
 				AutoCloseTimerText.Hidden = false;
 			    WarnAgain.Hidden = false;

@@ -11,7 +11,8 @@ namespace Nornevik.IXRIRA.ProVpn.UI
 
 	using GARVELIN;
 
-	using Microsoft.Practices.Unity;
+	using Unity;
+	using Unity.Lifetime;
 
 	using MonoMac.AppKit;
 	using MonoMac.CoreGraphics;
@@ -968,8 +969,7 @@ namespace Nornevik.IXRIRA.ProVpn.UI
 			// Check if connection has failed
 			if (!success) {
 				// file loading has failed, give control back to user
-				_checkProxy = Vpn.Properties.Settings.Default.ProxyType == (int)Vpn.Proxy.ProxyType.HttpNoAuth ||
-					Vpn.Properties.Settings.Default.ProxyType == (int)Vpn.Proxy.ProxyType.HttpWindowsAuth;
+				_checkProxy = Vpn.Properties.Settings.Default.ProxyType == WebProxyType.Http;
 
 				// Display alert, then return control
 				var alert = new NSAlert();
@@ -1021,13 +1021,13 @@ namespace Nornevik.IXRIRA.ProVpn.UI
 			{
 				if (alert.SuppressionButton.State == NSCellStateValue.On)
 				{
-					Vpn.Properties.Settings.Default.ShowWarningLoadBalancing = false;
+					Vpn.Properties.Settings.Default.LoadBalancingWarningShow = false;
 					Vpn.Properties.Settings.Default.Save();
 				}
 				
 				if(leastLoadedServer != null)
 				{
-					Vpn.Properties.Settings.Default.Region = leastLoadedServer.Id;
+					Vpn.Properties.Settings.Default.SelectedItemId = leastLoadedServer.Id;
 					Vpn.Properties.Settings.Default.Save();
 				}
             }

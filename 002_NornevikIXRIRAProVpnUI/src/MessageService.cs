@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using IXRIRA.ProVpn;
 using QUALAREN;
 using GARVELIN;
 using QUALAREN.Exceptions;

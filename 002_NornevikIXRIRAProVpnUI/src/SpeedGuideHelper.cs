@@ -25,7 +25,7 @@ namespace Nornevik.IXRIRA.ProVpn.UI
 			if (serverService.ServerExists(serverId))
 			{
 				// The user is told only when the view mode actually changes.
-				if (serverService.ServerViewMode != ServerViewMode.CountrySelection)
+				if (serverService.ServerViewMode != ServerViewMode.Server)
 				{
 					ServiceLocator.MessageService.MessageShow(Resources.ServerViewModeChangeNotification,
 						Resources.ServerViewModeChanged);
@@ -33,7 +33,7 @@ namespace Nornevik.IXRIRA.ProVpn.UI
 				
 				// The mode is switched before selecting, so the selection applies in
 				// country-selection mode, and the dashboard is opened afterwards.
-				serverService.ServerViewModeSet(ServerViewMode.CountrySelection);
+				serverService.ServerViewModeSet(ServerViewMode.Server);
 				serverService.ServerSelect(serverId);
 				NavigationService.Instance.Navigate(Views.Dashboard, "DashboardDisconnected");
 				result = true;

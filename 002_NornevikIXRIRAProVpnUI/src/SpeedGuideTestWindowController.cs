@@ -243,7 +243,7 @@ namespace Nornevik.IXRIRA.ProVpn.UI
 		private void ColumnAdjust() {
 			// A ping-only test never produces download or upload values, so those columns are
 			// hidden.
-			if(_testType == SpeedTestType.Ping) {
+			if(_testType == SpeedTestType.PingOnly) {
 				DownloadSpeedColumn.Hidden = true;
 				UploadSpeedColumn.Hidden = true;
 			}

@@ -1,7 +1,7 @@
 using System;
 using MonoMac.Foundation;
 using MonoMac.AppKit;
-using Microsoft.Practices.Unity;
+using Unity;
 using QUALAREN.DataTypes;
 using QUALAREN;
 using QUALAREN.Services;

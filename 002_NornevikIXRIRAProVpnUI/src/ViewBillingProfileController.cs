@@ -5,7 +5,7 @@ using QUALAREN;
 using QUALAREN.DataTypes;
 using QUALAREN.Services;
 using Nornevik.IXRIRA.ProVpn.UI.Navigation;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Nornevik.IXRIRA.ProVpn.UI
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using QUALAREN;
 using QUALAREN.Services;
-using Microsoft.Practices.Unity;
+using Unity;
 using MonoMac.AppKit;
 using MonoMac.Foundation;
 using ELDERIA;
@@ -569,7 +569,7 @@ namespace Nornevik.IXRIRA.ProVpn.UI
         }
 
         /// <summary>
-        /// Automatic mode shows the "included to random" checkbox columns and hides the "selected"
+        /// RandomCustom mode shows the "included to random" checkbox columns and hides the "selected"
         /// columns. Every other mode does the opposite, so exactly one pair is visible at a time.
         /// </summary>
         private void ColumnVisibilityUpdate()
@@ -578,7 +578,7 @@ namespace Nornevik.IXRIRA.ProVpn.UI
 
             switch (_vpnClientEngine.ServerService.ServerSelectionMode)
             {
-                case ServerSelectionMode.Automatic:
+                case ServerSelectionMode.RandomCustom:
                     serverListTable.GroupIsSelectedColumn.Hidden = true;
                     serverListTable.ServerIsSelectedColumn.Hidden = true;
                     serverListTable.GroupIsIncludedToRandomColumn.Hidden = false;

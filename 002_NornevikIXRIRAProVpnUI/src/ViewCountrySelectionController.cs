@@ -2,7 +2,7 @@ namespace Nornevik.IXRIRA.ProVpn.UI
 {
 	using System;
 	using System.Linq;
-	using Microsoft.Practices.Unity;
+	using Unity;
 	using MonoMac.AppKit;
 	using MonoMac.Foundation;
 	using Nornevik.IXRIRA.ProVpn.UI.Navigation;

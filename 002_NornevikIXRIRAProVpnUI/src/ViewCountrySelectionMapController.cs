@@ -47,7 +47,7 @@ namespace Nornevik.IXRIRA.ProVpn.UI
 		/// The engine subscriptions are made once here and never removed, so this controller stays
 		/// referenced by the engine services.
 		/// </summary>
-		[Microsoft.Practices.Unity.InjectionConstructor]
+		[Unity.InjectionConstructor]
 		public ViewCountrySelectionMapController (IVpnClientEngine vpnClientEngine) : base ("ViewCountrySelectionMap", NSBundle.MainBundle)
 		{
 			if (vpnClientEngine == null)
@@ -420,9 +420,9 @@ namespace Nornevik.IXRIRA.ProVpn.UI
 							serverService.ServerProviderSelected.Title != selectedMarkerTitle)
 						{
 							// Selection by title needs server mode, so the mode is switched first.
-							if (serverService.ServerSelectionMode != ServerSelectionMode.SelectByServer)
+							if (serverService.ServerSelectionMode != ServerSelectionMode.Manual)
 							{
-								serverService.ServerSelectionModeSet (ServerSelectionMode.SelectByServer);
+								serverService.ServerSelectionModeSet (ServerSelectionMode.Manual);
 							}
 
 							serverService.ServerSelect (selectedMarkerTitle);

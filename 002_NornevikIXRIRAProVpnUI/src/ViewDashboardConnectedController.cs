@@ -35,7 +35,7 @@ namespace Nornevik.IXRIRA.ProVpn.UI
         /// Unity uses this constructor; the handle and coder constructors leave _vpnClientEngine
         /// null and subscribe to nothing.
         /// </summary>
-        [Microsoft.Practices.Unity.InjectionConstructor]
+        [Unity.InjectionConstructor]
         public ViewDashboardConnectedController(IVpnClientEngine vpnClientEngine) : base("ViewDashboardConnected", NSBundle.MainBundle)
         {
             #region Initialize

@@ -4,7 +4,7 @@ namespace Nornevik.IXRIRA.ProVpn.UI
 	using System.Collections.Generic;
 	using MonoMac.Foundation;
 	using MonoMac.AppKit;
-	using Microsoft.Practices.Unity;
+	using Unity;
 	using QUALAREN;
 	using Nornevik.IXRIRA.ProVpn.UI.Navigation;
 	

@@ -1,6 +1,5 @@
 using System;
 using System.Security;
-using IXRIRA.ProVpn.Update;
 using QUALAREN;
 using QUALAREN.Exceptions;
 using MonoMac.AppKit;

@@ -6,7 +6,7 @@ using QUALAREN.Services;
 using GARVELIN;
 using MonoMac.AppKit;
 using MonoMac.Foundation;
-using Microsoft.Practices.Unity;
+using Unity;
 using Nornevik.IXRIRA.ProVpn.UI.Navigation;
 using ELDERIA;
  

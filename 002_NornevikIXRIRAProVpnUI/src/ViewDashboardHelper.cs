@@ -1,6 +1,5 @@
 using QUALAREN;
 using QUALAREN.Services;
-using QUALAREN.Settings;
 using MonoMac.AppKit;
 using Nornevik.IXRIRA.ProVpn.UI.Properties;
 using ELDERIA;
@@ -33,7 +32,7 @@ namespace Nornevik.IXRIRA.ProVpn.UI
 			if (item == null)
 			{
 				string title, value;
-				if (serverService.ServerSelectionMode == ServerSelectionMode.UserSelected)
+				if (serverService.ServerSelectionMode == ServerSelectionMode.Manual)
 				{
 					title = "id";
 					value = serverService.ServerProviderSelected.Id;
@@ -107,11 +106,11 @@ namespace Nornevik.IXRIRA.ProVpn.UI
 			}
 
 			var serverItemData = serverMenuItem.ServerItemData;
-			// The Random entry maps to SemiRandom mode; only group and server entries select by
+			// The Random entry maps to Random mode; only group and server entries select by
 			// Id, which also covers group Ids.
 			if (serverItemData.Type == ServerItemType.Random)
 			{
-				serverService.ServerSelectionModeSet(ServerSelectionMode.SemiRandom);
+				serverService.ServerSelectionModeSet(ServerSelectionMode.Random);
 			}
 			else if (serverItemData.Type == ServerItemType.RandomCustom)
 			{
@@ -131,7 +130,7 @@ namespace Nornevik.IXRIRA.ProVpn.UI
 			}
 
 			Func<ServerItemData, bool> predicate;
-			if (serverService.ServerSelectionMode == ServerSelectionMode.SemiRandom)
+			if (serverService.ServerSelectionMode == ServerSelectionMode.Random)
 			{
                 predicate = item => item.Type == ServerItemType.Random;
 			}

@@ -14,7 +14,6 @@ using UTIL = ELDERIA;
 
 namespace Nornevik.IXRIRA.ProVpn.UI
 {
-	[Register ("ViewDiagnosticsController")]
 	partial class ViewDiagnosticsController
 	{
 		[Outlet]

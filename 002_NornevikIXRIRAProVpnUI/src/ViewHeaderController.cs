@@ -1,7 +1,7 @@
 using System;
 using MonoMac.Foundation;
 using MonoMac.AppKit;
-using Microsoft.Practices.Unity;
+using Unity;
 using Nornevik.IXRIRA.ProVpn.UI.Properties;
 using QUALAREN;
 

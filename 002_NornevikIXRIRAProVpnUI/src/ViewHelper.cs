@@ -10,7 +10,7 @@ namespace Nornevik.IXRIRA.ProVpn.UI
         /// Puts the view into the placeholder, replacing only the first existing subview, and
         /// stretches it to fill the placeholder's bounds.
         /// </summary>
-        public static void SubViewSet(NSView placeholder, NSView view)
+        public static void SubViewSet(this NSView placeholder, NSView view)
         {
             if (placeholder.Subviews.Length > 0)
                 placeholder.ReplaceSubviewWith(placeholder.Subviews[0], view);

@@ -3,7 +3,7 @@ namespace Nornevik.IXRIRA.ProVpn.UI
 	using System;
 	using MonoMac.Foundation;
 	using MonoMac.AppKit;
-	using Microsoft.Practices.Unity;
+	using Unity;
 	using Nornevik.IXRIRA.ProVpn.UI.Navigation;
 	using QUALAREN;
 

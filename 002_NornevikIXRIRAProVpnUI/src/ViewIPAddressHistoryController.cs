@@ -1,5 +1,5 @@
 using QUALAREN;
-using Microsoft.Practices.Unity;
+using Unity;
 using MonoMac.AppKit;
 using MonoMac.Foundation;
 using ELDERIA;

@@ -6,7 +6,7 @@ using System.Linq;
 using MonoMac.Foundation;
 using MonoMac.AppKit;
 
-using Microsoft.Practices.Unity;
+using Unity;
 
 using QUALAREN;
 using Nornevik.IXRIRA.ProVpn.UI.Navigation;

@@ -1,6 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
-using Microsoft.Practices.Unity;
+using Unity;
 using MonoMac.Foundation;
 using Nornevik.IXRIRA.ProVpn.UI.Navigation;
 

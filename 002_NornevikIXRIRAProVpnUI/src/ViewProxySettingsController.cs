@@ -7,7 +7,7 @@ using GARVELIN;
 using QUALAREN;
 using QUALAREN.Managers;
 using ELDERIA;
-using Microsoft.Practices.Unity;
+using Unity;
 
 
 namespace Nornevik.IXRIRA.ProVpn.UI
@@ -33,7 +33,7 @@ namespace Nornevik.IXRIRA.ProVpn.UI
 
 		/// <summary>
 		/// Holds the last result reported by the proxy service's validation events and stays at the
-		/// enum's default until one arrives. OnNavigatedFrom blocks only on FormatInvalid; a blank
+		/// enum's default until one arrives. OnNavigatedFrom blocks only on Invalid; a blank
 		/// address is caught there by its own string check.
 		/// </summary>
 		HostNameValueValidity _hostNameValueValidity;
@@ -328,7 +328,7 @@ namespace Nornevik.IXRIRA.ProVpn.UI
 
 						isValid = false;
 					}
-					else if (_hostNameValueValidity == HostNameValueValidity.FormatInvalid)
+					else if (_hostNameValueValidity == HostNameValueValidity.Invalid)
 					{
 						ServiceLocator.MessageService.MessageShow(Properties.Resources.EnterProxyServerNameInValidFormat,
 							Properties.Resources.ProxyServerNameHasInvalidFormat,
@@ -479,7 +479,7 @@ namespace Nornevik.IXRIRA.ProVpn.UI
 		{
 			switch (hostNameValueValidity)
 			{
-				case HostNameValueValidity.FormatInvalid:
+				case HostNameValueValidity.Invalid:
 					ImageWarning.Hidden = false;
 					ImageWarning.Image = NSImage.ImageNamed (NSImageName.CautionIcon);
 					TextFieldWarning.StringValue = Properties.Resources.ServerHostnameHasInvalidFormat;

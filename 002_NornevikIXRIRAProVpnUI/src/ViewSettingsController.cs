@@ -7,15 +7,11 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using QUALAREN;
 using QUALAREN.Services;
-using QUALAREN.Services.Dialogs;
-using IXRIRA_CORE.Services;
-using Microsoft.Practices.Unity;
+using Unity;
 using MonoMac.AppKit;
 using MonoMac.Foundation;
 using Nornevik.IXRIRA.ProVpn.UI.Navigation;
 using Nornevik.IXRIRA.ProVpn.UI.Properties;
-using Nornevik.IXRIRA.ProVpn.UI.Services;
-using Nornevik.IXRIRA.ProVpn.UI.Views;
 
 #endregion
 

@@ -9,7 +9,7 @@ using QUALAREN;
 using QUALAREN.Diagnostics;
 using QUALAREN.Exceptions;
 using GARVELIN;
-using Microsoft.Practices.Unity;
+using Unity;
 using ELDERIA;
 
 namespace Nornevik.IXRIRA.ProVpn.UI

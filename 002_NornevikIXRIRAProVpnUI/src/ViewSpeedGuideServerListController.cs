@@ -4,7 +4,7 @@ using System.Linq;
 using System.Drawing;
 using MonoMac.Foundation;
 using MonoMac.AppKit;
-using Microsoft.Practices.Unity;
+using Unity;
 using QUALAREN;
 using QUALAREN.Diagnostics;
 using QUALAREN.Services;
@@ -433,7 +433,7 @@ namespace Nornevik.IXRIRA.ProVpn.UI
         {
             try
             {
-                TestStart(SpeedTestType.Ping);
+                TestStart(SpeedTestType.PingOnly);
             }
             catch (Exception exception)
             {

@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.Serialization;
 
 namespace QUALAREN.Exceptions
 {
@@ -20,6 +21,10 @@ namespace QUALAREN.Exceptions
         public EngineException(string message, Exception inner) : base(message, inner)
         {
         }
+
+        protected EngineException(SerializationInfo info, StreamingContext context) : base(info, context)
+        {
+        }
     }
 
     /// <summary>
@@ -38,6 +43,10 @@ namespace QUALAREN.Exceptions
         }
 
         public EngineInternalException(string message, Exception inner) : base(message, inner)
+        {
+        }
+
+        protected EngineInternalException(SerializationInfo info, StreamingContext context) : base(info, context)
         {
         }
     }
