@@ -57,14 +57,22 @@ if ! cmp -s "$CERT_DIR/ca.pem" "$CA_TRUSTED"; then
 	$SUDO update-ca-certificates >/dev/null 2>&1
 fi
 
-# The VerifyLogin host name points at this machine, as a hosts entry would set it.
-if ! awk -v host="$VERIFY_LOGIN_HOST" '$1 == "127.0.0.1" { for (i = 2; i <= NF; i++) if ($i == host) found = 1 } END { exit !found }' /etc/hosts; then
-	echo "127.0.0.1 $VERIFY_LOGIN_HOST" | $SUDO tee -a /etc/hosts >/dev/null
-fi
+# The VerifyLogin host name, and the host names that environment diagnostics ping and trace
+# (EnvironmentDiagnosticsManager), point at this machine, as hosts entries would set them.
+for host in "$VERIFY_LOGIN_HOST" www.redhat.com google.com edge-node.example relay.tunnel-provider.example; do
+	if ! awk -v host="$host" '$1 == "127.0.0.1" { for (i = 2; i <= NF; i++) if ($i == host) found = 1 } END { exit !found }' /etc/hosts; then
+		echo "127.0.0.1 $host" | $SUDO tee -a /etc/hosts >/dev/null
+	fi
+done
 
 # The API: built into its own folder and started in the background unless it already runs.
+api_listener() { ss -Hltnp 'sport = :443' 2>/dev/null | grep -o 'pid=[0-9]*' | head -n 1 | cut -d= -f2; }
 if [ -f "$API_PID" ] && kill -0 "$(cat "$API_PID")" 2>/dev/null; then
 	echo "Stand-in API already running (pid $(cat "$API_PID"))."
+elif pid="$(api_listener)" && [ -n "$pid" ] && grep -q "$API_BIN/Api.dll" "/proc/$pid/cmdline" 2>/dev/null; then
+	# Started by an earlier run whose pid file was lost: record it, so that stop.sh stops it.
+	echo "$pid" > "$API_PID"
+	echo "Stand-in API already running (pid $pid)."
 else
 	dotnet build "$API_PROJECT" -nologo -v q -o "$API_BIN" >"$RUN_DIR/api-build.log" 2>&1 || { cat "$RUN_DIR/api-build.log"; exit 1; }
 	nohup dotnet "$API_BIN/Api.dll" --Data="$API_DATA" --Cert="$CERT_DIR/server.pem" --Key="$CERT_DIR/server.key" \

@@ -54,7 +54,7 @@ namespace QUALAREN
 
         /// <summary>
         /// The selected client's instance; made on first use and dropped when the selection
-        /// changes or the client asks to be disposed.
+        /// changes, the client asks to be disposed or its connection has been stopped.
         /// </summary>
         private VpnClient _vpnClient;
 
@@ -647,9 +647,18 @@ namespace QUALAREN
             return VpnClientGet().StartConnection(server);
         }
 
-        public Task StopConnection()
+        /// <summary>
+        /// A client makes one connection (OpenVpnClient's stop cancels it for good), so the next
+        /// connection gets a new instance.
+        /// </summary>
+        public async Task StopConnection()
         {
-            return VpnClientGet().StopConnection();
+            VpnClient vpnClient = VpnClientGet();
+            await vpnClient.StopConnection();
+            if (ReferenceEquals(vpnClient, _vpnClient))
+            {
+                VpnClientRelease();
+            }
         }
 
         /// <summary>

@@ -225,7 +225,7 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
       return configPath;
     }
 
-    private string ConfigPrepare(IConnectionInfo server)
+    internal string ConfigPrepare(IConnectionInfo server)
     {
       if (null == server)
       {
@@ -558,7 +558,7 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
       return message;
     }
 
-    private void ProcessString(string newString)
+    internal void ProcessString(string newString)
     {
       Logger.WriteLine(DebugSink.CommandLine, "OpenVPNClient.ProcessString(): Received management string (Length = {0}): \"{1}\"", new object[] { newString.Length, newString });
 

@@ -120,7 +120,7 @@ namespace Nornevik.OSX.IXRIRA.ProVpn.Engine
                 Logger.WriteLine(DebugSink.UI, "IXRIRAHelper process return code: " + exitCode.ToString());
                 if (exitCode != 0)
                 {
-                    throw new ProcessExitCodeNonZeroException(string.Format("{0} {1}", startInfo.FileName, startInfo.Arguments), exitCode);
+                    throw new SIBKextControllerException(string.Format("\"{0} {1}\" command exited with code {2}.", startInfo.FileName, startInfo.Arguments, exitCode));
                 }
             }
             else

@@ -395,7 +395,7 @@ namespace QUALAREN.DataAccess
             return dataAccessDomains;
         }
 
-        private static DataAccessDomains DomainsConfigLoad(string configFilePath)
+        internal static DataAccessDomains DomainsConfigLoad(string configFilePath)
         {
             DataAccessDomains dataAccessDomains = null;
 
@@ -411,7 +411,7 @@ namespace QUALAREN.DataAccess
             return dataAccessDomains;
         }
 
-        private static void DomainsConfigValidate(DataAccessDomains dataAccessDomains)
+        internal static void DomainsConfigValidate(DataAccessDomains dataAccessDomains)
         {
             if (dataAccessDomains == null)
             {

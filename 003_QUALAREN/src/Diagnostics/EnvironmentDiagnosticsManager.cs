@@ -375,7 +375,7 @@ namespace QUALAREN.Diagnostics
 					PacketRouteTrace(@"relay.tunnel-provider.example");
 					break;
 				case 7:
-					PacketRouteTrace(@"8.8.8.8");
+					PacketRouteTrace(Properties.Settings.Default.DiagnosticsTraceRouteAddress);
 					break;
 				case 8:
 					RunDiagnosticCommandAsync(@"ifconfig", String.Empty);
@@ -526,7 +526,7 @@ namespace QUALAREN.Diagnostics
 			try
 			{
 				var amPath = FileManager.MainBundleResourcePathGet();
-				var ixriraPath = Path.Combine(amPath, @"Applications", @"IXRIRAHelper.APP", @"Contents", @"MacOS", @"IXRIRAHelper");
+				var ixriraPath = Path.Combine(amPath, @"Applications", @"IXRIRAHelper.app", @"Contents", @"MacOS", @"IXRIRAHelper");
 				text += Environment.NewLine + RunShellCommandSync("ls", @"-la """ + ixriraPath + @"""");
 			}
 			catch (Exception ex)

@@ -434,6 +434,16 @@ namespace QUALAREN.Properties
             set { this["ShowWarningNoConnection"] = value; }
         }
 
+        /// <summary>
+        /// The address that environment diagnostics trace the route to; the app's own .config file
+        /// may point it elsewhere.
+        /// </summary>
+        [ApplicationScopedSetting, DefaultSettingValue("8.8.8.8")]
+        public string DiagnosticsTraceRouteAddress
+        {
+            get { return (string)this["DiagnosticsTraceRouteAddress"]; }
+        }
+
         #endregion
 
         #region ISettingsProvider methods
