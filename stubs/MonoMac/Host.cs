@@ -8,6 +8,8 @@
 //   state <Outlet> on|off|mixed   click a checkbox or radio button into that state
 //   select <Outlet> <index|title> pick a popup item, table row or tab
 //   show                          print the application's menus and the key window's controller with its outlets
+//   wait <text>                   hold the next lines until what `show` prints holds the text (at most 120 s), then
+//                                 print that and "wait: <text>" (or "error: waited 120 s for <text>")
 //   quit                          terminate the application
 // An outlet may be named <class>.<outlet>. An alert or panel takes its answer from the next line that is not a
 // gesture: a button's number or title (add "suppress" to tick the suppression box), a path or "cancel".
@@ -37,7 +39,12 @@ namespace MonoMac
         static NSWindow _keyWindow;
         /// <summary>Open sheets (alerts, panels, windows), the last on top, with the window each is attached to.</summary>
         static readonly List<KeyValuePair<NSObject, NSWindow>> _sheets = new List<KeyValuePair<NSObject, NSWindow>>();
-        static readonly string[] _gestures = { "action", "set", "state", "select", "show", "quit" };
+        static readonly string[] _gestures = { "action", "set", "state", "select", "show", "wait", "quit" };
+        /// <summary>`wait`: its text, its end, and the input lines held until then (an alert still takes them).</summary>
+        static string _waitText;
+        static DateTime _waitEnd, _waitNextCheck;
+        static readonly Queue<string> _heldLines = new Queue<string>();
+        const int WaitSeconds = 120;
 
         #region Main loop
 
@@ -80,20 +87,40 @@ namespace MonoMac
                 ExceptionDispatchInfo.Capture(exception).Throw();
         }
 
-        /// <summary>Runs posted work and input lines until isDone says so.</summary>
+        /// <summary>Runs posted work and input lines until isDone says so; during a `wait` input lines are held.</summary>
         internal static void Run(Func<bool> isDone)
         {
             while (!isDone())
             {
+                WaitCheck();
                 object item;
-                if (!_items.TryTake(out item, 100))
+                if (_waitText == null && _heldLines.Count > 0)
+                    item = _heldLines.Dequeue();
+                else if (!_items.TryTake(out item, 100))
                     continue;
                 var action = item as Action;
                 if (action != null)
                     action();
+                else if (_waitText != null)
+                    _heldLines.Enqueue((string)item);
                 else
                     LineHandle((string)item);
             }
+        }
+
+        /// <summary>Ends a `wait` once what `show` prints holds its text, or when its time is up.</summary>
+        static void WaitCheck()
+        {
+            if (_waitText == null || DateTime.UtcNow < _waitNextCheck)
+                return;
+            _waitNextCheck = DateTime.UtcNow.AddMilliseconds(250);
+            var text = ShowTextGet();
+            var found = text.Contains(_waitText);
+            if (!found && DateTime.UtcNow < _waitEnd)
+                return;
+            Print(text);
+            Print(found ? "wait: {0}" : "error: waited {1} s for {0}", _waitText, WaitSeconds);
+            _waitText = null;
         }
 
         internal static void Main(string[] args)
@@ -277,7 +304,9 @@ namespace MonoMac
             while (!isDone())
             {
                 object item;
-                if (!_items.TryTake(out item, 100))
+                if (_heldLines.Count > 0)
+                    item = _heldLines.Dequeue();
+                else if (!_items.TryTake(out item, 100))
                     continue;
                 var action = item as Action;
                 var line = item as string;
@@ -674,7 +703,12 @@ namespace MonoMac
             switch (verb)
             {
                 case "show":
-                    Show();
+                    Print(ShowTextGet());
+                    return;
+                case "wait":
+                    _waitText = line.Trim().Substring(verb.Length).Trim();
+                    _waitEnd = DateTime.UtcNow.AddSeconds(WaitSeconds);
+                    _waitNextCheck = DateTime.MinValue;
                     return;
                 case "quit":
                     NSApplication.SharedApplication.Terminate(null);
@@ -889,7 +923,7 @@ namespace MonoMac
             return LiveObjects().Where(ownerMatches).SelectMany(OutletValuesGet).FirstOrDefault(item => item.Key == name && item.Value != null).Value;
         }
 
-        static void Show()
+        static string ShowTextGet()
         {
             var lines = new List<string>();
             foreach (var entry in EntriesGet())
@@ -921,7 +955,7 @@ namespace MonoMac
                 lines.Add(string.Format("statusItem: {0}{1}", item.ToolTip, item.Image == null ? string.Empty : " image=" + item.Image));
             foreach (var alert in _sheets.Select(item => item.Key).OfType<NSAlert>())
                 lines.Add(string.Format("alert: {0} (open)", alert.MessageText));
-            Print(string.Join(Environment.NewLine, lines));
+            return string.Join(Environment.NewLine, lines);
         }
 
         static string StateName(NSCellStateValue state)

@@ -18,6 +18,15 @@ namespace QUALAREN.Properties
     {
         private static readonly Settings _defaultInstance = (Settings)Synchronized(new Settings());
 
+        /// <summary>
+        /// user.config lives under the local application data folder; where that folder doesn't
+        /// exist yet, ApplicationSettingsBase finds no path to save to, so it is made here.
+        /// </summary>
+        public Settings()
+        {
+            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create);
+        }
+
         public static Settings Default
         {
             get { return _defaultInstance; }
