@@ -115,15 +115,13 @@ namespace Nornevik.IXRIRA.ProVpn.UI
 
         /// <summary>
         /// Runs a bundled script through osascript and waits for it to exit without blocking the
-        /// caller's thread.
+        /// caller's thread; returns what the script printed.
         /// </summary>
         public static async Task<string> ScriptRun(string scriptName, params string[] args)
         {
             // ReSharper disable once LocalizableElement
             string scriptPath = ResourcePathGet(scriptName, "Scripts");
 
-            // Standard output is redirected but never read, so this method always returns an empty
-            // string.
             string output = string.Empty;
 
             // Each argument is wrapped in double quotes, with backslashes doubled first and quotes
@@ -142,8 +140,9 @@ namespace Nornevik.IXRIRA.ProVpn.UI
             // Process.Start can return null; in that case the method returns without waiting.
             using (Process process = Process.Start(processStartInfo))
             {
+                // The script's result is its standard output, less the line end osascript adds.
                 if (process != null)
-                    await Task.Factory.StartNew(() => process.WaitForExit());
+                    await Task.Factory.StartNew(() => { output = process.StandardOutput.ReadToEnd().TrimEnd('\r', '\n'); process.WaitForExit(); });
             }
 
             return output;

@@ -47,6 +47,7 @@ namespace Nornevik.IXRIRA.ProVpn.UI
             _vpnClientEngine.EnvironmentDiagnosticsService.DiagnosticsStoppingStarted += EnvironmentDiagnosticsService_DiagnosticsStoppingStarted;
             _vpnClientEngine.EnvironmentDiagnosticsService.DiagnosticsCompleted += EnvironmentDiagnosticsService_DiagnosticsCompleted;
             _vpnClientEngine.EnvironmentDiagnosticsService.UpdateProgress += EnvironmentDiagnosticsService_UpdateProgress;
+            _vpnClientEngine.EnvironmentDiagnosticsService.LogMessage += EnvironmentDiagnosticsService_LogMessage;
 
             // The button is enabled only in the Disconnected and LoadingFailed states. Leaving
             // either state disables it.
@@ -162,6 +163,21 @@ namespace Nornevik.IXRIRA.ProVpn.UI
             }
         }
 
+
+        /// <summary>
+        /// Each command and its output go to the log, which the log box shows and Save As copies.
+        /// </summary>
+        private void EnvironmentDiagnosticsService_LogMessage(object sender, QUALAREN.Diagnostics.LogMessageEventArgs e)
+        {
+            try
+            {
+                ServiceLocator.ClientLogger.WriteLine(e.Message);
+            }
+            catch (Exception exp)
+            {
+                ServiceLocator.ExceptionManager.Handle(exp);
+            }
+        }
 
         private void EnvironmentDiagnosticsService_DiagnosticsCompleted(object sender, QUALAREN.Diagnostics.EventDiagnosticsCompletedArgs e)
         {

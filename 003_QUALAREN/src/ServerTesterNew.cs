@@ -375,7 +375,8 @@ namespace QUALAREN
         {
             const long bytesIn15Second = 100L * 1024 * 1000 * 15;
 
-            long bps = bytesIn15Second / duration100KB;
+            // A fast link can fetch 100 KB within the same millisecond; that counts as 1 ms.
+            long bps = bytesIn15Second / Math.Max(duration100KB, 1);
 
             string bestFileName;
 
@@ -424,7 +425,7 @@ namespace QUALAREN
             if (speedTestResult.IsSuccess)
             {
                 // ReSharper disable once PossibleInvalidOperationException
-                long speed = 1000L * speedTestResult.Bytes.Value / speedTestResult.ElapsedMilliseconds.Value; //B/s
+                long speed = 1000L * speedTestResult.Bytes.Value / Math.Max(speedTestResult.ElapsedMilliseconds.Value, 1); //B/s
                 _score += (int)speed;
 
                 args = new ServerSpeedTestCompletedEventArgs(true, speed, _score);
@@ -457,7 +458,7 @@ namespace QUALAREN
             if (uploadResult.IsSuccess && uploadResult.ElapsedMilliseconds < 5000 && _testType == Diagnostics.SpeedTestType.Full)
             {
                 // ReSharper disable once PossibleInvalidOperationException
-                bytes = bytes * 8000 / uploadResult.ElapsedMilliseconds.Value;
+                bytes = bytes * 8000 / Math.Max(uploadResult.ElapsedMilliseconds.Value, 1);
                 uploadResult = Upload(bytes);
             }
 
@@ -560,7 +561,7 @@ namespace QUALAREN
                 if (speedTestResult.IsSuccess)
                 {
                     // ReSharper disable once PossibleInvalidOperationException
-                    long speed = 1000L * speedTestResult.Bytes.Value / speedTestResult.ElapsedMilliseconds.Value;//B/s
+                    long speed = 1000L * speedTestResult.Bytes.Value / Math.Max(speedTestResult.ElapsedMilliseconds.Value, 1);//B/s
                     _score += (int)speed;
 
                     args = new ServerSpeedTestCompletedEventArgs(true, speed, _score);

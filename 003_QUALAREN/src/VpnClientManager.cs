@@ -58,6 +58,11 @@ namespace QUALAREN
         /// </summary>
         private VpnClient _vpnClient;
 
+        /// <summary>
+        /// The PPTP client that checks the login while OpenVPN is selected; see AuthenticationClientGet.
+        /// </summary>
+        private VpnClient _authenticationClient;
+
         private IpAddressInfo _ipAddressOriginal;
         private IpAddressInfo _ipAddressNew;
         private GeoLocationInfo _geoLocationOriginal;
@@ -621,7 +626,7 @@ namespace QUALAREN
 
         public void AuthenticateUser()
         {
-            VpnClientGet().AuthenticateUser();
+            AuthenticationClientGet().AuthenticateUser();
         }
 
         /// <summary>
@@ -629,7 +634,7 @@ namespace QUALAREN
         /// </summary>
         public void AuthenticationCancel()
         {
-            VpnClientGet().CancelAuthentication();
+            AuthenticationClientGet().CancelAuthentication();
         }
 
         /// <summary>
@@ -639,7 +644,27 @@ namespace QUALAREN
         public void CancelAuthentication(bool currentAttemptsOnly)
         {
             Logger.WriteLine(DebugSink.Client, "VpnClientManager.CancelAuthentication(currentAttemptsOnly = {0})", currentAttemptsOnly);
-            VpnClientGet().CancelAuthentication();
+            AuthenticationClientGet().CancelAuthentication();
+        }
+
+        /// <summary>
+        /// The client that checks the login before a connection. OpenVPN's login is checked by its
+        /// server while it connects, so with OpenVPN selected a check asked for on its own (a speed
+        /// test's) runs through the PPTP client, whose check the Authentication state expects.
+        /// </summary>
+        private VpnClient AuthenticationClientGet()
+        {
+            if (VpnClientSelected != Constants.VpnClientNames.OpenVpn)
+            {
+                return VpnClientGet();
+            }
+
+            if (_authenticationClient == null)
+            {
+                _authenticationClient = _vpnClientInfos.First(info => info.DisplayName == Constants.VpnClientNames.Pptp).VpnClientInstantiator();
+            }
+
+            return _authenticationClient;
         }
 
         public Task StartConnection(Server server)
@@ -896,6 +921,8 @@ namespace QUALAREN
                 await DisconnectAllExisting();
                 _dataLoader.AbortAllClients();
                 VpnClientRelease();
+                // What the user set on the screens since the last save is kept for the next start.
+                _settingsProvider.UserSettingsSave();
             }
             catch (Exception ex)
             {

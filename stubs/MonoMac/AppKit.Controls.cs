@@ -116,7 +116,7 @@ namespace MonoMac.AppKit
         public void ReplaceSubviewWith(NSView oldView, NSView newView)
         {
             var index = _subviews.IndexOf(oldView);
-            if (index < 0)
+            if (index < 0 || newView == oldView)
                 return;
             if (newView.Superview != null)
                 newView.Superview._subviews.Remove(newView);

@@ -477,9 +477,10 @@ namespace MonoMac.AppKit
                 ModalWindows.Pop();
         }
 
+        /// <summary>Brings the app's windows on screen to the front; windows not ordered in stay off screen.</summary>
         public void ActivateIgnoringOtherApps(bool flag)
         {
-            foreach (var window in Host.Windows().Where(item => item.WindowController != null))
+            foreach (var window in Host.Windows().Where(item => item.WindowController != null && item.IsVisible))
                 window.OrderFront(null);
         }
 

@@ -4,9 +4,12 @@
 // declared type; the user's gestures come from standard input, one a line, and what the user would see is
 // printed on standard output:
 //   action <selector> [<class>]   send the [Action]/[Export] method with that selector on the live objects that have it
-//   set <Outlet> <text>           type into a text field (Changed) or text view (TextDidEndEditing, as with Return)
+//   set <Outlet> <text>           type into a text field (Changed) or text view (TextDidEndEditing, as with Return);
+//                                 for a WebView, what its page answers (WebKit.cs)
 //   state <Outlet> on|off|mixed   click a checkbox or radio button into that state
+//   state <Table> <row> on|off    click the checkbox in a table or outline row (its index or a text in it)
 //   select <Outlet> <index|title> pick a popup item, table row or tab
+//   click <Outlet>                click a push button (Activated, then its action)
 //   show                          print the application's menus and the key window's controller with its outlets
 //   wait <text>                   hold the next lines until what `show` prints holds the text (at most 120 s), then
 //                                 print that and "wait: <text>" (or "error: waited 120 s for <text>")
@@ -39,7 +42,7 @@ namespace MonoMac
         static NSWindow _keyWindow;
         /// <summary>Open sheets (alerts, panels, windows), the last on top, with the window each is attached to.</summary>
         static readonly List<KeyValuePair<NSObject, NSWindow>> _sheets = new List<KeyValuePair<NSObject, NSWindow>>();
-        static readonly string[] _gestures = { "action", "set", "state", "select", "show", "wait", "quit" };
+        static readonly string[] _gestures = { "action", "set", "state", "select", "click", "show", "wait", "quit" };
         /// <summary>`wait`: its text, its end, and the input lines held until then (an alert still takes them).</summary>
         static string _waitText;
         static DateTime _waitEnd, _waitNextCheck;
@@ -52,6 +55,27 @@ namespace MonoMac
         {
             if (_mainThreadId < 0)
                 _mainThreadId = Thread.CurrentThread.ManagedThreadId;
+            // As NSApplication.Init does: awaits begun on the main thread go on in the main loop.
+            if (IsMainThread && !(SynchronizationContext.Current is MainLoopContext))
+                SynchronizationContext.SetSynchronizationContext(new MainLoopContext());
+        }
+
+        sealed class MainLoopContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback callback, object state)
+            {
+                Host.Post(() => callback(state));
+            }
+
+            public override void Send(SendOrPostCallback callback, object state)
+            {
+                Host.Invoke(() => callback(state));
+            }
+
+            public override SynchronizationContext CreateCopy()
+            {
+                return this;
+            }
         }
 
         static bool IsMainThread
@@ -381,7 +405,25 @@ namespace MonoMac
             var created = new List<NSObject> { view };
             OutletsFill(view, created, 1);
             OutletsFill(controller, created, 0);
+            TableColumnsRead(name, controller);
             Awake(created, controller);
+        }
+
+        /// <summary>
+        /// The columns of a table that has no column outlets, as its nib holds them: &lt;nib&gt;.columns in the main
+        /// bundle's resources, a line each: "&lt;table outlet&gt; &lt;column identifier&gt; ...".
+        /// </summary>
+        static void TableColumnsRead(string nibName, NSObject owner)
+        {
+            var path = NSBundle.MainBundle.PathForResource(nibName, "columns", null, null);
+            if (path == null)
+                return;
+            foreach (var words in System.IO.File.ReadAllLines(path).Select(line => line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)))
+            {
+                var table = words.Length < 2 ? null : OutletValuesGet(owner).FirstOrDefault(item => item.Key == words[0]).Value as NSTableView;
+                if (table != null && table.Columns.Count == 0)
+                    table.Columns.AddRange(words.Skip(1).Select(identifier => new NSTableColumn { Identifier = identifier }));
+            }
         }
 
         static void Awake(List<NSObject> created, NSObject owner)
@@ -742,6 +784,9 @@ namespace MonoMac
                 case "select":
                     Select(target, rest.Trim());
                     break;
+                case "click":
+                    Click(target);
+                    break;
             }
         }
 
@@ -764,19 +809,27 @@ namespace MonoMac
             }
             else if (target is NSCell)
                 ((NSCell)target).StringValue = text;
+            else if (target is WebKit.WebView)
+                ((WebKit.WebView)target).ScriptResultSet(text);
             else
                 Print("error: {0} takes no text", target.NibOutletName);
         }
 
         static void StateSet(NSObject target, string value)
         {
+            var table = target as NSTableView;
+            var row = table == null || value.LastIndexOf(' ') < 0 ? null : value.Substring(0, value.LastIndexOf(' ')).Trim();
+            if (row != null)
+                value = value.Substring(value.LastIndexOf(' ') + 1);
             NSCellStateValue state;
             if (!Enum.TryParse(value, true, out state))
             {
                 Print("error: state is on, off or mixed");
                 return;
             }
-            if (target is NSButton)
+            if (row != null)
+                RowStateSet(table, row, state);
+            else if (target is NSButton)
                 ((NSButton)target).State = state;
             else if (target is NSCell)
                 ((NSCell)target).State = state;
@@ -786,6 +839,34 @@ namespace MonoMac
                 return;
             }
             Click(target);
+        }
+
+        /// <summary>`state <table> <row index|text> on|off`: a click on the row's checkbox, in the first visible column whose value is a number.</summary>
+        static void RowStateSet(NSTableView table, string row, NSCellStateValue state)
+        {
+            var rows = TableRowsGet(table);
+            int index;
+            if (!int.TryParse(row, out index))
+                index = rows.FindIndex(item => item.Contains(row));
+            if (index < 0 || index >= rows.Count)
+            {
+                Print("error: {0} has no row {1}", table.NibOutletName, row);
+                return;
+            }
+            var outline = table as NSOutlineView;
+            var item = outline == null ? null : outline.RowsGet()[index].Key;
+            var column = table.Columns.FirstOrDefault(entry => !entry.Hidden && (outline == null
+                ? table.Source.GetObjectValue(table, entry, index) : outline.DataSource.GetObjectValue(outline, entry, item)) is NSNumber);
+            var cell = column == null || outline == null || outline.Delegate == null ? null : outline.Delegate.GetCell(outline, column, item);
+            if (column == null || (cell != null && !cell.Enabled))
+            {
+                Print(column == null ? "error: {0} row {1} has no checkbox" : "error: {0} row {1} is disabled", table.NibOutletName, row);
+                return;
+            }
+            if (outline != null)
+                outline.DataSource.SetObjectValue(outline, new NSNumber(state == NSCellStateValue.On), column, item);
+            else
+                table.Source.SetObjectValue(table, new NSNumber(state == NSCellStateValue.On), column, index);
         }
 
         static void Select(NSObject target, string value)

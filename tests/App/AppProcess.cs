@@ -43,19 +43,24 @@ namespace Nornevik.Tests.App
         readonly Dictionary<string, string> _alertAnswers;
         string _alertMessage;
 
-        public AppProcess(Dictionary<string, string> alertAnswers)
+        /// <param name="homePath">The HOME of an earlier run to start again in (a restart), or null for a new one.</param>
+        /// <param name="environment">Variables to set in the app's environment besides HOME.</param>
+        public AppProcess(Dictionary<string, string> alertAnswers, string homePath = null, Dictionary<string, string> environment = null)
         {
             _alertAnswers = alertAnswers;
             string root = RootPath;
             StubsStart(root);
 
-            HomePath = Path.Combine(Path.GetTempPath(), "app-tests-" + Guid.NewGuid().ToString("N"));
+            HomePath = homePath ?? Path.Combine(Path.GetTempPath(), "app-tests-" + Guid.NewGuid().ToString("N"));
             string appData = Path.Combine(HomePath, AppDataFolder);
-            Directory.CreateDirectory(appData);
-            // Settings' user.config lives under LocalApplicationData, which .NET gives only when it exists.
-            Directory.CreateDirectory(Path.Combine(HomePath, ".local", "share"));
-            string home = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
-            File.Copy(Path.Combine(home, AppDataFolder, "DataAccess.config"), Path.Combine(appData, "DataAccess.config"));
+            if (homePath == null)
+            {
+                Directory.CreateDirectory(appData);
+                // Settings' user.config lives under LocalApplicationData, which .NET gives only when it exists.
+                Directory.CreateDirectory(Path.Combine(HomePath, ".local", "share"));
+                string home = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+                File.Copy(Path.Combine(home, AppDataFolder, "DataAccess.config"), Path.Combine(appData, "DataAccess.config"));
+            }
 
             // 002's output folder beside this one: tests/bin/<Configuration>/<tfm>/ -> 002_.../bin/<Configuration>/<tfm>/.
             string outputFolder = Path.GetRelativePath(Path.Combine(root, "tests"), AppContext.BaseDirectory);
@@ -70,6 +75,8 @@ namespace Nornevik.Tests.App
             startInfo.Environment["HOME"] = HomePath;
             startInfo.Environment.Remove("XDG_DATA_HOME");
             startInfo.Environment.Remove("XDG_CONFIG_HOME");
+            foreach (var variable in environment ?? new Dictionary<string, string>())
+                startInfo.Environment[variable.Key] = variable.Value;
 
             _process = Process.Start(startInfo);
             _process.ErrorDataReceived += (sender, e) => { lock (_errors) _errors.AppendLine(e.Data); };

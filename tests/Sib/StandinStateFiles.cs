@@ -12,9 +12,12 @@ namespace Nornevik.Tests.Sib
     {
         public const string Folder = "/var/lib/macos-standin";
         readonly Dictionary<string, string> _saved = new Dictionary<string, string>();
+        /// <summary>The files are the machine's: tests of other collections that use them wait their turn.</summary>
+        static readonly System.Threading.SemaphoreSlim _turn = new System.Threading.SemaphoreSlim(1, 1);
 
         public StandinStateFiles()
         {
+            _turn.Wait(TimeSpan.FromMinutes(10));
             foreach (string name in new[] { "kexts", "sib-firewall", "appfirewall-controller" })
             {
                 string path = Path.Combine(Folder, name);
@@ -37,6 +40,7 @@ namespace Nornevik.Tests.Sib
                 else
                     File.WriteAllText(saved.Key, saved.Value);
             }
+            _turn.Release();
         }
     }
 }
