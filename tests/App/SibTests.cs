@@ -14,17 +14,6 @@ namespace Nornevik.Tests.App
     [Collection("App")]
     public class SibTests
     {
-        static string AppBundleCreate(string folder, string name, string bundleId)
-        {
-            string app = Path.Combine(folder, name + ".app");
-            Directory.CreateDirectory(Path.Combine(app, "Contents", "MacOS"));
-            File.WriteAllText(Path.Combine(app, "Contents", "MacOS", name.ToLower()), string.Empty);
-            File.WriteAllText(Path.Combine(app, "Contents", "Info.plist"), "<?xml version=\"1.0\" encoding=\"UTF-8\"?><plist version=\"1.0\"><dict>"
-                + "<key>CFBundleExecutable</key><string>" + name.ToLower() + "</string>"
-                + "<key>CFBundleIdentifier</key><string>" + bundleId + "</string></dict></plist>");
-            return app;
-        }
-
         [Fact]
         public void On_Browsers_AddApplication_EnableDisable_Remove_Off()
         {
@@ -39,9 +28,9 @@ namespace Nornevik.Tests.App
             {
                 // Under the app's own HOME, removed with it.
                 string applications = Path.Combine(app.HomePath, "Applications");
-                string firefox = AppBundleCreate(applications, "Firefox", "org.mozilla.firefox");
-                AppBundleCreate(applications, "Safari", "com.apple.Safari");
-                string tool = AppBundleCreate(app.HomePath, "Tool", "com.example.tool");
+                string firefox = Sib.SibServiceTests.AppBundleCreate(applications, "Firefox", "org.mozilla.firefox");
+                Sib.SibServiceTests.AppBundleCreate(applications, "Safari", "com.apple.Safari");
+                string tool = Sib.SibServiceTests.AppBundleCreate(app.HomePath, "Tool", "com.example.tool");
                 app.Wait("LabelConnectionStatus: Disconnected");
                 app.Send("action buttonClickedSIB:");
                 app.Send("state SIBEnabled on");

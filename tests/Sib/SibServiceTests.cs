@@ -52,7 +52,7 @@ namespace Nornevik.Tests.Sib
         /// <summary>
         /// A folder laid out as a macOS application: Contents/Info.plist and its executable.
         /// </summary>
-        static string AppBundleCreate(string folder, string name, string bundleId)
+        internal static string AppBundleCreate(string folder, string name, string bundleId)
         {
             string app = Path.Combine(folder, name + ".app");
             Directory.CreateDirectory(Path.Combine(app, "Contents", "MacOS"));
