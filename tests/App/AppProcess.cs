@@ -198,6 +198,17 @@ namespace Nornevik.Tests.App
         }
 
         /// <summary>
+        /// Waits, with no gesture, until the app has printed the text (an alert or a notification),
+        /// at most timeoutMs.
+        /// </summary>
+        public void OutputWait(string text, int timeoutMs = 30000)
+        {
+            var end = DateTime.UtcNow.AddMilliseconds(timeoutMs);
+            while (!Output.Contains(text) && DateTime.UtcNow < end)
+                Thread.Sleep(250);
+        }
+
+        /// <summary>
         /// Waits for the app to end and returns its exit code.
         /// </summary>
         public int ExitWait(int timeoutMs = 60000)

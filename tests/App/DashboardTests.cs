@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Threading;
 using Xunit;
 
 namespace Nornevik.Tests.App
@@ -83,9 +82,7 @@ namespace Nornevik.Tests.App
                 app.Wait("labelConnectionDuration: 00:00:03");
 
                 app.Send("state checkBoxSchedule on");
-                var end = DateTime.UtcNow.AddSeconds(30);
-                while (!app.Output.Contains("alert text: Scheduled IP Address change will be applied upon the next connection") && DateTime.UtcNow < end)
-                    Thread.Sleep(250);
+                app.OutputWait("alert text: Scheduled IP Address change will be applied upon the next connection");
                 app.Wait("StatusText: Connected");
                 app.Send("action buttonClickedDisconnect:");
                 string disconnected = app.Wait("LabelConnectionStatus: Disconnected");

@@ -42,12 +42,10 @@ namespace Nornevik.Tests.App
 
                 // Change IP: the connection is made again, with a second notification. A menu can't
                 // be used while the account notice is open, so it is answered first.
-                var end = DateTime.UtcNow.AddSeconds(30);
-                while (!app.Output.Contains("alert: Account information:") && DateTime.UtcNow < end)
-                    Thread.Sleep(250);
+                app.OutputWait("alert: Account information:");
                 app.Wait("statusItem: Connected image=connected.tiff");
                 app.Send("action MenuChangeIP:");
-                end = DateTime.UtcNow.AddSeconds(90);
+                var end = DateTime.UtcNow.AddSeconds(90);
                 while (Regex.Matches(app.Output, "notification: VPN Connected \\| IP address: 10\\.8\\.").Count < 2 && DateTime.UtcNow < end)
                     Thread.Sleep(500);
                 Assert.True(Regex.Matches(app.Output, "notification: VPN Connected \\| IP address: 10\\.8\\.").Count >= 2, app.Output);
