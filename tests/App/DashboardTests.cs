@@ -79,7 +79,7 @@ namespace Nornevik.Tests.App
                 Assert.Contains("textFieldOrigIPAddress: 127.0.0.1", connected);
                 Assert.Contains("textFieldOrigISPLocation: United States", connected);
                 Assert.Contains("textFieldNewISPLocation: Netherlands", connected);
-                app.Wait("labelConnectionDuration: 00:00:03");
+                app.Wait("labelConnectionDuration: 00:00:1");
 
                 app.Send("state checkBoxSchedule on");
                 app.OutputWait("alert text: Scheduled IP Address change will be applied upon the next connection");
