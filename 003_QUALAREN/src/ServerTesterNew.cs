@@ -31,7 +31,9 @@ namespace QUALAREN
             {
                 _isSuccess = isSuccess;
                 _bytes = bytes;
-                _elapsedMilliseconds = elapsedMilliseconds;
+                // A fast link can move a whole file within the same millisecond; that counts as 1 ms,
+                // so the rates worked out from it never divide by zero.
+                _elapsedMilliseconds = elapsedMilliseconds.HasValue ? Math.Max(elapsedMilliseconds.Value, 1) : (long?)null;
             }
 
             public bool IsSuccess
@@ -375,8 +377,7 @@ namespace QUALAREN
         {
             const long bytesIn15Second = 100L * 1024 * 1000 * 15;
 
-            // A fast link can fetch 100 KB within the same millisecond; that counts as 1 ms.
-            long bps = bytesIn15Second / Math.Max(duration100KB, 1);
+            long bps = bytesIn15Second / duration100KB;
 
             string bestFileName;
 
@@ -425,7 +426,7 @@ namespace QUALAREN
             if (speedTestResult.IsSuccess)
             {
                 // ReSharper disable once PossibleInvalidOperationException
-                long speed = 1000L * speedTestResult.Bytes.Value / Math.Max(speedTestResult.ElapsedMilliseconds.Value, 1); //B/s
+                long speed = 1000L * speedTestResult.Bytes.Value / speedTestResult.ElapsedMilliseconds.Value; //B/s
                 _score += (int)speed;
 
                 args = new ServerSpeedTestCompletedEventArgs(true, speed, _score);
@@ -458,7 +459,7 @@ namespace QUALAREN
             if (uploadResult.IsSuccess && uploadResult.ElapsedMilliseconds < 5000 && _testType == Diagnostics.SpeedTestType.Full)
             {
                 // ReSharper disable once PossibleInvalidOperationException
-                bytes = bytes * 8000 / Math.Max(uploadResult.ElapsedMilliseconds.Value, 1);
+                bytes = bytes * 8000 / uploadResult.ElapsedMilliseconds.Value;
                 uploadResult = Upload(bytes);
             }
 
@@ -561,7 +562,7 @@ namespace QUALAREN
                 if (speedTestResult.IsSuccess)
                 {
                     // ReSharper disable once PossibleInvalidOperationException
-                    long speed = 1000L * speedTestResult.Bytes.Value / Math.Max(speedTestResult.ElapsedMilliseconds.Value, 1);//B/s
+                    long speed = 1000L * speedTestResult.Bytes.Value / speedTestResult.ElapsedMilliseconds.Value;//B/s
                     _score += (int)speed;
 
                     args = new ServerSpeedTestCompletedEventArgs(true, speed, _score);

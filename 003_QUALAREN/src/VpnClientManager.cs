@@ -354,11 +354,6 @@ namespace QUALAREN
 
         #region IManagerProvider
 
-        IVPNClientGUI IManagerProvider.VpnClientGui
-        {
-            get { return VpnClientGui; }
-        }
-
         ProfileManager IManagerProvider.ProfileManager
         {
             get { return _profileManager; }
@@ -377,16 +372,6 @@ namespace QUALAREN
         EnvironmentDiagnosticsManager IManagerProvider.EnvironmentDiagnosticsManager
         {
             get { return _environmentDiagnosticsManager; }
-        }
-
-        ServerManager IManagerProvider.ServerManager
-        {
-            get { return _serverManager; }
-        }
-
-        CredentialsManager IManagerProvider.CredentialsManager
-        {
-            get { return _credentialsManager; }
         }
 
         ProxyServerManager IManagerProvider.ProxyServerManager
@@ -478,7 +463,7 @@ namespace QUALAREN
         /// </summary>
         public void CancelScheduledIPAddressChange()
         {
-            _stateMachine.EnqueueEvent(new ScheduledIPAddressChangeEnabledEvent(false));
+            IPAddressChangeDisable();
         }
 
         /// <summary>
@@ -644,7 +629,7 @@ namespace QUALAREN
         public void CancelAuthentication(bool currentAttemptsOnly)
         {
             Logger.WriteLine(DebugSink.Client, "VpnClientManager.CancelAuthentication(currentAttemptsOnly = {0})", currentAttemptsOnly);
-            AuthenticationClientGet().CancelAuthentication();
+            AuthenticationCancel();
         }
 
         /// <summary>

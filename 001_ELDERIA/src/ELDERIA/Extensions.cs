@@ -17,17 +17,12 @@ namespace ELDERIA
         /// </summary>
         public static ReadOnlyCollection<TResult> ToReadOnlyOrEmpty<TSource, TResult>(this IEnumerable<TSource> items, Func<TSource, TResult> selector)
         {
-            return items == null ? new ReadOnlyCollection<TResult>(new TResult[0]) : items.Select(selector).ToReadOnly();
+            return items == null ? ReadOnlyCollection<TResult>.Empty : items.Select(selector).ToReadOnly();
         }
 
         public static bool IsNullOrEmpty<T>(this IEnumerable<T> items)
         {
             return items == null || !items.Any();
-        }
-
-        public static bool IsNullOrEmpty(this string value)
-        {
-            return string.IsNullOrEmpty(value);
         }
 
         /// <summary>

@@ -42,16 +42,14 @@ namespace ELDERIA
     /// </summary>
     public static class DateTimeHelper
     {
-        private static readonly DateTime UnixEpoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-
         public static long GetCurrentUnixTimestampSeconds()
         {
-            return (long)(DateTime.UtcNow - UnixEpoch).TotalSeconds;
+            return (long)(DateTime.UtcNow - DateTime.UnixEpoch).TotalSeconds;
         }
 
         public static DateTime DateTimeFromUnixTimestampSeconds(long seconds)
         {
-            return UnixEpoch.AddSeconds(seconds);
+            return DateTime.UnixEpoch.AddSeconds(seconds);
         }
 
         /// <summary>

@@ -55,10 +55,7 @@ namespace ELDERIA
             {
             }
 
-            if (!_isClosed)
-            {
-                OnMessage(new StringTcpStreamEventArgs(StringTcpStreamMessageType.REMOTE_HOST_GRACEFULLY_CLOSED_CONNECTION, null));
-            }
+            OnMessage(new StringTcpStreamEventArgs(StringTcpStreamMessageType.REMOTE_HOST_GRACEFULLY_CLOSED_CONNECTION, null));
         }
 
         public void Write(byte[] buffer, int offset, int size)

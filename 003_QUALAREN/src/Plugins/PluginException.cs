@@ -8,8 +8,5 @@ namespace QUALAREN.Plugins
     [Serializable]
     public class PluginException : Exception
     {
-        public PluginException(string message, Exception inner) : base(message, inner)
-        {
-        }
     }
 }
