@@ -209,8 +209,7 @@ namespace MonoMac.AppKit
 
         public void SizeToFit()
         {
-            var text = this is NSButton ? ((NSButton)this).Title : StringValue;
-            Frame = new RectangleF(Frame.Location, new NSAttributedString(text ?? string.Empty).Size);
+            Frame = new RectangleF(Frame.Location, new NSAttributedString(StringValue).Size);
         }
     }
 
@@ -606,7 +605,6 @@ namespace MonoMac.AppKit
     {
         internal readonly List<NSTableColumn> Columns = new List<NSTableColumn>();
         NSSortDescriptor[] _sortDescriptors = new NSSortDescriptor[0];
-        internal int SelectedRow = -1;
 
         internal NSTableView()
         {
@@ -1010,48 +1008,35 @@ namespace MonoMac.AppKit
 
     public class NSColor : NSObject
     {
-        readonly string _name;
-
-        NSColor(string name)
+        NSColor()
         {
-            _name = name;
         }
 
-        public static NSColor Blue { get { return new NSColor("blue"); } }
+        public static NSColor Blue { get { return new NSColor(); } }
 
-        public static NSColor ControlBackground { get { return new NSColor("controlBackground"); } }
+        public static NSColor ControlBackground { get { return new NSColor(); } }
 
-        public static NSColor ControlText { get { return new NSColor("controlText"); } }
+        public static NSColor ControlText { get { return new NSColor(); } }
 
-        public static NSColor DisabledControlText { get { return new NSColor("disabledControlText"); } }
+        public static NSColor DisabledControlText { get { return new NSColor(); } }
 
-        public static NSColor WindowBackground { get { return new NSColor("windowBackground"); } }
+        public static NSColor WindowBackground { get { return new NSColor(); } }
 
         public static NSColor FromPatternImage(NSImage image)
         {
-            return new NSColor("pattern " + image);
+            return new NSColor();
         }
 
         /// <summary>There is no screen to draw on.</summary>
         public void Set()
         {
         }
-
-        public override string ToString()
-        {
-            return _name;
-        }
     }
 
     public class NSFont : NSObject
     {
-        readonly float _size;
-        readonly bool _bold;
-
-        NSFont(float size, bool bold)
+        NSFont()
         {
-            _size = size;
-            _bold = bold;
         }
 
         public static float SmallSystemFontSize
@@ -1061,12 +1046,12 @@ namespace MonoMac.AppKit
 
         public static NSFont SystemFontOfSize(float fontSize)
         {
-            return new NSFont(fontSize, false);
+            return new NSFont();
         }
 
         public static NSFont BoldSystemFontOfSize(float fontSize)
         {
-            return new NSFont(fontSize, true);
+            return new NSFont();
         }
     }
 

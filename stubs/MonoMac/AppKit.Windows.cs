@@ -146,6 +146,12 @@ namespace MonoMac.AppKit
 
         public NSUrl DirectoryUrl { get; set; }
 
+        /// <summary>DirectoryUrl's path, or the current directory without one.</summary>
+        string DirectoryPath
+        {
+            get { return DirectoryUrl == null ? Environment.CurrentDirectory : DirectoryUrl.Path; }
+        }
+
         public NSUrl Url { get; internal set; }
 
         public string NameFieldStringValue { get; set; }
@@ -159,7 +165,7 @@ namespace MonoMac.AppKit
             Completion = resultCallback;
             Host.SheetBegin(window, this);
             Host.Print("panel: {0} in {1}{2}{3}", this is NSOpenPanel ? "open" : "save",
-                DirectoryUrl == null ? Environment.CurrentDirectory : DirectoryUrl.Path,
+                DirectoryPath,
                 string.IsNullOrEmpty(NameFieldStringValue) ? string.Empty : " name " + NameFieldStringValue,
                 AllowedFileTypes == null ? string.Empty : " types " + string.Join(",", AllowedFileTypes));
         }
@@ -176,8 +182,7 @@ namespace MonoMac.AppKit
             }
             else
             {
-                var directory = DirectoryUrl == null ? Environment.CurrentDirectory : DirectoryUrl.Path;
-                var url = new NSUrl(Path.GetFullPath(Path.Combine(directory, text)));
+                var url = new NSUrl(Path.GetFullPath(Path.Combine(DirectoryPath, text)));
                 if (ShouldEnableUrl != null && !ShouldEnableUrl(this, url))
                 {
                     Host.Print("panel: {0} cannot be chosen", url.Path);
@@ -232,9 +237,7 @@ namespace MonoMac.AppKit
             get
             {
                 if (_window == null)
-                {
-                    _window = Host.WindowNibLoad(this);
-                }
+                    Host.WindowNibLoad(this);
                 return _window;
             }
             set

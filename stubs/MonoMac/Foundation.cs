@@ -54,8 +54,6 @@ namespace MonoMac.Foundation
 
     public class NSObjectFlag
     {
-        public static readonly NSObjectFlag Empty = new NSObjectFlag();
-
         NSObjectFlag()
         {
         }
@@ -78,15 +76,6 @@ namespace MonoMac.Foundation
 
         public NSObject(NSCoder coder) : this()
         {
-        }
-
-        public NSObject(NSObjectFlag flag) : this()
-        {
-        }
-
-        public virtual NSObject ValueForKey(NSString key)
-        {
-            return null;
         }
 
         public virtual void AwakeFromNib()
@@ -136,12 +125,10 @@ namespace MonoMac.Foundation
     public class NSNumber : NSObject
     {
         readonly double _value;
-        readonly bool _isBool;
 
         public NSNumber(bool value)
         {
             _value = value ? 1 : 0;
-            _isBool = true;
         }
 
         public NSNumber(double value)
@@ -161,7 +148,7 @@ namespace MonoMac.Foundation
 
         public override string ToString()
         {
-            return _isBool ? (_value != 0 ? "1" : "0") : _value.ToString(CultureInfo.InvariantCulture);
+            return _value.ToString(CultureInfo.InvariantCulture);
         }
 
         public static explicit operator int(NSNumber value)
@@ -177,13 +164,8 @@ namespace MonoMac.Foundation
 
     public struct NSRange
     {
-        internal int Location;
-        internal int Length;
-
         public NSRange(int location, int length)
         {
-            Location = location;
-            Length = length;
         }
     }
 
@@ -215,11 +197,7 @@ namespace MonoMac.Foundation
             var parts = new List<string>();
             if (DateStyle == NSDateFormatterStyle.Short)
                 parts.Add(date.Value.ToString(culture.DateTimeFormat.ShortDatePattern, culture));
-            else if (DateStyle == NSDateFormatterStyle.Medium)
-                parts.Add(date.Value.ToString("MMM d, yyyy", culture));
-            if (TimeStyle == NSDateFormatterStyle.Short)
-                parts.Add(date.Value.ToString(culture.DateTimeFormat.ShortTimePattern, culture));
-            else if (TimeStyle == NSDateFormatterStyle.Medium)
+            if (TimeStyle == NSDateFormatterStyle.Medium)
                 parts.Add(date.Value.ToString(culture.DateTimeFormat.LongTimePattern, culture));
             return string.Join(" ", parts);
         }
@@ -259,18 +237,13 @@ namespace MonoMac.Foundation
             _items[key] = value;
         }
 
-        internal IEnumerable<KeyValuePair<string, NSObject>> Items
-        {
-            get { return _items; }
-        }
-
         public NSObject ObjectForKey(NSObject key)
         {
             NSObject value;
             return key != null && _items.TryGetValue(key.ToString(), out value) ? value : null;
         }
 
-        public override NSObject ValueForKey(NSString key)
+        public NSObject ValueForKey(NSString key)
         {
             return ObjectForKey(key);
         }
@@ -342,11 +315,9 @@ namespace MonoMac.Foundation
 
     public class NSIndexSet : NSObject
     {
-        internal int[] Indexes;
-
         public static NSIndexSet FromArray(int[] items)
         {
-            return new NSIndexSet { Indexes = items.ToArray() };
+            return new NSIndexSet();
         }
     }
 
@@ -574,21 +545,13 @@ namespace MonoMac.Foundation
             {
                 switch (directory)
                 {
-                    case NSSearchPathDirectory.ApplicationDirectory: path = "~/Applications"; break;
                     case NSSearchPathDirectory.LibraryDirectory: path = "~/Library"; break;
                     case NSSearchPathDirectory.DocumentDirectory: path = "~/Documents"; break;
                     case NSSearchPathDirectory.ApplicationSupportDirectory: path = "~/Library/Application Support"; break;
                 }
             }
-            else if (domainMask == NSSearchPathDomain.System)
-            {
-                switch (directory)
-                {
-                    case NSSearchPathDirectory.ApplicationDirectory: path = "/Applications"; break;
-                    case NSSearchPathDirectory.LibraryDirectory: path = "/System/Library"; break;
-                    case NSSearchPathDirectory.ApplicationSupportDirectory: path = "/System/Library/Application Support"; break;
-                }
-            }
+            else if (domainMask == NSSearchPathDomain.System && directory == NSSearchPathDirectory.ApplicationDirectory)
+                path = "/Applications";
             if (path == null)
                 return new string[0];
             if (expandTilde && path.StartsWith("~"))
@@ -701,7 +664,6 @@ namespace MonoMac.Foundation
     public class NSUserNotificationCenter : NSObject
     {
         static readonly NSUserNotificationCenter _default = new NSUserNotificationCenter();
-        readonly List<NSUserNotification> _delivered = new List<NSUserNotification>();
 
         public static NSUserNotificationCenter DefaultUserNotificationCenter
         {
@@ -712,13 +674,12 @@ namespace MonoMac.Foundation
 
         public void DeliverNotification(NSUserNotification notification)
         {
-            _delivered.Add(notification);
             Host.Print("notification: {0} | {1}", notification.Title, notification.InformativeText);
         }
 
+        /// <summary>Delivered notifications are only printed, so there is nothing to remove.</summary>
         public void RemoveAllDeliveredNotifications()
         {
-            _delivered.Clear();
         }
     }
 }

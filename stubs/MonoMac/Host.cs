@@ -150,7 +150,9 @@ namespace MonoMac
         internal static void Main(string[] args)
         {
             Init();
-            var delegateType = AppDelegateTypeFind();
+            var delegateType = RegisteredTypeFind("AppDelegate", typeof(NSApplicationDelegate));
+            if (delegateType == null)
+                throw new InvalidOperationException("No NSApplicationDelegate class is registered as \"AppDelegate\".");
             var appDelegate = (NSApplicationDelegate)Activator.CreateInstance(delegateType, true);
             NSApplication.SharedApplication.Delegate = appDelegate;
             var created = new List<NSObject>();
@@ -161,22 +163,6 @@ namespace MonoMac
             reader.Start();
             Post(() => appDelegate.FinishedLaunching(new NSNotification(null)));
             Run(() => false);
-        }
-
-        static Type AppDelegateTypeFind()
-        {
-            var assemblies = new[] { Assembly.GetEntryAssembly() }.Concat(AppDomain.CurrentDomain.GetAssemblies()).Where(item => item != null);
-            foreach (var assembly in assemblies)
-            {
-                Type[] types;
-                try { types = assembly.GetTypes(); }
-                catch (ReflectionTypeLoadException ex) { types = ex.Types.Where(item => item != null).ToArray(); }
-                var type = types.FirstOrDefault(item => typeof(NSApplicationDelegate).IsAssignableFrom(item)
-                    && item.GetCustomAttributes<RegisterAttribute>(false).Any(attribute => attribute.Name == "AppDelegate"));
-                if (type != null)
-                    return type;
-            }
-            throw new InvalidOperationException("No NSApplicationDelegate class is registered as \"AppDelegate\".");
         }
 
         /// <summary>Standard input's lines go to the main loop; at its end nothing more comes and the app runs on.</summary>
@@ -383,7 +369,7 @@ namespace MonoMac
 
         #region Nib loading
 
-        internal static NSWindow WindowNibLoad(NSWindowController controller)
+        internal static void WindowNibLoad(NSWindowController controller)
         {
             var name = controller.WindowNibName ?? RegisterNameGet(controller.GetType()).Replace("Controller", string.Empty);
             var window = (NSWindow)Instantiate(RegisteredTypeFind(name, typeof(NSWindow)) ?? typeof(NSWindow));
@@ -394,7 +380,6 @@ namespace MonoMac
             OutletsFill(window, created, 1);
             OutletsFill(controller, created, 0);
             Awake(created, controller);
-            return window;
         }
 
         internal static void ViewNibLoad(NSViewController controller)
@@ -601,6 +586,12 @@ namespace MonoMac
             });
         }
 
+        /// <summary>The [Action]/[Export] method with that selector, or null.</summary>
+        static MethodInfo ExportFind(Type type, string selector)
+        {
+            return ExportsGet(type).FirstOrDefault(item => item.Key == selector).Value;
+        }
+
         /// <summary>Outlet and action names meet when they say the same without "button", "clicked", "_Activated" and the like.</summary>
         static string NameNormalize(string name)
         {
@@ -631,10 +622,10 @@ namespace MonoMac
             {
                 if (className != null && target.GetType().Name != className)
                     continue;
-                var export = ExportsGet(target.GetType()).FirstOrDefault(item => item.Key == selector);
-                if (export.Value == null)
+                var method = ExportFind(target.GetType(), selector);
+                if (method == null)
                     continue;
-                var parameterType = export.Value.GetParameters().Select(item => item.ParameterType).FirstOrDefault();
+                var parameterType = method.GetParameters().Select(item => item.ParameterType).FirstOrDefault();
                 var sender = OutletValuesGet(target).FirstOrDefault(item => item.Value != null && NameNormalize(item.Key) == NameNormalize(selector)
                     && (parameterType == null || parameterType.IsInstanceOfType(item.Value))).Value;
                 if (!IsEnabled(sender))
@@ -643,7 +634,7 @@ namespace MonoMac
                     sent = true;
                     continue;
                 }
-                MethodInvoke(export.Value, target, sender);
+                MethodInvoke(method, target, sender);
                 sent = true;
             }
             if (!sent)
@@ -678,23 +669,22 @@ namespace MonoMac
 
         internal static void SelectorSend(NSObject target, string selector, NSAlert alert, int returnCode, IntPtr contextInfo)
         {
-            var export = ExportsGet(target.GetType()).FirstOrDefault(item => item.Key == selector);
-            if (export.Value == null)
+            var method = ExportFind(target.GetType(), selector);
+            if (method == null)
                 return;
-            var args = export.Value.GetParameters().Select(parameter =>
+            var args = method.GetParameters().Select(parameter =>
                 parameter.ParameterType == typeof(int) ? returnCode
                 : parameter.ParameterType == typeof(IntPtr) ? contextInfo
                 : (object)alert).ToArray();
-            MethodInvoke(export.Value, target, args);
+            MethodInvoke(method, target, args);
         }
 
         /// <summary>The application delegate's validateMenuItem: decides, as Cocoa's menu validation asks it.</summary>
         internal static bool MenuItemValidate(NSMenuItem item)
         {
             var appDelegate = NSApplication.SharedApplication.Delegate;
-            var export = appDelegate == null ? default(KeyValuePair<string, MethodInfo>)
-                : ExportsGet(appDelegate.GetType()).FirstOrDefault(entry => entry.Key == "validateMenuItem:");
-            return export.Value == null ? item.Enabled : (bool)MethodInvoke(export.Value, appDelegate, item);
+            var method = appDelegate == null ? null : ExportFind(appDelegate.GetType(), "validateMenuItem:");
+            return method == null ? item.Enabled : (bool)MethodInvoke(method, appDelegate, item);
         }
 
         static bool IsEnabled(NSObject item)
@@ -844,15 +834,9 @@ namespace MonoMac
         /// <summary>`state <table> <row index|text> on|off`: a click on the row's checkbox, in the first visible column whose value is a number.</summary>
         static void RowStateSet(NSTableView table, string row, NSCellStateValue state)
         {
-            var rows = TableRowsGet(table);
-            int index;
-            if (!int.TryParse(row, out index))
-                index = rows.FindIndex(item => item.Contains(row));
-            if (index < 0 || index >= rows.Count)
-            {
-                Print("error: {0} has no row {1}", table.NibOutletName, row);
+            var index = RowFind(table, row);
+            if (index < 0)
                 return;
-            }
             var outline = table as NSOutlineView;
             var item = outline == null ? null : outline.RowsGet()[index].Key;
             var column = table.Columns.FirstOrDefault(entry => !entry.Hidden && (outline == null
@@ -867,6 +851,19 @@ namespace MonoMac
                 outline.DataSource.SetObjectValue(outline, new NSNumber(state == NSCellStateValue.On), column, item);
             else
                 table.Source.SetObjectValue(table, new NSNumber(state == NSCellStateValue.On), column, index);
+        }
+
+        /// <summary>A table row by its index or a text in it; -1, with an error printed, when there is no such row.</summary>
+        static int RowFind(NSTableView table, string row)
+        {
+            var rows = TableRowsGet(table);
+            int index;
+            if (!int.TryParse(row, out index))
+                index = rows.FindIndex(item => item.Contains(row));
+            if (index >= 0 && index < rows.Count)
+                return index;
+            Print("error: {0} has no row {1}", table.NibOutletName, row);
+            return -1;
         }
 
         static void Select(NSObject target, string value)
@@ -890,16 +887,10 @@ namespace MonoMac
             }
             else if (table != null)
             {
-                var rows = TableRowsGet(table);
-                if (!isIndex)
-                    index = rows.FindIndex(row => row.Contains(value));
-                if (index < 0 || index >= rows.Count)
-                {
-                    Print("error: {0} has no row {1}", target.NibOutletName, value);
+                index = RowFind(table, value);
+                if (index < 0)
                     return;
-                }
-                // A double-click on the row: selected and clicked (in its last column), then the action and double action.
-                table.SelectedRow = index;
+                // A double-click on the row: clicked (in its last column), then the action and double action.
                 table.ClickedRow = index;
                 table.ClickedColumn = Math.Max(table.ColumnCount - 1, 0);
                 Click(table);
