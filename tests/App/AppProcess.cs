@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using Nornevik.Tests.Engine;
 using Xunit;
 
 namespace Nornevik.Tests.App
@@ -48,18 +49,18 @@ namespace Nornevik.Tests.App
         public AppProcess(Dictionary<string, string> alertAnswers, string homePath = null, Dictionary<string, string> environment = null)
         {
             _alertAnswers = alertAnswers;
-            string root = RootPath;
-            StubsStart(root);
+            string root = EngineEnvironment.RootPath;
+            StubsStart();
 
             HomePath = homePath ?? Path.Combine(Path.GetTempPath(), "app-tests-" + Guid.NewGuid().ToString("N"));
-            string appData = Path.Combine(HomePath, AppDataFolder);
+            AppDataPath = Path.Combine(HomePath, AppDataFolder);
             if (homePath == null)
             {
-                Directory.CreateDirectory(appData);
+                Directory.CreateDirectory(AppDataPath);
                 // Settings' user.config lives under LocalApplicationData, which .NET gives only when it exists.
                 Directory.CreateDirectory(Path.Combine(HomePath, ".local", "share"));
                 string home = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
-                File.Copy(Path.Combine(home, AppDataFolder, "DataAccess.config"), Path.Combine(appData, "DataAccess.config"));
+                File.Copy(Path.Combine(home, AppDataFolder, "DataAccess.config"), Path.Combine(AppDataPath, "DataAccess.config"));
             }
 
             // 002's output folder beside this one: tests/bin/<Configuration>/<tfm>/ -> 002_.../bin/<Configuration>/<tfm>/.
@@ -87,6 +88,11 @@ namespace Nornevik.Tests.App
         public string HomePath { get; private set; }
 
         /// <summary>
+        /// The app-data folder in HomePath (AppDataFolder).
+        /// </summary>
+        public string AppDataPath { get; private set; }
+
+        /// <summary>
         /// The app's log (Logger lines on standard error) so far.
         /// </summary>
         public string Errors
@@ -102,34 +108,13 @@ namespace Nornevik.Tests.App
             get { lock (_lines) return string.Join("\n", _lines); }
         }
 
-        static string RootPath
-        {
-            get
-            {
-                var dir = new DirectoryInfo(AppContext.BaseDirectory);
-                while (!File.Exists(Path.Combine(dir.FullName, "stubs", "start.sh")))
-                    dir = dir.Parent;
-                return dir.FullName;
-            }
-        }
-
-        static void StubsStart(string root)
+        static void StubsStart()
         {
             lock (_stubsLock)
             {
                 if (_stubsStarted)
                     return;
-                var startInfo = new ProcessStartInfo("bash", "\"" + Path.Combine(root, "stubs", "start.sh") + "\"")
-                {
-                    UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true
-                };
-                using (var process = Process.Start(startInfo))
-                {
-                    var error = process.StandardError.ReadToEndAsync();
-                    string output = process.StandardOutput.ReadToEnd();
-                    Assert.True(process.WaitForExit(300000), "stubs/start.sh timed out");
-                    Assert.True(process.ExitCode == 0, "stubs/start.sh failed: " + output + error.Result);
-                }
+                EngineEnvironment.StubsRun("start.sh");
                 _stubsStarted = true;
             }
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using Nornevik.Tests.Engine;
 using Xunit;
 
 namespace Nornevik.Tests.App
@@ -52,8 +53,7 @@ namespace Nornevik.Tests.App
                 string report = Path.Combine(_folder, "report.txt");
                 app.Send("action ButtonClickedSaveAs:");
                 app.Send(report);
-                for (int i = 0; i < 100 && !File.Exists(report); i++)
-                    System.Threading.Thread.Sleep(100);
+                EngineEnvironment.WaitFor(() => File.Exists(report), "the saved report", 10000);
                 string saved = File.ReadAllText(report);
                 Assert.Contains("> PING edge-node.example (127.0.0.1)", saved);
                 Assert.Contains("> 64 bytes from localhost (127.0.0.1)", saved);

@@ -1,8 +1,7 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
+using Nornevik.Tests.Engine;
 using Xunit;
 
 namespace Nornevik.Tests.App
@@ -15,8 +14,6 @@ namespace Nornevik.Tests.App
     [Collection("App")]
     public class IpAddressTests
     {
-        const string AppDataFolder = "Library/Application Support/Nornevik/IXRIRA! Pro VPN";
-
         [Fact]
         public void ScheduledChange_ChangeIpNow_HistoryAdded_SavedAs_Cleared()
         {
@@ -55,7 +52,7 @@ namespace Nornevik.Tests.App
 
                 app.Send("click buttonChangeIP");
                 app.Wait("TableViewIPHistory[1]:");
-                LogWait(app, "StateConnected.HandleEvent(CycleIPTimerTickedEvent)", 120000);
+                EngineEnvironment.WaitFor(() => app.Errors.Contains("StateConnected.HandleEvent(CycleIPTimerTickedEvent)"), "the IP change timer", 120000);
                 app.Wait("TableViewIPHistory[2]:");
 
                 // With logging off a new IP adds nothing.
@@ -64,14 +61,14 @@ namespace Nornevik.Tests.App
                 int rows = RowCount(app.Wait("CheckboxIPHistoryLoggingEnabled:  state=off"));
                 int connections = Count(app.Errors, "Entering CONNECTED state");
                 app.Send("click buttonChangeIP");
-                LogWait(app, null, 120000, () => Count(app.Errors, "Entering CONNECTED state") > connections);
+                EngineEnvironment.WaitFor(() => Count(app.Errors, "Entering CONNECTED state") > connections, "another connection", 120000);
                 Assert.Equal(rows, RowCount(app.Wait("textFieldAssignedIPAddress: 10.8.")));
 
                 // Save As: the save panel takes the path from the next line; the file is the history's copy.
                 string savedPath = Path.Combine(app.HomePath, "history-saved.log");
                 app.Send("click ButtonSaveAs");
                 app.Send(savedPath);
-                LogWait(app, null, 30000, () => File.Exists(savedPath));
+                EngineEnvironment.WaitFor(() => File.Exists(savedPath), "the saved history", 30000);
                 Assert.Contains("panel: save", app.Output);
                 string[] saved = File.ReadAllLines(savedPath);
                 Assert.Equal(rows, saved.Length);
@@ -82,7 +79,7 @@ namespace Nornevik.Tests.App
                 screen = app.Wait("TableViewIPHistory: rows=0");
                 Assert.Contains("alert text: Do you want to clear the IP address history?", app.Output);
                 Assert.Contains("ButtonSaveAs:  state=off [disabled]", screen);
-                Assert.False(File.Exists(Path.Combine(app.HomePath, AppDataFolder, "IxriraIpHistory.log")));
+                Assert.False(File.Exists(Path.Combine(app.AppDataPath, "IxriraIpHistory.log")));
 
                 app.Send("quit");
                 Assert.Equal(0, app.ExitWait());
@@ -97,19 +94,6 @@ namespace Nornevik.Tests.App
         static int RowCount(string screen)
         {
             return screen.Split('\n').Count(line => line.TrimStart().StartsWith("TableViewIPHistory["));
-        }
-
-        /// <summary>
-        /// Waits until the app's log holds the text, or the condition holds.
-        /// </summary>
-        static void LogWait(AppProcess app, string text, int timeoutMs, Func<bool> condition = null)
-        {
-            var end = DateTime.UtcNow.AddMilliseconds(timeoutMs);
-            while (text != null ? !app.Errors.Contains(text) : !condition())
-            {
-                Assert.True(DateTime.UtcNow < end, "Timed out waiting for " + (text ?? "the condition") + "\n" + app.Output);
-                Thread.Sleep(250);
-            }
         }
     }
 }

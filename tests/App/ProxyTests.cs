@@ -20,8 +20,6 @@ namespace Nornevik.Tests.App
     [Collection("App")]
     public class ProxyTests
     {
-        const string AppDataFolder = "Library/Application Support/Nornevik/IXRIRA! Pro VPN";
-
         [Fact]
         public void HttpProxy_BadHostRefused_WrittenIntoOpenVpnCfg_UsedByRequestsAfterRestart()
         {
@@ -68,9 +66,8 @@ namespace Nornevik.Tests.App
                 app.Send("set ViewDashboardDisconnectedController.textFieldPassword alice123");
                 app.Send("action MenuConnect:");
                 app.Wait("statusItem: Connected");
-                string appData = Path.Combine(app.HomePath, AppDataFolder);
-                string authPath = Path.Combine(appData, "proxy-auth.txt");
-                Assert.Contains("http-proxy 127.0.0.1 " + proxy.Port + " \"" + authPath + "\" basic", File.ReadAllText(Path.Combine(appData, "openvpn.cfg")));
+                string authPath = Path.Combine(app.AppDataPath, "proxy-auth.txt");
+                Assert.Contains("http-proxy 127.0.0.1 " + proxy.Port + " \"" + authPath + "\" basic", File.ReadAllText(Path.Combine(app.AppDataPath, "openvpn.cfg")));
                 Assert.Equal(new[] { "puser", "ppass" }, File.ReadAllLines(authPath));
                 string basic = Convert.ToBase64String(Encoding.ASCII.GetBytes("puser:ppass"));
                 Assert.Contains(proxy.Requests, request => request.StartsWith("CONNECT 127.0.0.") && request.Contains(":1194 ")

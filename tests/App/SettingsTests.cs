@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
+using Nornevik.Tests.Engine;
+using Nornevik.Tests.Sib;
 using Xunit;
 
 namespace Nornevik.Tests.App
@@ -14,8 +16,7 @@ namespace Nornevik.Tests.App
     [Collection("App")]
     public class SettingsTests
     {
-        const string DataPath = "/tmp/ixrira-stubs/data.json";
-        const string LoginItemsPath = "/var/lib/macos-standin/login-items";
+        static readonly string LoginItemsPath = Path.Combine(StandinStateFiles.Folder, "login-items");
 
         [Fact]
         public void Settings_KeptAcrossRestart_AutoConnect_LaunchAtLoginReadBack()
@@ -26,11 +27,11 @@ namespace Nornevik.Tests.App
                 { "Update Available", "1 suppress" },
                 { "Load Balancing", "1" }
             };
-            string data = File.ReadAllText(DataPath);
+            string data = File.ReadAllText(EngineEnvironment.StubsDataPath);
             string loginItems = File.Exists(LoginItemsPath) ? File.ReadAllText(LoginItemsPath) : null;
             try
             {
-                File.WriteAllText(DataPath, data.Replace("\"BILL_popup\": \"2\"", "\"BILL_popup\": \"0\""));
+                File.WriteAllText(EngineEnvironment.StubsDataPath, data.Replace("\"BILL_popup\": \"2\"", "\"BILL_popup\": \"0\""));
                 File.WriteAllText(LoginItemsPath, string.Empty);
                 using (var app = new AppProcess(answers))
                 {
@@ -72,7 +73,7 @@ namespace Nornevik.Tests.App
             }
             finally
             {
-                File.WriteAllText(DataPath, data);
+                File.WriteAllText(EngineEnvironment.StubsDataPath, data);
                 if (loginItems == null)
                     File.Delete(LoginItemsPath);
                 else

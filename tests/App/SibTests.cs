@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
-using System.Threading;
+using Nornevik.Tests.Engine;
 using Nornevik.Tests.Sib;
 using Xunit;
 
@@ -48,7 +48,7 @@ namespace Nornevik.Tests.App
                 string enabled = app.Wait("ApplicationListTable[2]: [off] | Tool | enabled");
                 Assert.Contains("ApplicationListTable[0]: [off] | Firefox | enabled", enabled);
                 Assert.Contains("SelectAll:  state=off", enabled);
-                Assert.Equal(new[] { Path.Combine(firefox, "Contents", "MacOS", "firefox"), Path.Combine(tool, "Contents", "MacOS", "tool") },
+                Assert.Equal(new[] { Sib.SibServiceTests.Executable(firefox), Sib.SibServiceTests.Executable(tool) },
                     StandinStateFiles.Lines("sib-firewall"));
 
                 app.Send("select ApplicationListTable Firefox");
@@ -64,9 +64,8 @@ namespace Nornevik.Tests.App
                 string off = app.Wait("NewApplicationButton:  state=off [disabled]");
                 Assert.Contains("SIBEnabled:  state=off", off);
                 // The toggle is locked until the kext is unloaded.
-                for (int i = 0; i < 100 && File.ReadAllText(Path.Combine(StandinStateFiles.Folder, "kexts")).Length > 0; i++)
-                    Thread.Sleep(100);
-                Assert.DoesNotContain("com.Nornevik.AppFirewall", File.ReadAllText(Path.Combine(StandinStateFiles.Folder, "kexts")));
+                EngineEnvironment.WaitFor(() => !File.ReadAllText(Path.Combine(StandinStateFiles.Folder, "kexts")).Contains("com.Nornevik.AppFirewall"),
+                    "the kext unloaded", 10000);
             }
         }
     }

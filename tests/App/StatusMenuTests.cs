@@ -1,7 +1,6 @@
-using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
-using System.Threading;
+using Nornevik.Tests.Engine;
 using Xunit;
 
 namespace Nornevik.Tests.App
@@ -45,10 +44,8 @@ namespace Nornevik.Tests.App
                 app.OutputWait("alert: Account information:");
                 app.Wait("statusItem: Connected image=connected.tiff");
                 app.Send("action MenuChangeIP:");
-                var end = DateTime.UtcNow.AddSeconds(90);
-                while (Regex.Matches(app.Output, "notification: VPN Connected \\| IP address: 10\\.8\\.").Count < 2 && DateTime.UtcNow < end)
-                    Thread.Sleep(500);
-                Assert.True(Regex.Matches(app.Output, "notification: VPN Connected \\| IP address: 10\\.8\\.").Count >= 2, app.Output);
+                EngineEnvironment.WaitFor(() => Regex.Matches(app.Output, "notification: VPN Connected \\| IP address: 10\\.8\\.").Count >= 2,
+                    "a second VPN Connected notification", 90000);
 
                 app.Send("action MenuDisconnect:");
                 app.Wait("statusItem: Disconnected image=disconnected.tiff");

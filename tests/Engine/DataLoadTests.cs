@@ -31,10 +31,7 @@ namespace Nornevik.Tests.Engine
         public void StartupLoad_Disconnected_WithServersGroupsOriginalIpBillingAndUpdateNotice()
         {
             StateLog log;
-            var manager = LoggedInManagerCreate("alice123", out log);
-
-            manager.StartupLoad();
-            log.Wait("Disconnected", 1, 30000);
+            var manager = EngineEnvironment.LoadedManagerCreate(out log, "alice", "alice123");
 
             Assert.Equal(new[] { "Loading", "Disconnected" }, log.States);
             Assert.Equal(6, manager.ServerManager.ServersAll.Count());
@@ -101,9 +98,7 @@ namespace Nornevik.Tests.Engine
         public void Connect_OldLoadData_LoadsLoadBalancingFirst()
         {
             StateLog log;
-            var manager = LoggedInManagerCreate("alice123", out log);
-            manager.StartupLoad();
-            log.Wait("Disconnected", 1, 30000);
+            var manager = EngineEnvironment.LoadedManagerCreate(out log, "alice", "alice123");
 
             // Older than the 15 minutes the UI allows.
             string old = (DateTimeHelper.GetCurrentUnixTimestampSeconds() - 3600).ToString();

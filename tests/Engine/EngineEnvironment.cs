@@ -42,7 +42,6 @@ namespace Nornevik.Tests.Engine
     {
         public const string DeadDomain = "127.0.0.9";
         static readonly object _lock = new object();
-        public static readonly ConcurrentQueue<object> Exceptions = new ConcurrentQueue<object>();
         public static readonly MessageServiceDouble Messages = new MessageServiceDouble();
         public static string AppDataPath { get; private set; }
 
@@ -130,6 +129,25 @@ namespace Nornevik.Tests.Engine
                 new VpnClientDiscoverer(), new ApplicationHelper(), new Ping(),
                 new SibManagerCore(NSBundle.MainBundle), new SibPersistenceHelper(ServiceLocator.SettingsProvider));
             manager.VpnClientGuiSet(gui ?? new GuiDouble());
+            return manager;
+        }
+
+        /// <summary>
+        /// ManagerCreate with a StateLog attached, the VPN client selected and, given a user name,
+        /// the login filled in, loaded (StartupLoad) until Disconnected.
+        /// </summary>
+        public static VpnClientManager LoadedManagerCreate(out StateLog log, string userName = null, string password = null, string vpnClient = Constants.VpnClientNames.OpenVpn)
+        {
+            var manager = ManagerCreate();
+            log = new StateLog(manager);
+            manager.VpnClientSelected = vpnClient;
+            if (userName != null)
+            {
+                manager.CredentialsManager.UserName = userName;
+                manager.CredentialsManager.PasswordSet(password);
+            }
+            manager.StartupLoad();
+            log.Wait("Disconnected", 1, 30000);
             return manager;
         }
 
@@ -261,11 +279,11 @@ namespace Nornevik.Tests.Engine
     }
 
     /// <summary>
-    /// Stands in for the app's ExceptionManager, which opens the error-report window: keeps them.
+    /// Stands in for the app's ExceptionManager, which opens the error-report window: drops them.
     /// </summary>
     class ExceptionManagerDouble : IExceptionManager
     {
-        public void Handle(object exceptionObject) { EngineEnvironment.Exceptions.Enqueue(exceptionObject); }
+        public void Handle(object exceptionObject) { }
         public void Handle(object exceptionObject, bool closeApp) { Handle(exceptionObject); }
     }
 
@@ -368,25 +386,18 @@ namespace Nornevik.Tests.Engine
     class VpnClientDouble : VpnClient
     {
         readonly VpnClientManager _vpnClientManager;
-        public static int StopsIfExists;
-        public static Server LastServer;
 
         public VpnClientDouble(VpnClientManager vpnClientManager) { _vpnClientManager = vpnClientManager; }
         public override bool IsOpenVpnServiceStopped { get { return true; } }
 
         public override Task StartConnection(Server server)
         {
-            LastServer = server;
             return Task.Run(() => _vpnClientManager.HandleMessage(VPNClientMessage.ConnectionEstablished, string.Empty));
         }
 
         public override Task StopConnection() { return Task.Delay(10); }
 
-        public override Task StopConnectionIfExists()
-        {
-            Interlocked.Increment(ref StopsIfExists);
-            return Task.CompletedTask;
-        }
+        public override Task StopConnectionIfExists() { return Task.CompletedTask; }
 
         public override void AuthenticateUser()
         {

@@ -19,20 +19,11 @@ namespace Nornevik.Tests.Engine
     {
         const string ConfigData = "client\ndev tun\nproto tcp\nshow-net-up\nping-exit 90\nverb 3\n";
 
-        static VpnClientManager LoadedManagerCreate(out StateLog log)
-        {
-            var manager = EngineEnvironment.ManagerCreate();
-            log = new StateLog(manager);
-            manager.StartupLoad();
-            log.Wait("Disconnected", 1, 30000);
-            return manager;
-        }
-
         [Fact]
         public void OpenVpnClient_ConfigPrepare_AutoPathBlocksAndProxyLines()
         {
             StateLog log;
-            var manager = LoadedManagerCreate(out log);
+            var manager = EngineEnvironment.LoadedManagerCreate(out log);
             Server server = manager.ServerManager.ServersAll.First(item => item.IpAddress == "127.0.0.2");
             IProxyServerService proxy = ((IVpnClientEngine)manager).ProxyServerService;
             // As the proxy view sets them: the authentication flag first (it doesn't rebuild the proxy).
@@ -84,7 +75,7 @@ namespace Nornevik.Tests.Engine
         public void OpenVpnClient_ProcessString_MapsLogLines()
         {
             StateLog log;
-            var manager = LoadedManagerCreate(out log);
+            var manager = EngineEnvironment.LoadedManagerCreate(out log);
             var client = new OpenVpnClient(manager, ServiceLocator.Dispatcher, ConfigData);
             var messages = new ConcurrentQueue<VPNClientMessage>();
             var output = new ConcurrentQueue<string>();
@@ -124,7 +115,7 @@ namespace Nornevik.Tests.Engine
         public void PptpClient_VerifyLoginReplies_ErrorFailsLogin_WrongCaseCorrectsUserName()
         {
             StateLog log;
-            var manager = LoadedManagerCreate(out log);
+            var manager = EngineEnvironment.LoadedManagerCreate(out log);
             manager.VpnClientSelected = Constants.VpnClientNames.Pptp;
             int loginFailedBefore = EngineEnvironment.Messages.LoginFailedCount;
 

@@ -16,18 +16,6 @@ namespace Nornevik.Tests.Engine
     {
         const int ConnectTimeout = 40000;
 
-        static VpnClientManager LoadedManagerCreate(string userName, string password, out StateLog log, string vpnClient = Constants.VpnClientNames.OpenVpn)
-        {
-            var manager = EngineEnvironment.ManagerCreate();
-            log = new StateLog(manager);
-            manager.VpnClientSelected = vpnClient;
-            manager.CredentialsManager.UserName = userName;
-            manager.CredentialsManager.PasswordSet(password);
-            manager.StartupLoad();
-            log.Wait("Disconnected", 1, 30000);
-            return manager;
-        }
-
         static void DisconnectAndCheck(VpnClientManager manager, StateLog log, int disconnectedCount, string processName)
         {
             manager.Disconnect();
@@ -40,7 +28,7 @@ namespace Nornevik.Tests.Engine
         public void OpenVpn_Connect_NewIpAndServer_Disconnect_OpenVpnGone()
         {
             StateLog log;
-            var manager = LoadedManagerCreate("alice", "alice123", out log);
+            var manager = EngineEnvironment.LoadedManagerCreate(out log, "alice", "alice123");
 
             manager.Connect();
             log.Wait("Connected", 1, ConnectTimeout);
@@ -61,7 +49,7 @@ namespace Nornevik.Tests.Engine
         public void OpenVpn_Reconnect_ConnectsAgain()
         {
             StateLog log;
-            var manager = LoadedManagerCreate("alice", "alice123", out log);
+            var manager = EngineEnvironment.LoadedManagerCreate(out log, "alice", "alice123");
             int newIps = 0;
             manager.IpAddressNewChanged += (s, e) => Interlocked.Increment(ref newIps);
             manager.Connect();
@@ -81,7 +69,7 @@ namespace Nornevik.Tests.Engine
         public void OpenVpn_ScheduledIpChange_ReconnectsByItself()
         {
             StateLog log;
-            var manager = LoadedManagerCreate("alice", "alice123", out log);
+            var manager = EngineEnvironment.LoadedManagerCreate(out log, "alice", "alice123");
             Settings.Default.IpCycle = 30;
             Settings.Default.IsIpCycleEnabled = true;
             try
@@ -103,7 +91,7 @@ namespace Nornevik.Tests.Engine
         public void OpenVpn_WrongPassword_AuthenticationFailurePath()
         {
             StateLog log;
-            var manager = LoadedManagerCreate("alice", "wrong1", out log);
+            var manager = EngineEnvironment.LoadedManagerCreate(out log, "alice", "wrong1");
             int loginFailedBefore = EngineEnvironment.Messages.LoginFailedCount;
 
             // The VPN server refuses the login (auth-failure); the engine reloads billing, which
@@ -121,7 +109,7 @@ namespace Nornevik.Tests.Engine
         public void Pptp_ConnectThroughPppdProxy_Disconnect()
         {
             StateLog log;
-            var manager = LoadedManagerCreate("alice", "alice123", out log, Constants.VpnClientNames.Pptp);
+            var manager = EngineEnvironment.LoadedManagerCreate(out log, "alice", "alice123", Constants.VpnClientNames.Pptp);
 
             manager.Connect();
             log.Wait("Connected", 1, ConnectTimeout);

@@ -68,7 +68,7 @@ namespace Nornevik.Tests.Sib
             return ProcessHelper.ProcessOutputGet("/usr/sbin/kextstat", string.Empty);
         }
 
-        static string Executable(string app)
+        internal static string Executable(string app)
         {
             return Path.Combine(app, "Contents", "MacOS", Path.GetFileNameWithoutExtension(app).ToLower());
         }
