@@ -2,8 +2,9 @@
 # Start step for the stand-ins of the vendor's servers on this machine (see stubs/api/Program.cs):
 # makes and trusts the stand-in API's certificate, maps the VerifyLogin host name to 127.0.0.1, builds and starts
 # the stand-in API (HTTPS 443 and HTTP 80 on 127.0.0.1, the servers' 127.0.0.x and, once it is up, the VPN
-# server's tunnel address), writes DataAccess.config into the app-data folder, then starts the VPN server and
-# installs the macOS stand-ins. Idempotent: run it again and it only does what is missing. stubs/stop.sh stops it.
+# server's tunnel address), writes DataAccess.config into the app-data folder and starts the VPN server, after
+# installing the packages and macOS stand-ins (stubs/macos/install.sh). Idempotent: run it again and it only does
+# what is missing. Run as root. stubs/stop.sh stops it.
 set -euo pipefail
 
 ROOT="$(cd "$(dirname "${BASH_SOURCE[0]}")/.." && pwd)"
@@ -20,23 +21,13 @@ VERIFY_LOGIN_HOST="vpn-auth.example"     # the literal host of HttpDataLoader.Pp
 TUNNEL_ADDRESS="10.8.0.1"                # the VPN server's end of the tunnel (stubs/openvpn)
 CA_TRUSTED="/usr/local/share/ca-certificates/ixrira-stubs-ca.crt"
 # The OpenVPN client half that the VPN server's start step writes; the API serves it as the static data's config.
-OPENVPN_CLIENT_CONFIG="$RUN_DIR/openvpn/client.conf"
-export IXRIRA_STUBS_RUN="$RUN_DIR" IXRIRA_STUBS_CA="$CERT_DIR/ca.pem" IXRIRA_OPENVPN_CLIENT_CONFIG="$OPENVPN_CLIENT_CONFIG"
+OPENVPN_CLIENT_CONFIG="/var/lib/macos-standin/openvpn/client.conf"
 
-SUDO=""
-if [ "$(id -u)" -ne 0 ]; then SUDO="sudo"; fi
 mkdir -p "$RUN_DIR" "$CERT_DIR"
 [ -f "$API_DATA" ] || cp "$ROOT/stubs/api/data.json" "$API_DATA"
 
-# Packages, only those missing.
-missing=()
-command -v openssl >/dev/null || missing+=(openssl)
-command -v update-ca-certificates >/dev/null || missing+=(ca-certificates)
-command -v curl >/dev/null || missing+=(curl)
-if [ ${#missing[@]} -gt 0 ]; then
-	$SUDO apt-get update -qq
-	$SUDO env DEBIAN_FRONTEND=noninteractive apt-get install -y -qq "${missing[@]}" >/dev/null
-fi
+# Packages (only those missing) and the macOS stand-ins.
+bash "$ROOT/stubs/macos/install.sh"
 
 # Certificate: a small CA and a server certificate for every address and name the API answers on; made once
 # (again when the address list changes) and put into the machine's trust store.
@@ -53,15 +44,15 @@ if [ ! -f "$CERT_DIR/server.pem" ] || [ "$(cat "$CERT_DIR/san" 2>/dev/null)" != 
 	echo "$SAN" > "$CERT_DIR/san"
 fi
 if ! cmp -s "$CERT_DIR/ca.pem" "$CA_TRUSTED"; then
-	$SUDO cp "$CERT_DIR/ca.pem" "$CA_TRUSTED"
-	$SUDO update-ca-certificates >/dev/null 2>&1
+	cp "$CERT_DIR/ca.pem" "$CA_TRUSTED"
+	update-ca-certificates >/dev/null 2>&1
 fi
 
 # The VerifyLogin host name, and the host names that environment diagnostics ping and trace
 # (EnvironmentDiagnosticsManager), point at this machine, as hosts entries would set them.
 for host in "$VERIFY_LOGIN_HOST" www.redhat.com google.com edge-node.example relay.tunnel-provider.example; do
 	if ! awk -v host="$host" '$1 == "127.0.0.1" { for (i = 2; i <= NF; i++) if ($i == host) found = 1 } END { exit !found }' /etc/hosts; then
-		echo "127.0.0.1 $host" | $SUDO tee -a /etc/hosts >/dev/null
+		echo "127.0.0.1 $host" >> /etc/hosts
 	fi
 done
 
@@ -89,14 +80,7 @@ fi
 
 # DataAccess.config in the app-data folder (002 EnvironmentManager.AppDataPathGet:
 # ~/Library/Application Support/<CompanyName>/<ProductName>, ProductName = the bundle's CFBundleDisplayName).
-PRODUCT_NAME="${IXRIRA_PRODUCT_NAME:-}"
-if [ -z "$PRODUCT_NAME" ]; then
-	plist="$(find "$ROOT/002_NornevikIXRIRAProVpnUI" -name Info.plist -not -path '*/bin/*' -not -path '*/obj/*' 2>/dev/null | head -n 1)"
-	if [ -n "$plist" ]; then
-		PRODUCT_NAME="$(tr -d '\n' < "$plist" | sed -n 's/.*<key>CFBundleDisplayName<\/key>[[:space:]]*<string>\([^<]*\)<\/string>.*/\1/p')"
-	fi
-fi
-PRODUCT_NAME="${PRODUCT_NAME:-IXRIRA! Pro VPN}"
+PRODUCT_NAME="$(tr -d '\n' < "$ROOT/002_NornevikIXRIRAProVpnUI/Info.plist" | sed -n 's/.*<key>CFBundleDisplayName<\/key>[[:space:]]*<string>\([^<]*\)<\/string>.*/\1/p')"
 APP_DATA="$HOME/Library/Application Support/Nornevik/$PRODUCT_NAME"
 mkdir -p "$APP_DATA"
 domains="<add domain=\"127.0.0.1\" appState=\"Disconnected\"/><add domain=\"$TUNNEL_ADDRESS\" appState=\"Connected\"/>"
@@ -117,7 +101,5 @@ cat > "$APP_DATA/DataAccess.config" <<EOF
 EOF
 echo "Wrote $APP_DATA/DataAccess.config."
 
-# ---- VPN server and macOS stand-ins: started here, by their own scripts, once they exist ----
-if [ -f "$ROOT/stubs/macos/install.sh" ]; then bash "$ROOT/stubs/macos/install.sh"; fi
-if [ -f "$ROOT/stubs/openvpn/start.sh" ]; then bash "$ROOT/stubs/openvpn/start.sh"; fi
-# ---- end of the VPN server and macOS stand-ins ----
+# The VPN server.
+bash "$ROOT/stubs/openvpn/start.sh"

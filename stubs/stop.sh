@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Stops what stubs/start.sh started: the VPN server (through its own stop script, when it exists) and the
+# Stops what stubs/start.sh started: the VPN server (through its own stop script) and the
 # stand-in API (by the pid that start.sh recorded). The certificate, hosts entry and DataAccess.config stay.
 # "stop.sh api" stops only the API (the engine's tests do so for a failed load; start.sh brings it back).
 set -uo pipefail
@@ -7,9 +7,8 @@ set -uo pipefail
 ROOT="$(cd "$(dirname "${BASH_SOURCE[0]}")/.." && pwd)"
 RUN_DIR="${IXRIRA_STUBS_RUN:-${XDG_RUNTIME_DIR:-/tmp}/ixrira-stubs}"
 API_PID="$RUN_DIR/api.pid"
-export IXRIRA_STUBS_RUN="$RUN_DIR"
 
-if [ "${1:-}" != "api" ] && [ -f "$ROOT/stubs/openvpn/stop.sh" ]; then bash "$ROOT/stubs/openvpn/stop.sh"; fi
+if [ "${1:-}" != "api" ]; then bash "$ROOT/stubs/openvpn/stop.sh"; fi
 
 if [ -f "$API_PID" ]; then
 	pid="$(cat "$API_PID")"

@@ -1,9 +1,10 @@
 // Stand-in for the vendor's HTTPS API that the engine calls (003 DataAccess/HttpDataLoader.cs, IxriraHttpClient.cs;
 // /work/shared/API.md): IP info, static data and load (gzipped JSON), billing lines, PPTP VerifyLogin, and each
 // server's plain-HTTP speed-test endpoints (ServerTesterNew.cs: payload, upload). Its data is data.json beside this
-// file (accounts, geo by network, servers, groups, plans, version, OpenVPN client config), read on every request.
+// file (accounts, geo by network, servers, groups, plans, version), read on every request; the OpenVPN client config
+// is the one the VPN server's start step writes. HTTPS on 443, HTTP on 80.
 // Settings (command line): --Data=<data.json> --Cert=<pem> --Key=<pem> --Addresses=127.0.0.1[,...]
-// --Late=10.8.0.1[,...] (bound once the address appears) --HttpsPort=443 --HttpPort=80 --ConfigFile=<client half>
+// --Late=10.8.0.1[,...] (bound once the address appears) --ConfigFile=<client half>
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -33,12 +34,10 @@ namespace Nornevik.Stubs.Api
         public static async Task Main(string[] args)
         {
             IConfiguration settings = new ConfigurationBuilder().AddCommandLine(args).Build();
-            _dataPath = Path.GetFullPath(settings["Data"] ?? Path.Combine(AppContext.BaseDirectory, "data.json"));
+            _dataPath = Path.GetFullPath(settings["Data"]);
             _configFilePath = settings["ConfigFile"];
 
-            X509Certificate2 certificate = settings["Cert"] != null ? X509Certificate2.CreateFromPemFile(settings["Cert"], settings["Key"]) : null;
-            int httpsPort = int.Parse(settings["HttpsPort"] ?? "443");
-            int httpPort = int.Parse(settings["HttpPort"] ?? "80");
+            X509Certificate2 certificate = X509Certificate2.CreateFromPemFile(settings["Cert"], settings["Key"]);
 
             // 127.0.0.1 (or the given list) and every server's address from the data.
             List<string> addresses = ListSplit(settings["Addresses"] ?? "127.0.0.1")
@@ -57,7 +56,7 @@ namespace Nornevik.Stubs.Api
                         if (present && late == null)
                         {
                             Console.WriteLine("Address {0} is up; listening on it.", address);
-                            late = AppBuild(args, new[] { address }, certificate, httpsPort, httpPort);
+                            late = AppBuild(args, new[] { address }, certificate);
                             await late.StartAsync();
                         }
                         else if (!present && late != null)
@@ -73,10 +72,10 @@ namespace Nornevik.Stubs.Api
                 });
             }
 
-            await AppBuild(args, addresses, certificate, httpsPort, httpPort).RunAsync();
+            await AppBuild(args, addresses, certificate).RunAsync();
         }
 
-        private static WebApplication AppBuild(string[] args, IEnumerable<string> addresses, X509Certificate2 certificate, int httpsPort, int httpPort)
+        private static WebApplication AppBuild(string[] args, IEnumerable<string> addresses, X509Certificate2 certificate)
         {
             WebApplicationBuilder builder = WebApplication.CreateSlimBuilder(args);
             builder.Logging.SetMinimumLevel(LogLevel.Warning);
@@ -85,11 +84,8 @@ namespace Nornevik.Stubs.Api
                 options.Limits.MaxRequestBodySize = null;
                 foreach (IPAddress address in addresses.Select(IPAddress.Parse))
                 {
-                    options.Listen(address, httpPort);
-                    if (certificate != null)
-                    {
-                        options.Listen(address, httpsPort, listen => listen.UseHttps(certificate));
-                    }
+                    options.Listen(address, 80);
+                    options.Listen(address, 443, listen => listen.UseHttps(certificate));
                 }
             });
 
@@ -143,14 +139,12 @@ namespace Nornevik.Stubs.Api
         private static IResult StaticDataGet()
         {
             JsonObject data = DataLoad();
-            string config = _configFilePath != null && File.Exists(_configFilePath) ? File.ReadAllText(_configFilePath) : (string)data["config"];
-
             var result = new JsonObject
             {
                 ["timestamp"] = TimestampGet(),
                 ["openvpnProto"] = data["openvpnProto"]?.DeepClone(),
                 ["version_osx"] = data["version_osx"]?.DeepClone(),
-                ["config"] = config,
+                ["config"] = File.ReadAllText(_configFilePath),
                 ["plans"] = data["plans"]?.DeepClone(),
                 ["servers"] = data["servers"]?.DeepClone(),
                 ["groups"] = data["groups"]?.DeepClone(),
@@ -185,7 +179,7 @@ namespace Nornevik.Stubs.Api
         /// <summary>KEY:value lines of the account whose name (any case) and password MD5 match; else ERROR.</summary>
         private static IResult BillingGet(string user, string hash)
         {
-            JsonNode account = AccountFind(user, StringComparison.OrdinalIgnoreCase);
+            JsonNode account = AccountFind(user);
             if (account == null || !string.Equals(Md5Get((string)account["password"]), hash, StringComparison.OrdinalIgnoreCase))
             {
                 return Results.Text("ERROR:Login Invalid\n");
@@ -201,15 +195,15 @@ namespace Nornevik.Stubs.Api
             return Results.Text(text.ToString());
         }
 
-        /// <summary>u and p from the query or a form body: PPTP|pptp password, WRONGCASE|name, or ERROR|message.</summary>
+        /// <summary>u and p from a form body: PPTP|pptp password, WRONGCASE|name, or ERROR|message.</summary>
         private static async Task<IResult> VerifyLogin(HttpRequest request)
         {
             string body = await new StreamReader(request.Body).ReadToEndAsync();
             Dictionary<string, Microsoft.Extensions.Primitives.StringValues> form = QueryHelpers.ParseQuery(body);
-            string user = form.ContainsKey("u") ? form["u"].ToString() : request.Query["u"].ToString();
-            string password = form.ContainsKey("p") ? form["p"].ToString() : request.Query["p"].ToString();
+            string user = form.GetValueOrDefault("u").ToString();
+            string password = form.GetValueOrDefault("p").ToString();
 
-            JsonNode account = AccountFind(user, StringComparison.OrdinalIgnoreCase);
+            JsonNode account = AccountFind(user);
             if (account == null || (string)account["password"] != password)
             {
                 return Results.Text("ERROR|Login incorrect");
@@ -244,9 +238,10 @@ namespace Nornevik.Stubs.Api
             }
         }
 
-        private static JsonNode AccountFind(string user, StringComparison comparison)
+        /// <summary>The account of that name, in any case.</summary>
+        private static JsonNode AccountFind(string user)
         {
-            return DataLoad()["accounts"].AsArray().FirstOrDefault(account => string.Equals((string)account["user"], user, comparison));
+            return DataLoad()["accounts"].AsArray().FirstOrDefault(account => string.Equals((string)account["user"], user, StringComparison.OrdinalIgnoreCase));
         }
 
         private static JsonObject DataLoad()

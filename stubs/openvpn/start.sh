@@ -3,7 +3,7 @@
 # per server address and protocol in stubs/api/data.json (tcp_port/udp_port, bound to that 127.0.0.x address), on a tun
 # device each (10.8.N.0/24; the first holds 10.8.0.1, the API's tunnel address), users checked by verify.sh.
 # Makes a CA and the server's key (CN "server") once, and writes the client half of the config to $dir/client.conf
-# (and to $IXRIRA_OPENVPN_CLIENT_CONFIG when set).
+# (the stand-in API serves it).
 # Idempotent (running instances are left alone); root. Stop with stop.sh. State: /var/lib/macos-standin/openvpn.
 set -e
 here=$(cd "$(dirname "$0")" && pwd); dir=/var/lib/macos-standin/openvpn
@@ -18,8 +18,6 @@ install -m 755 "$here/verify.sh" verify.sh
 ln -sf /usr/sbin/openvpn ovpn-server   # own process name, so that the client's "killall openvpn" leaves the server be
 printf 'client\ndev tun\nproto tcp\nnobind\npersist-key\npersist-tun\nauth-user-pass\nremote-cert-tls server\nping 10\nping-exit 90\nverb 3\n<ca>\n%s\n</ca>\n' \
     "$(cat ca.crt)" > client.conf
-out=${IXRIRA_OPENVPN_CLIENT_CONFIG:-$dir/client.conf}   # where stubs/start.sh has the API read it
-[ "$out" = "$dir/client.conf" ] || { mkdir -p "$(dirname "$out")"; cp client.conf "$out"; }
 n=0
 jq -r '.servers[] | (select(.openvpn_udp and .udp_port > 0) | "\(.ip) udp \(.udp_port)"), (select(.openvpn_tcp and .tcp_port > 0) | "\(.ip) tcp \(.tcp_port)")' \
     "$here/../api/data.json" | while read -r ip proto port; do
