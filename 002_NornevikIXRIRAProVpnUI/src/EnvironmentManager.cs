@@ -124,9 +124,9 @@ namespace Nornevik.IXRIRA.ProVpn.UI
 
             string output = string.Empty;
 
-            // Each argument is wrapped in double quotes, with backslashes doubled first and quotes
-            // escaped after; a null becomes "". Example: a"b turns into "a\"b".
-            string arguments = scriptPath + " " + string.Join(" ", args.Select(item => String.Format("\"{0}\"", (item ?? string.Empty).Replace("\\", "\\\\").Replace("\"", "\\\""))));
+            // The script path and each argument are wrapped in double quotes, with backslashes
+            // doubled first and quotes escaped after; a null becomes "". Example: a"b turns into "a\"b".
+            string arguments = string.Join(" ", new[] { scriptPath }.Concat(args).Select(item => String.Format("\"{0}\"", (item ?? string.Empty).Replace("\\", "\\\\").Replace("\"", "\\\""))));
 
             ProcessStartInfo processStartInfo = new ProcessStartInfo(ScriptLauncher)
             {
