@@ -237,6 +237,9 @@ namespace Nornevik.IXRIRA.ProVpn.UI
 
 			//subscribe to state transition
 			StateTransitionNotifierSubscribe(_vpnClientManager.StateTransitionNotifier);
+
+			//subscribe to IP cycle timer
+			timerCycleIPs.Elapsed += HandleTimerCycleIPsElapsed;
 		}
 
 		#region Outlets
