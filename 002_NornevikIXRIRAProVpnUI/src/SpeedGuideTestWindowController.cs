@@ -43,6 +43,7 @@ namespace Nornevik.IXRIRA.ProVpn.UI
 			}
 
 			_vpnClientEngine = vpnClientEngine;
+			_progressIndicator = ProgressIndicatorCreate();
 			// The table source is given this controller, so it can read the columns, cells and
 			// progress indicator through the interface.
 			_source = new SpeedGuideTestSource(this);
