@@ -151,6 +151,7 @@ namespace Nornevik.IXRIRA.ProVpn.UI
                     // Inserting before removing keeps the tab count from dropping, so the removed
                     // item's position is not reused by another tab.
                     tabView.Remove(tabViewItemConnected);
+                    tabView.Remove(tabViewItemLoadingFailed);
                 }
                 tabView.SelectAt(0);
 
@@ -206,12 +207,13 @@ namespace Nornevik.IXRIRA.ProVpn.UI
 		{
             try
             {
-                // Same swap as the disconnected state; the loading-failed item is not removed
-                // here.
+                // Same swap as the disconnected state; the loading-failed item is removed
+                // here too.
                 if (tabView.Items[0] != tabViewItemDisconnected)
                 {
                     tabView.Insert(tabViewItemDisconnected, 0);
                     tabView.Remove(tabViewItemConnected);
+                    tabView.Remove(tabViewItemLoadingFailed);
                 }
                 tabView.SelectAt(0);
             }
