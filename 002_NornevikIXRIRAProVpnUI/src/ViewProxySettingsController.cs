@@ -521,6 +521,7 @@ namespace Nornevik.IXRIRA.ProVpn.UI
 					case WebProxyType.Socks:
 					
 					var warningType = ProxyServerManager.IPAddressHostNameValidate(textFieldAddress.StringValue);
+					_hostNameValueValidity = warningType;
 
 						HostNameInvalidWarningShow(warningType);
 						break;
