@@ -480,8 +480,8 @@ namespace Nornevik.IXRIRA.ProVpn.UI
                 // Re-entry guard: AwakeFromNib and OnNavigatedTo both call this method, and the
                 // check script may still be running when the second call arrives. Without this
                 // flag, two script runs could overlap and each would write the checkbox state on
-                // completion. The flag is only cleared after a successful run. If the script
-                // throws, the catch leaves it set, so later calls skip the refresh.
+                // completion. The flag is cleared after a successful run, and the catch also
+                // clears it if the script throws, so later calls can refresh again.
                 if (_isLauchAtLoginInitInProgress) return;
                 _isLauchAtLoginInitInProgress = true;
                 // AllowsMixedState must be switched on before Mixed is assigned. Mixed shows
@@ -506,6 +506,7 @@ namespace Nornevik.IXRIRA.ProVpn.UI
             }
             catch (Exception ex)
             {
+                _isLauchAtLoginInitInProgress = false;
                 ServiceLocator.ExceptionManager.Handle(ex);
             }  
         }
