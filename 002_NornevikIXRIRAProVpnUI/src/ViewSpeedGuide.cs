@@ -7,7 +7,7 @@ using MonoMac.AppKit;
 namespace Nornevik.IXRIRA.ProVpn.UI
 {
     [Register ("ViewSpeedGuide")]
-    public class ViewSpeedGuide : NSView
+    public partial class ViewSpeedGuide : NSView
     {
         public ViewSpeedGuide (IntPtr handle)
             : base (handle)
