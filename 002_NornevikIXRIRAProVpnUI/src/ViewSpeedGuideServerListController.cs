@@ -26,6 +26,7 @@ namespace Nornevik.IXRIRA.ProVpn.UI
         readonly IVpnClientEngine _vpnClientEngine;
         readonly SpeedGuideServerListSource _serverListSource;
         SpeedGuideTestWindowController _speedGuideTestWindowController;
+        bool _isReadOnly = true;
 		#endregion
 
 		#region Constructors
@@ -160,7 +161,7 @@ namespace Nornevik.IXRIRA.ProVpn.UI
             ServerListTable.DoubleClick += ServerListTable_DoubleClick;
 
             //-- Data
-            ReadOnlySet(isReadOnly: true);
+            ReadOnlySet(isReadOnly: _isReadOnly);
         }
 
         void StateTransitionNotifierSubscribe(IStateTransitionNotifier stateTransitionNotifier)
@@ -257,6 +258,10 @@ namespace Nornevik.IXRIRA.ProVpn.UI
 
         void ReadOnlySet(bool isReadOnly)
         {
+            _isReadOnly = isReadOnly;
+            if (SelectAll == null)
+                return;
+
             SelectAll.Enabled = !isReadOnly;
             ServerListTable.Enabled = !isReadOnly;
             TestChoiceText.Enabled = !isReadOnly;
