@@ -118,7 +118,18 @@ namespace QUALAREN.DataAccess
                 return;
             }
 
-            IpInfo ipInfo = JsonHelper.Deserialize<IpInfo>(response.Data);
+            IpInfo ipInfo;
+            try
+            {
+                ipInfo = JsonHelper.Deserialize<IpInfo>(response.Data);
+            }
+            catch (Exception ex)
+            {
+                ServiceLocator.ClientLogger.WriteLine("Failed to read IP info. Fail reason: {0}.", ex.Message);
+                _vpnClientManager.StateMachine.EnqueueEvent(new LoadIpInfoCompletedEvent(false, null));
+
+                return;
+            }
             IpInfo.PrintFields(ipInfo);
 
             _vpnClientManager.StateMachine.EnqueueEvent(new LoadIpInfoCompletedEvent(true, ipInfo));
@@ -149,15 +160,25 @@ namespace QUALAREN.DataAccess
         private TaskResult<LoadBalancingInfo> LoadLoadBalancingInfoCompleted(HttpClientResponse<byte[]> response)
         {
             LoadBalancingInfo loadBalancingInfo = null;
+            bool isSuccess = response.IsSuccess;
 
             if (response.IsSuccess)
             {
-                byte[] decompressedBytes = GzipHelper.Decompress(response.Data);
-                string dataString = System.Text.Encoding.UTF8.GetString(decompressedBytes);
-                loadBalancingInfo = JsonHelper.Deserialize<LoadBalancingInfo>(dataString);
+                try
+                {
+                    byte[] decompressedBytes = GzipHelper.Decompress(response.Data);
+                    string dataString = System.Text.Encoding.UTF8.GetString(decompressedBytes);
+                    loadBalancingInfo = JsonHelper.Deserialize<LoadBalancingInfo>(dataString);
+                }
+                catch (Exception ex)
+                {
+                    ServiceLocator.ClientLogger.WriteLine("Failed to read load balancing info. Fail reason: {0}.", ex.Message);
+                    loadBalancingInfo = null;
+                    isSuccess = false;
+                }
             }
 
-            return new TaskResult<LoadBalancingInfo>(loadBalancingInfo, response.IsSuccess, response.Exception);
+            return new TaskResult<LoadBalancingInfo>(loadBalancingInfo, isSuccess, response.Exception);
         }
 
         [SuppressMessage("Microsoft.Design", "CA1031:DoNotCatchGeneralExceptionTypes", Justification = "RSDN")]
@@ -337,14 +358,24 @@ namespace QUALAREN.DataAccess
             Logger.WriteLine(DebugSink.SessionFlow, "HttpDataLoader.LoadIpInfoCompleted()");
 
             IpInfo ipInfo = null;
+            bool isSuccess = response.IsSuccess;
 
             if (response.IsSuccess)
             {
-                ipInfo = JsonHelper.Deserialize<IpInfo>(response.Data);
-                IpInfo.PrintFields(ipInfo);
+                try
+                {
+                    ipInfo = JsonHelper.Deserialize<IpInfo>(response.Data);
+                    IpInfo.PrintFields(ipInfo);
+                }
+                catch (Exception ex)
+                {
+                    ServiceLocator.ClientLogger.WriteLine("Failed to read IP info. Fail reason: {0}.", ex.Message);
+                    ipInfo = null;
+                    isSuccess = false;
+                }
             }
 
-            return new TaskResult<IpInfo>(ipInfo, response.IsSuccess, response.Exception);
+            return new TaskResult<IpInfo>(ipInfo, isSuccess, response.Exception);
         }
 
         [SuppressMessage("Microsoft.Design", "CA1031:DoNotCatchGeneralExceptionTypes", Justification = "RSDN")]
@@ -353,15 +384,25 @@ namespace QUALAREN.DataAccess
             Logger.WriteLine(DebugSink.SessionFlow, "HttpDataLoader.LoadStaticDataCompleted(). success = " + response.IsSuccess);
 
             StaticData staticData = null;
+            bool isSuccess = response.IsSuccess;
 
             if (response.IsSuccess)
             {
-                byte[] decompressedBytes = GzipHelper.Decompress(response.Data);
-                string dataString = System.Text.Encoding.UTF8.GetString(decompressedBytes);
-                staticData = JsonHelper.Deserialize<StaticData>(dataString);
+                try
+                {
+                    byte[] decompressedBytes = GzipHelper.Decompress(response.Data);
+                    string dataString = System.Text.Encoding.UTF8.GetString(decompressedBytes);
+                    staticData = JsonHelper.Deserialize<StaticData>(dataString);
+                }
+                catch (Exception ex)
+                {
+                    ServiceLocator.ClientLogger.WriteLine("Failed to read static data. Fail reason: {0}.", ex.Message);
+                    staticData = null;
+                    isSuccess = false;
+                }
             }
 
-            return new TaskResult<StaticData>(staticData, response.IsSuccess, response.Exception);
+            return new TaskResult<StaticData>(staticData, isSuccess, response.Exception);
         }
 
         [SuppressMessage("Microsoft.Reliability", "CA1031:DoNotCatchGeneralExceptionTypes")]
