@@ -285,7 +285,10 @@ namespace QUALAREN.Diagnostics
         /// </summary>
         public void SpeedTestResultClear()
         {
-            Directory.Delete(_speedTestLogFolderPath, true);
+            if (Directory.Exists(_speedTestLogFolderPath))
+            {
+                Directory.Delete(_speedTestLogFolderPath, true);
+            }
         }
 
         #endregion
