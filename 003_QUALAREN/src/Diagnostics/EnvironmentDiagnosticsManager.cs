@@ -272,7 +272,7 @@ namespace QUALAREN.Diagnostics
 
 			// Output from the previous command was already flushed in CmdExitedSync; clearing here
 			// drops anything left before this run's readers begin.
-			_stringBuilderLog.Clear();
+			lock (_stringBuilderLog) { _stringBuilderLog.Clear(); }
 
 			commandProcess.BeginOutputReadLine();
 			commandProcess.BeginErrorReadLine();
@@ -289,7 +289,7 @@ namespace QUALAREN.Diagnostics
 		{
 			string report = String.Empty;
 
-			_stringBuilderLog.Clear();
+			lock (_stringBuilderLog) { _stringBuilderLog.Clear(); }
 
 			Process commandProcess = new Process();
 			commandProcess.EnableRaisingEvents = true;
@@ -312,7 +312,7 @@ namespace QUALAREN.Diagnostics
 				throw new Exception(String.Format("Failed to start process {0}", command));
 			}
 
-			_stringBuilderLog.Clear();
+			lock (_stringBuilderLog) { _stringBuilderLog.Clear(); }
 
 			commandProcess.BeginOutputReadLine();
 			commandProcess.BeginErrorReadLine();
@@ -321,8 +321,11 @@ namespace QUALAREN.Diagnostics
 			// its end, so the buffer is complete.
 			commandProcess.WaitForExit();
 
-			report = _stringBuilderLog.ToString();
-			_stringBuilderLog.Clear();
+			lock (_stringBuilderLog)
+			{
+				report = _stringBuilderLog.ToString();
+				_stringBuilderLog.Clear();
+			}
 
 			return report;
 		}
@@ -333,8 +336,13 @@ namespace QUALAREN.Diagnostics
 		/// </summary>
 		private void CmdExitedSync()
 		{
-			OnLogMessage(new LogMessageEventArgs(this._stringBuilderLog.ToString()));
-			this._stringBuilderLog.Clear();
+			string output;
+			lock (_stringBuilderLog)
+			{
+				output = this._stringBuilderLog.ToString();
+				this._stringBuilderLog.Clear();
+			}
+			OnLogMessage(new LogMessageEventArgs(output));
 
 			OnLogMessage (new LogMessageEventArgs ("Diagnostics: " + lastDiagnosticCommand + " exited"));
 
@@ -411,19 +419,22 @@ namespace QUALAREN.Diagnostics
 			
 			// During the async chain each line gets a "> " prefix; report runs join lines with
 			// plain newlines and no leading newline.
-			if (_diagnosticsRunning)
+			lock (_stringBuilderLog)
 			{
-				_stringBuilderLog.Append(Environment.NewLine + "> " + e.Data);
-			}
-			else
-			{
-				if (_stringBuilderLog.Length > 0)
+				if (_diagnosticsRunning)
 				{
-					_stringBuilderLog.Append(Environment.NewLine + e.Data);
+					_stringBuilderLog.Append(Environment.NewLine + "> " + e.Data);
 				}
 				else
 				{
-					_stringBuilderLog.Append(e.Data);
+					if (_stringBuilderLog.Length > 0)
+					{
+						_stringBuilderLog.Append(Environment.NewLine + e.Data);
+					}
+					else
+					{
+						_stringBuilderLog.Append(e.Data);
+					}
 				}
 			}
 		}
