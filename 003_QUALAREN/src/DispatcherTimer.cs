@@ -35,7 +35,7 @@ namespace QUALAREN
             {
                 // Invoke blocks the timer thread until handlers finish on the dispatcher thread,
                 // so slow handlers delay later ticks.
-                ServiceLocator.Dispatcher.Invoke(() => Elapsed(this, args));
+                ServiceLocator.Dispatcher.Invoke(() => { var handler = Elapsed; if (handler != null) handler(this, args); });
             }
         }
     }
