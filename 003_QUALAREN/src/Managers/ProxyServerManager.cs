@@ -135,6 +135,7 @@ namespace QUALAREN.Managers
                                                                             _settingsProvider.ProxyHttpUser,
                                                                             _settingsProvider.ProxyHttpPassword);
                     UpdateHttpProxy(proxyHttpSettingsValid);
+                    OnProxyHttpServerChanged(EventArgs.Empty);
                 }
             }
         }
@@ -156,6 +157,7 @@ namespace QUALAREN.Managers
                                                                         _settingsProvider.ProxyHttpUser,
                                                                         _settingsProvider.ProxyHttpPassword);
                 UpdateHttpProxy(proxyHttpSettingsValid);
+                OnProxyHttpPortChanged(EventArgs.Empty);
             }
 
         }
@@ -174,6 +176,7 @@ namespace QUALAREN.Managers
                                                                         _settingsProvider.ProxyHttpUser,
                                                                         _settingsProvider.ProxyHttpPassword);
                 UpdateHttpProxy(proxyHttpSettingsValid);
+                OnProxyHttpUserChanged(EventArgs.Empty);
             }
         }
         public string ProxyHttpPassword
@@ -191,6 +194,7 @@ namespace QUALAREN.Managers
                                                                         _settingsProvider.ProxyHttpUser,
                                                                         _settingsProvider.ProxyHttpPassword);
                 UpdateHttpProxy(proxyHttpSettingsValid);
+                OnProxyHttpPasswordChanged(EventArgs.Empty);
             }
         }
         public bool ProxyHttpAuthenticationRequired
@@ -201,9 +205,14 @@ namespace QUALAREN.Managers
             }
             set
             {
-                // The proxy object is not rebuilt here, so it keeps the old authentication flag
-                // until another Http setter revalidates.
+                // The stored settings are revalidated so the proxy object carries the new flag.
                 _settingsProvider.ProxyHttpAuthenticationRequired = value;
+                bool proxyHttpSettingsValid = ValidateHttpProxySettings(_settingsProvider.ProxyHttpServer,
+                                                                        _settingsProvider.ProxyHttpPort,
+                                                                        _settingsProvider.ProxyHttpAuthenticationRequired,
+                                                                        _settingsProvider.ProxyHttpUser,
+                                                                        _settingsProvider.ProxyHttpPassword);
+                UpdateHttpProxy(proxyHttpSettingsValid);
                 OnProxyHttpAuthenticationChanged(EventArgs.Empty);
             }
         }
@@ -233,6 +242,7 @@ namespace QUALAREN.Managers
                                                                               _settingsProvider.ProxySocksUser,
                                                                               _settingsProvider.ProxySocksPassword);
                     UpdateSocksProxy(proxySocksSettingsValid);
+                    OnProxySocksServerChanged(EventArgs.Empty);
                 }
             }
         }
@@ -254,6 +264,7 @@ namespace QUALAREN.Managers
                                                                           _settingsProvider.ProxySocksUser,
                                                                           _settingsProvider.ProxySocksPassword);
                 UpdateSocksProxy(proxySocksSettingsValid);
+                OnProxySocksPortChanged(EventArgs.Empty);
             }
         }
 
@@ -272,6 +283,7 @@ namespace QUALAREN.Managers
                                                                           _settingsProvider.ProxySocksUser,
                                                                           _settingsProvider.ProxySocksPassword);
                 UpdateSocksProxy(proxySocksSettingsValid);
+                OnProxySocksUserChanged(EventArgs.Empty);
             }
         }
         public string ProxySocksPassword
@@ -289,6 +301,7 @@ namespace QUALAREN.Managers
                                                                           _settingsProvider.ProxySocksUser,
                                                                           _settingsProvider.ProxySocksPassword);
                 UpdateSocksProxy(proxySocksSettingsValid);
+                OnProxySocksPasswordChanged(EventArgs.Empty);
             }
         }
 
@@ -301,9 +314,14 @@ namespace QUALAREN.Managers
             }
             set
             {
-                // The Socks proxy object is not rebuilt here, so it keeps the old flag until
-                // another Socks setter revalidates.
+                // The stored settings are revalidated so the Socks proxy object carries the new flag.
                 _settingsProvider.ProxySocksAuthenticationRequired = value;
+                bool proxySocksSettingsValid = ValidateSocksProxySettings(_settingsProvider.ProxySocksServer,
+                                                                          _settingsProvider.ProxySocksPort,
+                                                                          _settingsProvider.ProxySocksAuthenticationRequired,
+                                                                          _settingsProvider.ProxySocksUser,
+                                                                          _settingsProvider.ProxySocksPassword);
+                UpdateSocksProxy(proxySocksSettingsValid);
                 OnProxySocksAuthenticationChanged(EventArgs.Empty);
             }
         }
