@@ -218,7 +218,8 @@ namespace QUALAREN.Managers
                     OnSibStatusChangeFailed(args);
 
                     // Listeners can set CatchExceptionAndIgnore to swallow the failure; otherwise
-                    // it is rethrown and the busy flag set just above stays true.
+                    // it is rethrown after the busy flag is cleared.
+                    IsSibStatusChangingBusy = false;
                     if (!args.CatchExceptionAndIgnore)
                         throw;
                 }
@@ -249,14 +250,15 @@ namespace QUALAREN.Managers
                     var args = new SibStatusChangingFailedArgs(false, e);
                     OnSibStatusChangeFailed(args);
 
+                    IsSibStatusChangingBusy = false;
                     if (!args.CatchExceptionAndIgnore)
                         throw;
                 }
-            }
 
-            // This runs after the busy check, so a call rejected for being busy also clears the
-            // flag.
-            IsSibStatusChangingBusy = false;
+                // This runs only when the busy check passed, so a call rejected for being busy
+                // leaves the flag as it is.
+                IsSibStatusChangingBusy = false;
+            }
         }
 
         /// <summary>
