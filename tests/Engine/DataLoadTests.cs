@@ -141,6 +141,12 @@ namespace Nornevik.Tests.Engine
             var exception = Assert.Throws<EngineException>(() => HttpDataLoader.DomainsConfigValidate(HttpDataLoader.DomainsConfigLoad(path)));
             Assert.Equal("Data access DB domain collection for connected state is empty.", exception.Message);
 
+            // A domain the list's clear tag takes away does not count either.
+            path = Path.Combine(EngineEnvironment.AppDataPath, "Cleared.config");
+            File.WriteAllText(path, EngineEnvironment.DataAccessConfig("<add domain=\"127.0.0.1\" appState=\"Connected\"/><clear/>" + list));
+            exception = Assert.Throws<EngineException>(() => HttpDataLoader.DomainsConfigValidate(HttpDataLoader.DomainsConfigLoad(path)));
+            Assert.Equal("Data access DB domain collection for connected state is empty.", exception.Message);
+
             // The fixture's list passes.
             HttpDataLoader.DomainsConfigValidate(HttpDataLoader.DomainsConfigLoad(Path.Combine(EngineEnvironment.AppDataPath, "DataAccess.config")));
         }

@@ -22,8 +22,8 @@ namespace Nornevik.IXRIRA.ProVpn.Engine.Configuration
 	}
 
 	/// <summary>
-	/// Typed collection that keeps its own list of every element the base class creates, so it can
-	/// be enumerated as T.
+	/// Typed collection that keeps its own list of every element the base class creates, and
+	/// enumerates the base collection's items as T.
 	/// </summary>
 	public class ConfigurationElementCollection<T>: ConfigurationElementCollection, IEnumerable<T>
 		where T: ConfigurationElement, new()
@@ -52,9 +52,10 @@ namespace Nornevik.IXRIRA.ProVpn.Engine.Configuration
 		
 		#region implemented abstract members of IEnumerable
 		public new IEnumerator<T> GetEnumerator() {
-			// Hides the non-generic enumerator; it walks the recorded list, not the base
-			// collection's items.
-			return _elements.GetEnumerator();
+			// Hides the non-generic enumerator; it walks the base collection's items, not the
+			// recorded list.
+			for (int i = 0; i < Count; i++)
+				yield return (T)BaseGet(i);
 		}
 		#endregion
 	}
