@@ -1338,7 +1338,7 @@ namespace QUALAREN
         {
             GroupSwitchable result = null;
             // Unknown country codes, and servers with none, go into Other.
-            if (_continentHash.ContainsKey(countryCode))
+            if (countryCode != null && _continentHash.ContainsKey(countryCode))
             {
                 result = _continentHash[countryCode];
             }

@@ -107,6 +107,10 @@ namespace Nornevik.Tests.Engine
             manager.ServerSelect(manager.ServersAll.Single(s => s.IpAddress == "127.0.0.3").Id);
             Assert.Equal(ServerNextGetResult.Success, manager.ServerNextGetTry(false, out server));
             Assert.Equal("127.0.0.3", server.ConnectionInfoGet().IpAddress);
+        
+            // A server without a country code goes into Other.
+            manager = ServerManagerCreate(settings, ("127.0.0.4", null, false, 0));
+            Assert.Equal("127.0.0.4", manager.GroupOther.ServerServers.Single().IpAddress);
         }
 
         [Fact]
