@@ -321,21 +321,21 @@ namespace QUALAREN
                         return new SpeedTestResult(false);
 
                     long readBytes = 0;
-                    char[] buffer = new char[1024];
+                    byte[] buffer = new byte[1024];
                     int progress = 0;
 
                     using (Stream responseStream = response.GetResponseStream())
-                    using (StreamReader readStream = new StreamReader(responseStream))
                     {
                         Stopwatch sw = new Stopwatch();
+                        int read;
 
                         sw.Start();
                         // The loop stops early on cancel. The partial byte count and time are
                         // still returned as a success, but the completion handler ignores them
                         // once cancelled.
-                        while (!readStream.EndOfStream && !_isCancelled)
+                        while (!_isCancelled && (read = responseStream.Read(buffer, 0, 1024)) > 0)
                         {
-                            readBytes += readStream.Read(buffer, 0, 1024);
+                            readBytes += read;
                             // This is a fraction from 0 to 1 of the length the server reports.
                             // Progress is raised only when the whole percentage changes, to limit
                             // dispatcher calls.
