@@ -227,7 +227,15 @@ namespace QUALAREN.StateMachine
                         // Invoke is synchronous, so the next event is not dequeued until this one
                         // has been fully handled. That keeps each transition atomic from the
                         // loop's point of view.
-                        ServiceLocator.Dispatcher.Invoke(new Action<object>(EventHandle), e);
+                        try
+                        {
+                            ServiceLocator.Dispatcher.Invoke(new Action<object>(EventHandle), e);
+                        }
+                        catch (Exception ex)
+                        {
+                            Logger.WriteLine(DebugSink.Client, "StateMachine.EventLoop(): event handling failed. Message:\n\n" + ex.Message);
+                            ServiceLocator.ExceptionManager.Handle(ex);
+                        }
                     }
 
                 }
@@ -324,7 +332,7 @@ namespace QUALAREN.StateMachine
                     break;
                 default:
                     // This is reached only by an enum value with no case here. The exception
-                    // escapes EventHandle through the dispatcher and ends the event loop.
+                    // escapes EventHandle through the dispatcher and is handled by the event loop.
                     throw new NotImplementedException();
             }
         }
