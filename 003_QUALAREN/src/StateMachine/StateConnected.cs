@@ -22,6 +22,7 @@ namespace QUALAREN.StateMachine
         bool applyScheduledIPAddressChangeInCurrentSession;
         DateTime timeConnected;
         int scheduledIPAddressChangeTimeout;
+        volatile bool exited;
 
         public StateConnected(IManagerProvider managerProvider)
             : base(StateMachineStateId.Connected, managerProvider)
@@ -49,6 +50,10 @@ namespace QUALAREN.StateMachine
         public override async void OnEntry()
         {
             await ManagerProvider.SIBManager.SibDisableAsync(false);
+            if (this.exited)
+            {
+                return;
+            }
             NetHelper.ListNetworkInterfaces();
 
             // Reset before the lookup starts, so the five-attempt limit in the
@@ -66,6 +71,10 @@ namespace QUALAREN.StateMachine
             this.timeConnected = DateTime.Now;
             // Started last, after the timeout and the start time are set, so the first tick never
             // sees stale values.
+            if (this.exited)
+            {
+                return;
+            }
             this.timerVPNConnectionDuration.Enabled = true;
             this.EventsSubscribe();
         }
@@ -116,6 +125,7 @@ namespace QUALAREN.StateMachine
 ");
             // An Elapsed callback already running on the thread pool can still finish after this
             // line.
+            this.exited = true;
             this.timerVPNConnectionDuration.Enabled = false;
             this.EventsUnsubscribe();
         }
@@ -235,8 +245,8 @@ namespace QUALAREN.StateMachine
                 {
                     ServiceLocator.ClientLogger.WriteLine("Disconnecting and reconnecting to repair limited or broken VPN connection...");
                     this.ManagerProvider.VpnClientGui.ShowBalloon("Disconnecting and reconnecting to repair limited or broken VPN connection...", true);
-                    // The reason Reconnection is passed with AutoReconnect false.
-                    return new TransitionToStateDisconnecting(DisconnectRequestReason.Reconnection, false);
+                    // The reason Reconnection is passed with AutoReconnect true.
+                    return new TransitionToStateDisconnecting(DisconnectRequestReason.Reconnection, true);
                 }
             }
 
