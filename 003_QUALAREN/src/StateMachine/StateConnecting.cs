@@ -171,9 +171,12 @@ namespace QUALAREN.StateMachine
                         }
                     }
                     break;
+                case ConnectingFailedReason.Unknown:
+                    // ConnectionStartExceptionHandler queues ConnectingFailedReason.Unknown
+                    // for any other start failure.
+                    transitionNext = new TransitionToStateDisconnecting(DisconnectRequestReason.ConnectingFailed, false);
+                    break;
                 default:
-                    // ConnectionStartExceptionHandler can queue ConnectingFailedReason.Unknown,
-                    // which reaches this default case and throws.
                     throw new EnumerationValueNotValidException("ConnectingFailedReason");
             }
 
