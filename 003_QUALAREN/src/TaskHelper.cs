@@ -39,7 +39,8 @@ namespace QUALAREN {
         public static Task<TResult> ContinueWith<TResult>(this Task task, Func<TResult> onCompleted)
         {
             var taskSource = new TaskCompletionSource<TResult>();
-            ContinueWith(task, () => taskSource.SetResult(onCompleted()));
+            ContinueWith(task, () => taskSource.SetResult(onCompleted()))
+                .ContinueWith(t => taskSource.TrySetResult(default(TResult)));
             return taskSource.Task;
         }
 
@@ -50,7 +51,8 @@ namespace QUALAREN {
         {
             var taskSource = new TaskCompletionSource<TNewResult>();
 
-            ContinueWith(task, (TResult result) => taskSource.SetResult(onCompleted(result)));
+            ContinueWith(task, (TResult result) => taskSource.SetResult(onCompleted(result)))
+                .ContinueWith(t => taskSource.TrySetResult(default(TNewResult)));
 
             return taskSource.Task;
         }
