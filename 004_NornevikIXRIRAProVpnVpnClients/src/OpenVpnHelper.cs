@@ -10,7 +10,7 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
 		/// </summary>
 		public static async Task ToCancelable(this Task task, CancellationToken cancellationToken)
 		{
-			await task;
+			await task.WaitAsync(cancellationToken);
 			cancellationToken.ThrowIfCancellationRequested();
 		}
 	}
