@@ -142,7 +142,7 @@ namespace Nornevik.IXRIRA.ProVpn.UI
             {
                 // The script's result is its standard output, less the line end osascript adds.
                 if (process != null)
-                    await Task.Factory.StartNew(() => { output = process.StandardOutput.ReadToEnd().TrimEnd('\r', '\n'); process.WaitForExit(); });
+                    await Task.Factory.StartNew(() => { process.BeginErrorReadLine(); output = process.StandardOutput.ReadToEnd().TrimEnd('\r', '\n'); process.WaitForExit(); });
             }
 
             return output;

@@ -40,8 +40,7 @@ namespace Nornevik.OSX.Util
 
         /// <summary>
         /// Returns standard output with lines joined and no separators; blank lines are dropped.
-        /// Standard error is redirected but never read, so a command that writes a lot to it can
-        /// block.
+        /// Standard error is redirected and read, but its output is discarded.
         /// </summary>
         public async Task<string> ExecuteAsync(string command, string args)
         {
@@ -61,6 +60,7 @@ namespace Nornevik.OSX.Util
 
                 process.Start();
                 process.BeginOutputReadLine();
+                process.BeginErrorReadLine();
                 // WaitForExit without a timeout also waits for asynchronous output to drain, so
                 // the builder is complete when it returns.
                 await Task.Factory.StartNew(() => process.WaitForExit());

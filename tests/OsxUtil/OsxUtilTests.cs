@@ -59,6 +59,11 @@ namespace Nornevik.Tests.OsxUtil
             string output = await new ShellCommand().ExecuteAsync("/usr/bin/printf", "\"one\\n\\ntwo\\n\"");
 
             Assert.Equal("onetwo", output);
+
+            // A command that writes more to standard error than a pipe holds still ends.
+            Task<string> noisy = new ShellCommand().ExecuteAsync("/bin/sh", "-c \"head -c 200000 /dev/zero >&2; echo done\"");
+            Assert.True(noisy.Wait(TimeSpan.FromSeconds(30)), "the command hung on its standard error");
+            Assert.Equal("done", noisy.Result);
         }
     }
 

@@ -98,6 +98,7 @@ namespace Nornevik.OSX.Util.Network
                 // to complete.
                 process.Start();
                 process.BeginOutputReadLine();
+                process.BeginErrorReadLine();
 
                 return await _pingTaskSource.Task;
             }
