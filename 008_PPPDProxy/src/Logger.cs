@@ -47,10 +47,7 @@ namespace PPPDProxy
 					{
 						using (StreamWriter writer = new StreamWriter(fileStream))
 						{
-							// Console output is redirected to this writer and is left pointing at
-							// it after it is disposed.
-							Console.SetOut(writer);
-							Console.WriteLine(logMessage);
+							writer.WriteLine(logMessage);
 						}
 					}
 				}
