@@ -1,5 +1,5 @@
-// Stand-in for the vendor's HTTPS API that the engine calls (003 DataAccess/HttpDataLoader.cs, IxriraHttpClient.cs;
-// /work/shared/API.md): IP info, static data and load (gzipped JSON), billing lines, PPTP VerifyLogin, and each
+// Stand-in for the vendor's HTTPS API that the engine calls (003 DataAccess/HttpDataLoader.cs, IxriraHttpClient.cs):
+// IP info, static data and load (gzipped JSON), billing lines, PPTP VerifyLogin, and each
 // server's plain-HTTP speed-test endpoints (ServerTesterNew.cs: payload, upload). Its data is data.json beside this
 // file (accounts, geo by network, servers, groups, plans, version), read on every request; the OpenVPN client config
 // is the one the VPN server's start step writes. HTTPS on 443, HTTP on 80.

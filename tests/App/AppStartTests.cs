@@ -4,7 +4,7 @@ using Xunit;
 namespace Nornevik.Tests.App
 {
     /// <summary>
-    /// The app's start-to-quit path (issue 9), from MainClass.Main through the gestures on its
+    /// The app's start-to-quit path, from MainClass.Main through the gestures on its
     /// standard input, against the stand-in API and VPN server.
     /// </summary>
     [Collection("App")]

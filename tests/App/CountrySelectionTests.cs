@@ -4,7 +4,7 @@ using Xunit;
 namespace Nornevik.Tests.App
 {
     /// <summary>
-    /// The country list and map (issue 10), from the app's start through the gestures, against the
+    /// The country list and map, from the app's start through the gestures, against the
     /// stand-in API (groups and servers) and the WebView stand-in (the map's script calls).
     /// </summary>
     [Collection("App")]

@@ -5,7 +5,7 @@ using Xunit;
 namespace Nornevik.Tests.App
 {
     /// <summary>
-    /// The dashboard's two views through the app's start and the gestures (issue 10).
+    /// The dashboard's two views through the app's start and the gestures.
     /// </summary>
     [Collection("App")]
     public class DashboardTests

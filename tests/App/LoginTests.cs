@@ -5,7 +5,7 @@ namespace Nornevik.Tests.App
 {
     /// <summary>
     /// The login sheet (asked for when a speed test finds no credentials) and the login failed
-    /// alert for a wrong password, through PPTP's login check against the stand-in API (issue 10).
+    /// alert for a wrong password, through PPTP's login check against the stand-in API.
     /// </summary>
     [Collection("App")]
     public class LoginTests

@@ -5,7 +5,7 @@ using Xunit;
 namespace Nornevik.Tests.App
 {
     /// <summary>
-    /// The speed guide (issue 10), from the app's start through the gestures: tests on the ticked
+    /// The speed guide, from the app's start through the gestures: tests on the ticked
     /// servers against the stand-in's ping, /payload and /upload on each server's 127.0.0.x
     /// address, the fastest servers in the country list, and the saved history.
     /// </summary>

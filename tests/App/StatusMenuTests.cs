@@ -6,7 +6,7 @@ using Xunit;
 namespace Nornevik.Tests.App
 {
     /// <summary>
-    /// The menu-bar status item's menu (issue 10): items enabled by the engine's state, help
+    /// The menu-bar status item's menu: items enabled by the engine's state, help
     /// links, the icon and tooltip, the "VPN connected" notification and Change IP.
     /// </summary>
     [Collection("App")]

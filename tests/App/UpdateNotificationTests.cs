@@ -4,7 +4,7 @@ using Xunit;
 namespace Nornevik.Tests.App
 {
     /// <summary>
-    /// The update notice for the stand-in's newer version 9.9.0 (issue 10): Download Now with
+    /// The update notice for the stand-in's newer version 9.9.0: Download Now with
     /// "do not remind me" opens the download and keeps the notice away after a restart.
     /// </summary>
     [Collection("App")]

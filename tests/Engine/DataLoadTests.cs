@@ -12,7 +12,7 @@ using Xunit;
 namespace Nornevik.Tests.Engine
 {
     /// <summary>
-    /// The engine's load, account and update jobs (issue 6) through VpnClientManager as the UI builds
+    /// The engine's load, account and update jobs through VpnClientManager as the UI builds
     /// it, against the stand-in API; the fixture's DataAccess.config lists a dead domain first.
     /// </summary>
     [Collection("Engine")]

@@ -7,7 +7,7 @@ using Xunit;
 namespace Nornevik.Tests.Engine
 {
     /// <summary>
-    /// The VPN jobs (issue 7) through VpnClientManager as the UI builds it, with the real
+    /// The VPN jobs through VpnClientManager as the UI builds it, with the real
     /// OpenVpnClient (the bundle's VpnClients/openvpn runs Debian's openvpn) and PPTPClient (the
     /// bundle's PPPDProxy runs the pppd stand-in) against the stand-in API and VPN server.
     /// </summary>
