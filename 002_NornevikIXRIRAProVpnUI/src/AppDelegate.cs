@@ -79,7 +79,7 @@ namespace Nornevik.IXRIRA.ProVpn.UI
 
         public override MonoMac.AppKit.NSApplicationTerminateReply ApplicationShouldTerminate(MonoMac.AppKit.NSApplication sender)
         {
-            ((IVpnClientEngine)_vpnClientManager).Terminate();
+            _vpnClientManager.Terminate();
 
             return MonoMac.AppKit.NSApplicationTerminateReply.Later;
         }
@@ -134,7 +134,7 @@ namespace Nornevik.IXRIRA.ProVpn.UI
             CocoaHelper.DialogOpening += CocoaHelper_DialogOpening;
             CocoaHelper.DialogClosed += CocoaHelper_DialogClosed;
 
-            StateTransitionNotifierSubscribe(((IVpnClientManager)_vpnClientManager).StateTransitionNotifier);
+            StateTransitionNotifierSubscribe(_vpnClientManager.StateTransitionNotifier);
         }
 
         [Action("ShowUIAction:")]
@@ -155,7 +155,7 @@ namespace Nornevik.IXRIRA.ProVpn.UI
         {
             try
             {
-                ((IVpnClientManager)_vpnClientManager).Reconnect();
+                _vpnClientManager.Reconnect();
             }
             catch (Exception ex)
             {
@@ -169,7 +169,7 @@ namespace Nornevik.IXRIRA.ProVpn.UI
 
             try
             {
-                ((IVpnClientManager)_vpnClientManager).Connect();
+                _vpnClientManager.Connect();
             }
             catch (Exception ex)
             {
@@ -183,7 +183,7 @@ namespace Nornevik.IXRIRA.ProVpn.UI
 
             try
             {
-                ((IVpnClientManager)_vpnClientManager).Disconnect();
+                _vpnClientManager.Disconnect();
             }
             catch (Exception ex)
             {
@@ -502,7 +502,7 @@ namespace Nornevik.IXRIRA.ProVpn.UI
 
         void VpnClientManager_IpAddressNewChanged(object sender, EventArgs e)
         {
-            var ipAddressInfo = ((IVpnClientManager)_vpnClientManager).IpAddressNew;
+            var ipAddressInfo = _vpnClientManager.IpAddressNew;
             ServiceLocator.MessageService.NotificationShow(Resources.VpnConnected, string.Format(Resources.VpnConnectionDetails, ipAddressInfo.IpAddress, ipAddressInfo.CountryName));
         }
 

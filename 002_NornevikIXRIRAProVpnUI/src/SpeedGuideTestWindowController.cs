@@ -341,7 +341,7 @@ namespace Nornevik.IXRIRA.ProVpn.UI
 		private void DiagnosticsService_ServerDownloadTestProgressChanged(object sender, ServerDownloadTestProgressChangedEventArgs e) {
 			try {
 				SpeedGuideTestServerListItem item = _source.ServerListItems[_serverIndex];
-				item.DownloadProgress = (double) e.Progress;
+				item.DownloadProgress = e.Progress;
 				// The cast truncates, so a progress of 0.456 is shown as 45.
 				item.DownloadDisplayValue = string.Format(Resources.SpeedGuideTestDownloading, e.FileName, (int) (e.Progress*100));
 				TableCellRefresh(DownloadSpeedColumn);
@@ -383,7 +383,7 @@ namespace Nornevik.IXRIRA.ProVpn.UI
 		private void DiagnosticsService_ServerUploadTestProgressChanged(object sender, ServerUploadTestProgressChangedEventArgs e) {
 			try {
 				SpeedGuideTestServerListItem item = _source.ServerListItems[_serverIndex];
-				item.UploadProgress = (double) e.Progress;
+				item.UploadProgress = e.Progress;
 				item.UploadDisplayValue = string.Format(Resources.SpeedGuideTestUploading, Formatter.BytesToString(e.BytesUploading), (int) (e.Progress*100));
 				TableCellRefresh(UploadSpeedColumn);
 			}

@@ -15,7 +15,7 @@ namespace QUALAREN {
         /// </summary>
         public static Task ContinueWith(this Task task, Action continuationAction)
         {
-            return ContinueWith((Task)task, (Action)continuationAction, (Func<Exception, Boolean>)OnException);
+            return ContinueWith(task, continuationAction, OnException);
         }
 
         public static Task ContinueWith(this Task task, Action<Object> continuationAction, object state)

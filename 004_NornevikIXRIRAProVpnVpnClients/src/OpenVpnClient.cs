@@ -344,7 +344,7 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
     private bool AddProxyInfo(TransportProtocol protocol)
     {
       bool bAddProxy = false;
-      switch(((IVpnClientEngine)_vpnClientManager).ProxyServerService.ProxyType)
+      switch(_vpnClientManager.ProxyServerService.ProxyType)
       {
       case WebProxyType.None:
         break;
@@ -510,7 +510,7 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
       {
         // Stream messages are handed to the dispatcher, so the handling below runs there and not
         // on the reader thread.
-        _dispatcher.Invoke((Action<object>)delegate(object args)
+        _dispatcher.Invoke(delegate(object args)
                                            {
                                              ManagementStreamMessageHandle((StringTcpStreamEventArgs)args);
                                            }, e);
@@ -525,7 +525,7 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
     {
       Logger.WriteLine(DebugSink.CommandLine, "OpenVPNClient.HandleManagementStreamMessage(): Message: {0}", new object[1]
                                                                                                             {
-                                                                                                              (object) e.messageType.ToString()
+                                                                                                              e.messageType.ToString()
                                                                                                             });
       switch (e.messageType)
       {
@@ -808,7 +808,7 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
     {
       try
       {
-        _dispatcher.Invoke((Action<object>) delegate(object args) { ProcessDataReceivedHandle((DataReceivedEventArgs) args); }, e);
+        _dispatcher.Invoke(delegate(object args) { ProcessDataReceivedHandle((DataReceivedEventArgs) args); }, e);
       }
       catch (Exception ex)
       {

@@ -43,7 +43,7 @@ namespace Nornevik.Tests.Engine
             Assert.Equal("New York", manager.GeoLocationOriginal.City);
 
             // Alice's billing says inactive (BILL_popup 2): a profile that gates auto-connect, and its notice.
-            ProfileInfo profile = ((IVpnClientEngine)manager).ProfileService.ProfileInfo;
+            ProfileInfo profile = manager.ProfileService.ProfileInfo;
             Assert.Equal("alice", profile.Username);
             Assert.Equal(BillingNotificationType.Dialog, profile.BillingInfo.NotificationType);
             Assert.False(profile.IsActive);
@@ -66,7 +66,7 @@ namespace Nornevik.Tests.Engine
             log.Wait("Disconnected", 1, 30000);
 
             Assert.Equal(loginFailedBefore + 1, EngineEnvironment.Messages.LoginFailedCount);
-            Assert.Null(((IVpnClientEngine)manager).ProfileService.ProfileInfo);
+            Assert.Null(manager.ProfileService.ProfileInfo);
             EngineEnvironment.Terminate(manager);
         }
 

@@ -158,7 +158,7 @@ namespace Nornevik.Tests.Engine
         {
             bool terminated = false;
             manager.Terminated += (s, e) => terminated = true;
-            ((IVpnClientEngine)manager).Terminate();
+            manager.Terminate();
             WaitFor(() => terminated, "Terminated", 30000);
             manager.Dispose();
         }

@@ -25,7 +25,7 @@ namespace Nornevik.Tests.Engine
             StateLog log;
             var manager = EngineEnvironment.LoadedManagerCreate(out log);
             Server server = manager.ServerManager.ServersAll.First(item => item.IpAddress == "127.0.0.2");
-            IProxyServerService proxy = ((IVpnClientEngine)manager).ProxyServerService;
+            IProxyServerService proxy = manager.ProxyServerService;
             // As the proxy view sets them: the authentication flag first (it doesn't rebuild the proxy).
             proxy.ProxyHttpAuthenticationRequired = true;
             proxy.ProxyHttpServer = "127.0.0.1";

@@ -100,7 +100,7 @@ namespace Nornevik.Tests.Engine
             log.Wait("Disconnected", 2, ConnectTimeout);
             Assert.Equal(new[] { "Loading", "Disconnected", "Connecting", "Disconnecting", "Disconnected" }, log.States);
             Assert.Equal(loginFailedBefore + 1, EngineEnvironment.Messages.LoginFailedCount);
-            Assert.Null(((IVpnClientEngine)manager).ProfileService.ProfileInfo);
+            Assert.Null(manager.ProfileService.ProfileInfo);
             EngineEnvironment.WaitFor(() => EngineEnvironment.ProcessCount("openvpn") == 0, "openvpn gone");
             EngineEnvironment.Terminate(manager);
         }

@@ -348,7 +348,7 @@ namespace QUALAREN.Managers
                         (EventHandler)Delegate.Combine(eventHandlerTmp, value),
                         eventHandler);
                 }
-                while ((EventHandler)eventHandler != eventHandlerTmp);
+                while (eventHandler != eventHandlerTmp);
             }
 
             // Same retry loop as add; removing a handler that was never added leaves the list
@@ -366,7 +366,7 @@ namespace QUALAREN.Managers
                          (EventHandler)Delegate.Remove(eventHandlerTmp, value),
                          eventHandler);
                 }
-                while ((EventHandler)eventHandler != eventHandlerTmp);
+                while (eventHandler != eventHandlerTmp);
 
             }
         }
@@ -397,7 +397,7 @@ namespace QUALAREN.Managers
                         (ProxyServerNameValidatedEventHandler)Delegate.Combine(ProxyHttpServerValidatedEventTmp, value),
                               ProxyHttpServerValidatedEvent);
                 }
-                while ((ProxyServerNameValidatedEventHandler)ProxyHttpServerValidatedEvent != ProxyHttpServerValidatedEventTmp);
+                while (ProxyHttpServerValidatedEvent != ProxyHttpServerValidatedEventTmp);
             }
             remove
             {
@@ -411,7 +411,7 @@ namespace QUALAREN.Managers
                                 (ProxyServerNameValidatedEventHandler)Delegate.Remove(ProxyHttpServerValidatedEventTmp, value),
                                      ProxyHttpServerValidatedEvent);
                 }
-                while ((ProxyServerNameValidatedEventHandler)ProxyHttpServerValidatedEvent != ProxyHttpServerValidatedEventTmp);
+                while (ProxyHttpServerValidatedEvent != ProxyHttpServerValidatedEventTmp);
 
             }
         }
@@ -439,7 +439,7 @@ namespace QUALAREN.Managers
                         (EventHandler)Delegate.Combine(eventHandlerTmp, value),
                         eventHandler);
                 }
-                while ((EventHandler)eventHandler != eventHandlerTmp);
+                while (eventHandler != eventHandlerTmp);
             }
 
             remove
@@ -455,7 +455,7 @@ namespace QUALAREN.Managers
                          (EventHandler)Delegate.Remove(eventHandlerTmp, value),
                          eventHandler);
                 }
-                while ((EventHandler)eventHandler != eventHandlerTmp);
+                while (eventHandler != eventHandlerTmp);
 
             }
         }
@@ -479,7 +479,7 @@ namespace QUALAREN.Managers
                         (EventHandler)Delegate.Combine(eventHandlerTmp, value),
                         eventHandler);
                 }
-                while ((EventHandler)eventHandler != eventHandlerTmp);
+                while (eventHandler != eventHandlerTmp);
             }
 
             remove
@@ -495,7 +495,7 @@ namespace QUALAREN.Managers
                          (EventHandler)Delegate.Remove(eventHandlerTmp, value),
                          eventHandler);
                 }
-                while ((EventHandler)eventHandler != eventHandlerTmp);
+                while (eventHandler != eventHandlerTmp);
 
             }
         }
@@ -519,7 +519,7 @@ namespace QUALAREN.Managers
                         (EventHandler)Delegate.Combine(eventHandlerTmp, value),
                         eventHandler);
                 }
-                while ((EventHandler)eventHandler != eventHandlerTmp);
+                while (eventHandler != eventHandlerTmp);
             }
 
             remove
@@ -535,7 +535,7 @@ namespace QUALAREN.Managers
                         (EventHandler)Delegate.Remove(eventHandlerTmp, value),
                          eventHandler);
                 }
-                while ((EventHandler)eventHandler != eventHandlerTmp);
+                while (eventHandler != eventHandlerTmp);
 
             }
         }
@@ -559,7 +559,7 @@ namespace QUALAREN.Managers
                         (EventHandler)Delegate.Combine(eventHandlerTmp, value),
                         eventHandler);
                 }
-                while ((EventHandler)eventHandler != eventHandlerTmp);
+                while (eventHandler != eventHandlerTmp);
             }
 
             remove
@@ -575,7 +575,7 @@ namespace QUALAREN.Managers
                          (EventHandler)Delegate.Remove(eventHandlerTmp, value),
                          eventHandler);
                 }
-                while ((EventHandler)eventHandler != eventHandlerTmp);
+                while (eventHandler != eventHandlerTmp);
 
             }
         }
@@ -599,7 +599,7 @@ namespace QUALAREN.Managers
                         (EventHandler)Delegate.Combine(eventHandlerTmp, value),
                         eventHandler);
                 }
-                while ((EventHandler)eventHandler != eventHandlerTmp);
+                while (eventHandler != eventHandlerTmp);
             }
 
             remove
@@ -615,7 +615,7 @@ namespace QUALAREN.Managers
                          (EventHandler)Delegate.Remove(eventHandlerTmp, value),
                          eventHandler);
                 }
-                while ((EventHandler)eventHandler != eventHandlerTmp);
+                while (eventHandler != eventHandlerTmp);
 
             }
         }
@@ -642,7 +642,7 @@ namespace QUALAREN.Managers
                         (ProxyServerNameValidatedEventHandler)Delegate.Combine(ProxySocksServerValidatedEventTmp, value),
                                ProxySocksServerValidatedEvent);
                 }
-                while ((ProxyServerNameValidatedEventHandler)ProxySocksServerValidatedEvent != ProxySocksServerValidatedEventTmp);
+                while (ProxySocksServerValidatedEvent != ProxySocksServerValidatedEventTmp);
             }
             remove
             {
@@ -656,7 +656,7 @@ namespace QUALAREN.Managers
                                 (ProxyServerNameValidatedEventHandler)Delegate.Remove(ProxySocksServerValidatedEventTmp, value),
                                     ProxySocksServerValidatedEvent);
                 }
-                while ((ProxyServerNameValidatedEventHandler)ProxySocksServerValidatedEvent != ProxySocksServerValidatedEventTmp);
+                while (ProxySocksServerValidatedEvent != ProxySocksServerValidatedEventTmp);
 
             }
         }
@@ -680,7 +680,7 @@ namespace QUALAREN.Managers
                         (EventHandler)Delegate.Combine(eventHandlerTmp, value),
                         eventHandler);
                 }
-                while ((EventHandler)eventHandler != eventHandlerTmp);
+                while (eventHandler != eventHandlerTmp);
             }
 
             remove
@@ -696,7 +696,7 @@ namespace QUALAREN.Managers
                          (EventHandler)Delegate.Remove(eventHandlerTmp, value),
                          eventHandler);
                 }
-                while ((EventHandler)eventHandler != eventHandlerTmp);
+                while (eventHandler != eventHandlerTmp);
 
             }
         }
@@ -720,7 +720,7 @@ namespace QUALAREN.Managers
                         (EventHandler)Delegate.Combine(eventHandlerTmp, value),
                         eventHandler);
                 }
-                while ((EventHandler)eventHandler != eventHandlerTmp);
+                while (eventHandler != eventHandlerTmp);
             }
 
             remove
@@ -736,7 +736,7 @@ namespace QUALAREN.Managers
                          (EventHandler)Delegate.Remove(eventHandlerTmp, value),
                          eventHandler);
                 }
-                while ((EventHandler)eventHandler != eventHandlerTmp);
+                while (eventHandler != eventHandlerTmp);
 
             }
         }
@@ -760,7 +760,7 @@ namespace QUALAREN.Managers
                         (EventHandler)Delegate.Combine(eventHandlerTmp, value),
                         eventHandler);
                 }
-                while ((EventHandler)eventHandler != eventHandlerTmp);
+                while (eventHandler != eventHandlerTmp);
             }
 
             remove
@@ -776,7 +776,7 @@ namespace QUALAREN.Managers
                          (EventHandler)Delegate.Remove(eventHandlerTmp, value),
                          eventHandler);
                 }
-                while ((EventHandler)eventHandler != eventHandlerTmp);
+                while (eventHandler != eventHandlerTmp);
 
             }
         }
@@ -800,7 +800,7 @@ namespace QUALAREN.Managers
                         (EventHandler)Delegate.Combine(eventHandlerTmp, value),
                         eventHandler);
                 }
-                while ((EventHandler)eventHandler != eventHandlerTmp);
+                while (eventHandler != eventHandlerTmp);
             }
 
             remove
@@ -816,7 +816,7 @@ namespace QUALAREN.Managers
                          (EventHandler)Delegate.Remove(eventHandlerTmp, value),
                          eventHandler);
                 }
-                while ((EventHandler)eventHandler != eventHandlerTmp);
+                while (eventHandler != eventHandlerTmp);
 
             }
         }
@@ -840,7 +840,7 @@ namespace QUALAREN.Managers
                         (EventHandler)Delegate.Combine(eventHandlerTmp, value),
                         eventHandler);
                 }
-                while ((EventHandler)eventHandler != eventHandlerTmp);
+                while (eventHandler != eventHandlerTmp);
             }
 
             remove
@@ -856,7 +856,7 @@ namespace QUALAREN.Managers
                          (EventHandler)Delegate.Remove(eventHandlerTmp, value),
                          eventHandler);
                 }
-                while ((EventHandler)eventHandler != eventHandlerTmp);
+                while (eventHandler != eventHandlerTmp);
 
             }
         }
