@@ -51,18 +51,15 @@ namespace Nornevik.IXRIRA.ProVpn.UI
             }
             else if (menuItem == menuItemConnectStatus || menuItem == menuItemConnect)
             {
-                var enabled = _menuItemConnectEnabled && _systemTrayMenuActive;
-                return enabled;
+                return _menuItemConnectEnabled && _systemTrayMenuActive;
             }
             else if (menuItem == menuItemDisconnectStatus || menuItem == menuItemDisconnect)
             {
-                var enabled = _menuItemDisconnectEnabled && _systemTrayMenuActive;
-                return enabled;
+                return _menuItemDisconnectEnabled && _systemTrayMenuActive;
             }
             else if (menuItem == menuItemChangeIPStatus || menuItem == menuItemChangeIP)
             {
-                var enabled = _menuItemChangeIPEnabled && _systemTrayMenuActive;
-                return enabled; 
+                return _menuItemChangeIPEnabled && _systemTrayMenuActive;
             }
 
             else if (menuItem == MenuItemQuit)

@@ -124,8 +124,7 @@ namespace Nornevik.IXRIRA.ProVpn.UI
 					OnSelectionChanged (EventArgs.Empty);
 				}
 			} catch (Exception ex) {
-				var expManager = QUALAREN.ServiceLocator.ExceptionManager;
-				expManager.Handle (ex);
+				QUALAREN.ServiceLocator.ExceptionManager.Handle (ex);
 			}
 		}
 		#endregion

@@ -152,9 +152,7 @@ namespace Nornevik.IXRIRA.ProVpn.UI
                 }
             }
 
-            string imageName = string.Format("flag_{0}.Image.gif", countryCode);
-
-            return imageName;
+            return string.Format("flag_{0}.Image.gif", countryCode);
         }
 
         #endregion

@@ -305,8 +305,7 @@ namespace Nornevik.IXRIRA.ProVpn.UI
 		}
 
 		private int TableColumnIndexGet(NSTableColumn column) {
-			int index = ServerListTable.FindColumn(column.Identifier.ToNsObject());
-			return index;
+			return ServerListTable.FindColumn(column.Identifier.ToNsObject());
 		}
 
 		/// <summary>

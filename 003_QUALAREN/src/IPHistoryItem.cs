@@ -53,8 +53,7 @@ namespace QUALAREN
 
             // The timestamp is formatted with the current culture, and a tab inside any field
             // would shift the columns when the line is read back.
-            var text = String.Format("{0}\t{1}\t{2}\t{3}", item.TimeStamp, item.CountryCode, item.ServerName, item.IPAddress);
-            return text;
+            return String.Format("{0}\t{1}\t{2}\t{3}", item.TimeStamp, item.CountryCode, item.ServerName, item.IPAddress);
         }
     }
 }

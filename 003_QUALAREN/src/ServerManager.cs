@@ -1286,32 +1286,27 @@ namespace QUALAREN
         #region GroupCreate
         private Group GroupGeoClosestCreate()
         {
-            var result = new Group("10 closest servers based on geographic distance");
-            return result;
+            return new Group("10 closest servers based on geographic distance");
         }
 
         private Group GroupFastestPingCreate()
         {
-            var result = new Group(Resources.GroupTitleFastestPing, () =>
+            return new Group(Resources.GroupTitleFastestPing, () =>
             {
                 return _settingsProvider.ServerTopCreationTime == null
                          ? Resources.GroupTitleFastestPing
                          : string.Format(Resources.GroupTitleFastestPingDynamic, _settingsProvider.ServerTopCreationTime.Value.ToShortDateString());
             });
-
-            return result;
         }
 
         private Group GroupFastestSpeedCreate()
         {
-            var result = new Group("Servers with the highest Speed Test score");
-            return result;
+            return new Group("Servers with the highest Speed Test score");
         }
 
         private GroupSwitchable GroupOtherCreate()
         {
-            var result = new GroupSwitchable("Other", null);
-            return result;
+            return new GroupSwitchable("Other", null);
         }
 
         private void GroupFastestPingUpdate()
@@ -1445,8 +1440,7 @@ namespace QUALAREN
 
             var specialGroupItems = selectionLoad(SpecialGroups.Cast<GroupBase>());
             var normalGroupItems = selectionLoad(NormalGroups.Cast<GroupBase>());
-            var state = new SelectionState(specialGroupItems, normalGroupItems);
-            return state;
+            return new SelectionState(specialGroupItems, normalGroupItems);
         }
 
         private void ServerIncludeToRandomUpdate(SelectionState state)

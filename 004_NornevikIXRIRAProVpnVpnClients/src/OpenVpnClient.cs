@@ -215,14 +215,12 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
 
     private string ConfigPathGet()
     {
-      string configPath = System.IO.Path.Combine(ServiceLocator.EnvironmentManager.AppDataPathGet(AppDataManagementType.ManagedByApp), ConfigFileName);
-      return configPath;
+      return System.IO.Path.Combine(ServiceLocator.EnvironmentManager.AppDataPathGet(AppDataManagementType.ManagedByApp), ConfigFileName);
     }
 
     private string ProxyCredentialsFilePathGet()
     {
-      string configPath = System.IO.Path.Combine(ServiceLocator.EnvironmentManager.AppDataPathGet(AppDataManagementType.ManagedByApp), ProxyCredentialsFileName);
-      return configPath;
+      return System.IO.Path.Combine(ServiceLocator.EnvironmentManager.AppDataPathGet(AppDataManagementType.ManagedByApp), ProxyCredentialsFileName);
     }
 
     internal string ConfigPrepare(IConnectionInfo server)

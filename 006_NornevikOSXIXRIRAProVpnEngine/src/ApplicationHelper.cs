@@ -76,9 +76,7 @@ namespace Nornevik.OSX.IXRIRA.ProVpn.Engine
 
 			Logger.WriteLine (DebugSink.SibManager_BasicDebug, "Application(): " + appFullPath + ", " + applicationName + ", " + fullpath);
 
-			var application = new Application (appFullPath, applicationName, fullpath);
-
-			return application;
+			return new Application (appFullPath, applicationName, fullpath);
 		}
 
 		private string ActualNetworkingProcessNameGet(string applicationName)

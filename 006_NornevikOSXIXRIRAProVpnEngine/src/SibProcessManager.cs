@@ -273,8 +273,7 @@ namespace Nornevik.OSX.IXRIRA.ProVpn.Engine
 
             // Detection is a substring match on the concatenated kextstat output, so any loaded
             // bundle whose id merely contains SibKextId also counts as loaded.
-            bool isLoaded = _stringBuilder.ToString().Contains(SibKextId) ? true : false;
-            return isLoaded;
+            return _stringBuilder.ToString().Contains(SibKextId);
         }
 
         private void ProcessOutputReceived(object o, DataReceivedEventArgs e)

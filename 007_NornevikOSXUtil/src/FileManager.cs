@@ -68,9 +68,7 @@ namespace Nornevik.OSX.Util
         {
             string userLibraryPath = UserLibraryPathGet();
 
-            string logsPath = Path.Combine(userLibraryPath, "Logs");
-
-            return logsPath;
+            return Path.Combine(userLibraryPath, "Logs");
         }
 
 

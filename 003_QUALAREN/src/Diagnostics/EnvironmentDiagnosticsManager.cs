@@ -159,9 +159,7 @@ namespace QUALAREN.Diagnostics
 		/// </summary>
 		public String EnvironmentReportGet()
 		{
-			var report = EnvironmentPropertiesStaticReportGet() + Environment.NewLine + EnvironmentPropertiesDynamicReportGet();
-
-			return report;
+			return EnvironmentPropertiesStaticReportGet() + Environment.NewLine + EnvironmentPropertiesDynamicReportGet();
 		}
 
 		public String EnvironmentPropertiesStaticReportGet()
@@ -473,8 +471,7 @@ namespace QUALAREN.Diagnostics
 		
 		private String SystemPropertyReportGenerate(EnvironmentProperty property)
 		{
-			String text = "\t" + property.Name + ": " + property.Value;
-			return text;
+			return "\t" + property.Name + ": " + property.Value;
 		}
 
 		private String OpenVpnReportCreate()
