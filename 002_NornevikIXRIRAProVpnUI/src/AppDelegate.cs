@@ -318,7 +318,7 @@ namespace Nornevik.IXRIRA.ProVpn.UI
         DispatcherTimer BlinkTimerCreate()
         {
             var timer = new DispatcherTimer();
-            timer.Interval = 1000;
+            timer.Interval = Constants.NotificationIconBlinkInterval;
             timer.Elapsed += HandleTimerBlinkElapsed;
 
             return timer;

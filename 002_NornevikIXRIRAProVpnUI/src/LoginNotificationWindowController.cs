@@ -113,7 +113,7 @@ namespace Nornevik.IXRIRA.ProVpn.UI
 		{
 			// Only the seconds component is used. For example, after 12.4 s the label shows 30 -
 			// 12 = 18.
-			AutoCloseTimerText.StringValue = string.Format(_autoCloseTimerText, Formatter.SecondsToString(30 - timeElapsed.Seconds));
+			AutoCloseTimerText.StringValue = string.Format(_autoCloseTimerText, Formatter.SecondsToString(Constants.DialogBox.AutoCloseInterval - timeElapsed.Seconds));
 		}
 
 	    private void DialogClose()
@@ -132,7 +132,7 @@ namespace Nornevik.IXRIRA.ProVpn.UI
 				// dialog closing before a full minute passes.
 				var timeElapsed = DateTime.Now - _timerStartTime;
 
-				if (timeElapsed.Seconds >= 30)
+				if (timeElapsed.Seconds >= Constants.DialogBox.AutoCloseInterval)
 				{
 					DialogClose();
 				}

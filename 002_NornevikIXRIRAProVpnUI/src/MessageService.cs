@@ -76,7 +76,7 @@ namespace Nornevik.IXRIRA.ProVpn.UI
 
                 // About one tick per second, so after 30 ticks the Yes button is clicked for the
                 // user.
-                if (_secondsElapsed >= 30)
+                if (_secondsElapsed >= Constants.DialogBox.AutoCloseInterval)
                 {
                     // Finds the button by its localized title; First throws if no button has that
                     // title.
@@ -91,7 +91,7 @@ namespace Nornevik.IXRIRA.ProVpn.UI
                     _loadBalanceAskAlert.InformativeText = String.Format(Resources.LoadBalanceMessageContent,
                         Formatter.PercentageToString(_loadBalanceAskArgs.Threshold), 
                         _loadBalanceAskArgs.ServerTitle,
-                        Formatter.SecondsToString(30 - _secondsElapsed));
+                        Formatter.SecondsToString(Constants.DialogBox.AutoCloseInterval - _secondsElapsed));
 
                     _secondsElapsed++;
                 }

@@ -106,7 +106,7 @@ namespace Nornevik.IXRIRA.ProVpn.UI
             try
             {
                 // TimeElapsed.Seconds is the 0–59 component of the elapsed time.
-                if (e.TimeElapsed.Seconds >= 30)
+                if (e.TimeElapsed.Seconds >= Constants.DialogBox.AutoCloseInterval)
                 {
                     InputProcess(DialogResult.No);
                 }

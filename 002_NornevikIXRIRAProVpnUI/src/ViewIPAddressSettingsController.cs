@@ -101,7 +101,7 @@ namespace Nornevik.IXRIRA.ProVpn.UI
             {
                 // An interval under 30 seconds is replaced with 600 (10:00) only while scheduling
                 // is on; with it off, a bad value is shown as it stands.
-                if (_settingsProvider.IpCycle < 30)
+                if (_settingsProvider.IpCycle < QUALAREN.Constants.MIN_IP_CYCLE_PERIOD)
                     _settingsProvider.IpCycle = 600; // a default setting if in a bad state
             }
 
@@ -232,8 +232,8 @@ namespace Nornevik.IXRIRA.ProVpn.UI
             if (s.Length == 0)
             {
                 _textFieldMinutes.IntegerValue = 0;
-                if (_stepperSeconds.IntegerValue < 30)
-                    SetSeconds(30);
+                if (_stepperSeconds.IntegerValue < QUALAREN.Constants.MIN_IP_CYCLE_PERIOD)
+                    SetSeconds(QUALAREN.Constants.MIN_IP_CYCLE_PERIOD);
             }
             else if (s.Length > 4)
             {
@@ -258,8 +258,8 @@ namespace Nornevik.IXRIRA.ProVpn.UI
 
             // The minimum is checked again after cleanup, because the typed text may have become
             // 0.
-            if (_textFieldMinutes.IntValue == 0 && _textFieldSeconds.IntValue < 30)
-                SetSeconds(30);
+            if (_textFieldMinutes.IntValue == 0 && _textFieldSeconds.IntValue < QUALAREN.Constants.MIN_IP_CYCLE_PERIOD)
+                SetSeconds(QUALAREN.Constants.MIN_IP_CYCLE_PERIOD);
             // The stepper is synced before saving, because the saved value is read from the
             // steppers.
             _stepperMinutes.StringValue = _textFieldMinutes.StringValue;
@@ -284,7 +284,7 @@ namespace Nornevik.IXRIRA.ProVpn.UI
             if (s.Length == 0)
             {
                 if (_textFieldMinutes.IntegerValue == 0)
-                    _textFieldSeconds.IntegerValue = 30;
+                    _textFieldSeconds.IntegerValue = QUALAREN.Constants.MIN_IP_CYCLE_PERIOD;
                 else
                     _textFieldSeconds.IntegerValue = 0;
             }
@@ -302,7 +302,7 @@ namespace Nornevik.IXRIRA.ProVpn.UI
                     if (digitsOnly.Length == 0)
                     {
                         if (_textFieldMinutes.IntegerValue == 0)
-                            digitsOnly = "30";
+                            digitsOnly = QUALAREN.Constants.MIN_IP_CYCLE_PERIOD.ToString();
                         else 
                             digitsOnly = "0";
                     }
@@ -314,8 +314,8 @@ namespace Nornevik.IXRIRA.ProVpn.UI
                 _textFieldSeconds.StringValue = _textFieldSeconds.StringValue.Substring(1);
 
             // For example, 0 minutes with "5" typed becomes 30.
-            if (_textFieldMinutes.IntegerValue == 0 && _textFieldSeconds.IntegerValue < 30)
-                _textFieldSeconds.IntegerValue = 30;
+            if (_textFieldMinutes.IntegerValue == 0 && _textFieldSeconds.IntegerValue < QUALAREN.Constants.MIN_IP_CYCLE_PERIOD)
+                _textFieldSeconds.IntegerValue = QUALAREN.Constants.MIN_IP_CYCLE_PERIOD;
             _stepperSeconds.StringValue = _textFieldSeconds.StringValue;
             UpdatePersistedIpCycle();
         }
@@ -393,10 +393,10 @@ namespace Nornevik.IXRIRA.ProVpn.UI
         {
             NSStepper stepper = sender as NSStepper;
             // Stepping minutes down to 0 lifts the seconds to 30 to keep the minimum.
-            if (stepper.IntegerValue == 0 && _stepperSeconds.IntegerValue < 30)
+            if (stepper.IntegerValue == 0 && _stepperSeconds.IntegerValue < QUALAREN.Constants.MIN_IP_CYCLE_PERIOD)
             {
-                _stepperSeconds.IntegerValue = 30;
-                _textFieldSeconds.IntegerValue = 30;
+                _stepperSeconds.IntegerValue = QUALAREN.Constants.MIN_IP_CYCLE_PERIOD;
+                _textFieldSeconds.IntegerValue = QUALAREN.Constants.MIN_IP_CYCLE_PERIOD;
             }
             _textFieldMinutes.StringValue = stepper.StringValue;
             UpdatePersistedIpCycle();
@@ -408,9 +408,9 @@ namespace Nornevik.IXRIRA.ProVpn.UI
             NSStepper stepper = sender as NSStepper;
             // The minimum check reads the minutes text field, so it relies on that field and its
             // stepper matching.
-            if (_textFieldMinutes.IntegerValue == 0 && stepper.IntegerValue < 30)
+            if (_textFieldMinutes.IntegerValue == 0 && stepper.IntegerValue < QUALAREN.Constants.MIN_IP_CYCLE_PERIOD)
             {
-                stepper.IntegerValue = 30;
+                stepper.IntegerValue = QUALAREN.Constants.MIN_IP_CYCLE_PERIOD;
             }
             _textFieldSeconds.StringValue = stepper.StringValue;
             UpdatePersistedIpCycle();

@@ -115,7 +115,7 @@ namespace QUALAREN
             _log.Append(message);
             // Over 3000 lines the buffer drops to the newest 1500, e.g. 3001 lines leave lines
             // 1501 to 3000.
-            LogTruncate(3000);
+            LogTruncate(Constants.LogLineCountMax);
 
             OnLogChanged(EventArgs.Empty);
         }

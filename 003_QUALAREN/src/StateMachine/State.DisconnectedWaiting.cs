@@ -12,7 +12,7 @@ namespace QUALAREN.StateMachine
   {
     private Timer _timerReconnect;
     /// <summary>
-    /// Used both as the countdown length in seconds and as the attempt total shown in the log.
+    /// The countdown length in seconds.
     /// </summary>
     private const int ReconnectTimeout = 10;
     private int _timerTicksCount;
@@ -50,7 +50,7 @@ namespace QUALAREN.StateMachine
 
       reconnectCount++;
 
-      ServiceLocator.ClientLogger.WriteLine("Attempting to reconnect (attempt " + reconnectCount + " of " + ReconnectTimeout + ")");
+      ServiceLocator.ClientLogger.WriteLine("Attempting to reconnect (attempt " + reconnectCount + " of " + Constants.MAX_RECONNECTS + ")");
       return new TransitionToStateConnecting(ConnectingReason.Engine);
     }
 

@@ -47,7 +47,7 @@ namespace QUALAREN.StateMachine
       // waiting state; everything else ends in Disconnected.
       if (_autoReconnect 
         && _disconnectReason == DisconnectRequestReason.ConnectingFailed 
-        && StateDisconnectedWaiting.reconnectCount < 10)
+        && StateDisconnectedWaiting.reconnectCount < Constants.MAX_RECONNECTS)
       {
         transition = new TransitionToStateDisconnectedWaiting();
       }
