@@ -157,9 +157,9 @@ namespace Nornevik.IXRIRA.ProVpn.UI
 
 
             }
-            catch (Exception e1)
+            catch (Exception ex)
             {
-                ServiceLocator.ExceptionManager.Handle(e1);
+                ServiceLocator.ExceptionManager.Handle(ex);
             }
 		}
 
@@ -177,9 +177,9 @@ namespace Nornevik.IXRIRA.ProVpn.UI
 
 
 		    }
-		    catch (Exception e1)
+		    catch (Exception ex)
 		    {
-                ServiceLocator.ExceptionManager.Handle(e1);
+                ServiceLocator.ExceptionManager.Handle(ex);
 		    }
 		}
 
@@ -197,9 +197,9 @@ namespace Nornevik.IXRIRA.ProVpn.UI
 				}
 				tabView.SelectAt (0);
 		    }
-		    catch (Exception e1)
+		    catch (Exception ex)
 		    {
-                ServiceLocator.ExceptionManager.Handle(e1);
+                ServiceLocator.ExceptionManager.Handle(ex);
 		    }
 		}
 
@@ -217,9 +217,9 @@ namespace Nornevik.IXRIRA.ProVpn.UI
                 }
                 tabView.SelectAt(0);
             }
-            catch (Exception e1)
+            catch (Exception ex)
             {
-                ServiceLocator.ExceptionManager.Handle(e1);
+                ServiceLocator.ExceptionManager.Handle(ex);
             }
 
         }
@@ -238,9 +238,9 @@ namespace Nornevik.IXRIRA.ProVpn.UI
                 }
                 tabView.SelectAt(0);
             }
-            catch (Exception e1)
+            catch (Exception ex)
             {
-                ServiceLocator.ExceptionManager.Handle(e1);
+                ServiceLocator.ExceptionManager.Handle(ex);
             }
         }
 

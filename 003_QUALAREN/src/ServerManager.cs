@@ -1062,19 +1062,19 @@ namespace QUALAREN
         private Server ServerProviderActualGet(string serverProviderId)
         {
             // First throws when no server has the id. Groups with no plain servers are skipped.
-            var resultSeverBase = NormalGroups
+            var resultServerBase = NormalGroups
                 .Where(group => !group.ServerServers.IsNullOrEmpty())
                 .SelectMany(group => group.ServerAllGet())
                 .First(server => server.Id == serverProviderId);
 
             Server result;
-            if (resultSeverBase is Server)
+            if (resultServerBase is Server)
             {
-                result = (Server)resultSeverBase;
+                result = (Server)resultServerBase;
             }
-            else if (resultSeverBase is ServerAggregate)
+            else if (resultServerBase is ServerAggregate)
             {
-                result = ((ServerAggregate)resultSeverBase).Server;
+                result = ((ServerAggregate)resultServerBase).Server;
             }
             else
             {

@@ -258,16 +258,16 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
         config = StringHelper.RemoveSubstring(ref config, "proto tcp");
         config = config.Replace("ping-exit 90", "ping-restart 30");
         Random r = new Random();
-        // Next's upper bound is exclusive, so ran1 falls in 100..65535 and ran2 in 32768..65535.
-        int ran1 = r.Next(100, 65536);
-        int ran2 = r.Next(32768, 65536);
+        // Next's upper bound is exclusive, so portUdp falls in 100..65535 and portTcp in 32768..65535.
+        int portUdp = r.Next(100, 65536);
+        int portTcp = r.Next(32768, 65536);
         if(server.PortUDP > 0)
           AppendConnectionElement(ref config, server, TransportProtocol.UDP);
         AppendConnectionElement(ref config, server, TransportProtocol.TCP);
 
         if(server.PortUDP > 0)
-          AppendConnectionElement(ref config, server, TransportProtocol.UDP, true, ran1);
-        AppendConnectionElement(ref config, server, TransportProtocol.TCP, true, ran2);
+          AppendConnectionElement(ref config, server, TransportProtocol.UDP, true, portUdp);
+        AppendConnectionElement(ref config, server, TransportProtocol.TCP, true, portTcp);
       }
       else
       {
@@ -578,10 +578,10 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
         Match match = Regex.Match(newString, "MANAGEMENT: TCP Socket listening on \\[AF_INET\\](?<IP>[^:]+):(?<PORT>[0-9]+)");
         if (match.Success)
         {
-          string management_ip = match.Groups["IP"].Value;
-          int management_port = Convert.ToInt32(match.Groups["PORT"].Value);
+          string managementIp = match.Groups["IP"].Value;
+          int managementPort = Convert.ToInt32(match.Groups["PORT"].Value);
 
-          managementSocket = SocketConnectedGet(management_ip, management_port);
+          managementSocket = SocketConnectedGet(managementIp, managementPort);
 
           managementStream = new StringTcpStream(managementSocket, true);
 

@@ -386,32 +386,32 @@ namespace QUALAREN.Managers
         {
             add
             {
-                ProxyServerNameValidatedEventHandler ProxyHttpServerValidatedEventTmp;
-                ProxyServerNameValidatedEventHandler ProxyHttpServerValidatedEvent = this.ProxyHttpServerValidatedEvent;
+                ProxyServerNameValidatedEventHandler eventHandlerTmp;
+                ProxyServerNameValidatedEventHandler eventHandler = this.ProxyHttpServerValidatedEvent;
 
                 do
                 {
-                    ProxyHttpServerValidatedEventTmp = ProxyHttpServerValidatedEvent;
-                    ProxyHttpServerValidatedEvent = System.Threading.Interlocked.CompareExchange<ProxyServerNameValidatedEventHandler>(
+                    eventHandlerTmp = eventHandler;
+                    eventHandler = System.Threading.Interlocked.CompareExchange<ProxyServerNameValidatedEventHandler>(
                         ref this.ProxyHttpServerValidatedEvent,
-                        (ProxyServerNameValidatedEventHandler)Delegate.Combine(ProxyHttpServerValidatedEventTmp, value),
-                              ProxyHttpServerValidatedEvent);
+                        (ProxyServerNameValidatedEventHandler)Delegate.Combine(eventHandlerTmp, value),
+                              eventHandler);
                 }
-                while (ProxyHttpServerValidatedEvent != ProxyHttpServerValidatedEventTmp);
+                while (eventHandler != eventHandlerTmp);
             }
             remove
             {
-                ProxyServerNameValidatedEventHandler ProxyHttpServerValidatedEventTmp;
-                ProxyServerNameValidatedEventHandler ProxyHttpServerValidatedEvent = this.ProxyHttpServerValidatedEvent;
+                ProxyServerNameValidatedEventHandler eventHandlerTmp;
+                ProxyServerNameValidatedEventHandler eventHandler = this.ProxyHttpServerValidatedEvent;
                 
                 do
                 {
-                    ProxyHttpServerValidatedEventTmp = ProxyHttpServerValidatedEvent;
-                    ProxyHttpServerValidatedEvent = System.Threading.Interlocked.CompareExchange<ProxyServerNameValidatedEventHandler>(ref this.ProxyHttpServerValidatedEvent,
-                                (ProxyServerNameValidatedEventHandler)Delegate.Remove(ProxyHttpServerValidatedEventTmp, value),
-                                     ProxyHttpServerValidatedEvent);
+                    eventHandlerTmp = eventHandler;
+                    eventHandler = System.Threading.Interlocked.CompareExchange<ProxyServerNameValidatedEventHandler>(ref this.ProxyHttpServerValidatedEvent,
+                                (ProxyServerNameValidatedEventHandler)Delegate.Remove(eventHandlerTmp, value),
+                                     eventHandler);
                 }
-                while (ProxyHttpServerValidatedEvent != ProxyHttpServerValidatedEventTmp);
+                while (eventHandler != eventHandlerTmp);
 
             }
         }
@@ -631,32 +631,32 @@ namespace QUALAREN.Managers
         {
             add
             {
-                ProxyServerNameValidatedEventHandler ProxySocksServerValidatedEventTmp;
-                ProxyServerNameValidatedEventHandler ProxySocksServerValidatedEvent = this.ProxySocksServerValidatedEvent;
+                ProxyServerNameValidatedEventHandler eventHandlerTmp;
+                ProxyServerNameValidatedEventHandler eventHandler = this.ProxySocksServerValidatedEvent;
 
                 do
                 {
-                    ProxySocksServerValidatedEventTmp = ProxySocksServerValidatedEvent;
-                    ProxySocksServerValidatedEvent = System.Threading.Interlocked.CompareExchange<ProxyServerNameValidatedEventHandler>(
+                    eventHandlerTmp = eventHandler;
+                    eventHandler = System.Threading.Interlocked.CompareExchange<ProxyServerNameValidatedEventHandler>(
                         ref this.ProxySocksServerValidatedEvent,
-                        (ProxyServerNameValidatedEventHandler)Delegate.Combine(ProxySocksServerValidatedEventTmp, value),
-                               ProxySocksServerValidatedEvent);
+                        (ProxyServerNameValidatedEventHandler)Delegate.Combine(eventHandlerTmp, value),
+                               eventHandler);
                 }
-                while (ProxySocksServerValidatedEvent != ProxySocksServerValidatedEventTmp);
+                while (eventHandler != eventHandlerTmp);
             }
             remove
             {
-                ProxyServerNameValidatedEventHandler ProxySocksServerValidatedEventTmp;
-                ProxyServerNameValidatedEventHandler ProxySocksServerValidatedEvent = this.ProxySocksServerValidatedEvent;
+                ProxyServerNameValidatedEventHandler eventHandlerTmp;
+                ProxyServerNameValidatedEventHandler eventHandler = this.ProxySocksServerValidatedEvent;
 
                 do
                 {
-                    ProxySocksServerValidatedEventTmp = ProxySocksServerValidatedEvent;
-                    ProxySocksServerValidatedEvent = System.Threading.Interlocked.CompareExchange<ProxyServerNameValidatedEventHandler>(ref this.ProxySocksServerValidatedEvent,
-                                (ProxyServerNameValidatedEventHandler)Delegate.Remove(ProxySocksServerValidatedEventTmp, value),
-                                    ProxySocksServerValidatedEvent);
+                    eventHandlerTmp = eventHandler;
+                    eventHandler = System.Threading.Interlocked.CompareExchange<ProxyServerNameValidatedEventHandler>(ref this.ProxySocksServerValidatedEvent,
+                                (ProxyServerNameValidatedEventHandler)Delegate.Remove(eventHandlerTmp, value),
+                                    eventHandler);
                 }
-                while (ProxySocksServerValidatedEvent != ProxySocksServerValidatedEventTmp);
+                while (eventHandler != eventHandlerTmp);
 
             }
         }

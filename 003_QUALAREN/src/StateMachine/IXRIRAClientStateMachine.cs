@@ -405,12 +405,12 @@ namespace QUALAREN.StateMachine
                     break;
 
                 case StateMachineStateId.Disconnected:
-                    TransitionToStateDisconnected tDiscon = (TransitionToStateDisconnected)transition;
+                    TransitionToStateDisconnected transitionToDisconnected = (TransitionToStateDisconnected)transition;
 
                     state = new StateDisconnected(
                         _managerProvider,
-                        tDiscon.DisconnectReason,
-                        tDiscon.AutoReconnect);
+                        transitionToDisconnected.DisconnectReason,
+                        transitionToDisconnected.AutoReconnect);
                     break;
 
                 case StateMachineStateId.DisconnectedWaiting:

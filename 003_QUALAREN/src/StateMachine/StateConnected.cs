@@ -86,11 +86,11 @@ namespace QUALAREN.StateMachine
         /// </summary>
         void TimerVPNConnectionDuration_Elapsed(object sender, ElapsedEventArgs e)
         {
-            TimeSpan dur = DateTime.Now.Subtract(this.timeConnected);
+            TimeSpan connectedDuration = DateTime.Now.Subtract(this.timeConnected);
 
             if (this.applyScheduledIPAddressChangeInCurrentSession)
             {
-                TimeSpan remaining = TimeSpan.FromSeconds(this.scheduledIPAddressChangeTimeout) - dur;
+                TimeSpan remaining = TimeSpan.FromSeconds(this.scheduledIPAddressChangeTimeout) - connectedDuration;
 
                 if (remaining <= TimeSpan.Zero)
                 {
@@ -106,7 +106,7 @@ namespace QUALAREN.StateMachine
             }
             else
             {
-                this.ManagerProvider.VpnClientManager.OnVPNConnectionDurationTimerTick(dur, false);
+                this.ManagerProvider.VpnClientManager.OnVPNConnectionDurationTimerTick(connectedDuration, false);
             }
         }
 

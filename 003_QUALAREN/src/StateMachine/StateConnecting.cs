@@ -301,8 +301,8 @@ namespace QUALAREN.StateMachine
         {
             if (ex is NotAuthenticatedException)
             {
-                NotAuthenticatedException ex2 = (NotAuthenticatedException)ex;
-                Logger.WriteLine(DebugSink.Debug, "NotAuthenticatedException caught: {0}. User: {1}", ex2.Message, ex2.UserName);
+                NotAuthenticatedException notAuthenticatedException = (NotAuthenticatedException)ex;
+                Logger.WriteLine(DebugSink.Debug, "NotAuthenticatedException caught: {0}. User: {1}", notAuthenticatedException.Message, notAuthenticatedException.UserName);
                 this.OnEventEnqueueRequest(new EventEnqueueRequestEventArgs(new ConnectingFailedEvent(ConnectingFailedReason.NotAuthenticated, ex.Message)));
             }
             else if (ex is RASComponentsInitializationException)
@@ -322,14 +322,14 @@ namespace QUALAREN.StateMachine
         void BillingInfoLoadCompleted()
         {
             bool active = false;
-            ProfileManager pMgr = ManagerProvider.ProfileManager;
+            ProfileManager profileManager = ManagerProvider.ProfileManager;
 
-            if (pMgr.HasActiveProfile)
+            if (profileManager.HasActiveProfile)
             {
                 // The timed box reconnects unless the user closes it; without an active profile
                 // there is no reconnect.
-                MessageBoxExResult mbr = ServiceLocator.MessageService.MessageWithTimerShow(Resources.ServerConnectivityProblem, Resources.ServerConnectFail);
-                active = !mbr.ClosedByUser;
+                MessageBoxExResult messageBoxResult = ServiceLocator.MessageService.MessageWithTimerShow(Resources.ServerConnectivityProblem, Resources.ServerConnectFail);
+                active = !messageBoxResult.ClosedByUser;
             }
 
             this.OnEventEnqueueRequest(new EventEnqueueRequestEventArgs(new PostAuthenticationFailedEvent(active, DisconnectRequestReason.AuthenticationFailed)));
@@ -337,13 +337,13 @@ namespace QUALAREN.StateMachine
 
         private void PptpDialingFailed()
         {
-            ProfileManager pMgr = ManagerProvider.ProfileManager;
+            ProfileManager profileManager = ManagerProvider.ProfileManager;
 
             // Reconnects only with an active profile; without one, billing info is reset first.
-            var reconnect = pMgr.HasActiveProfile;
+            var reconnect = profileManager.HasActiveProfile;
             if (!reconnect)
             {
-                pMgr.BillingInfoReset();
+                profileManager.BillingInfoReset();
             }
 
             this.OnEventEnqueueRequest(new EventEnqueueRequestEventArgs(new PostAuthenticationFailedEvent(reconnect, DisconnectRequestReason.ConnectingFailed)));
