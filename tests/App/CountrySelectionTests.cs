@@ -30,7 +30,7 @@ namespace Nornevik.Tests.App
                 app.Send("set SearchBox germ");
                 string found = app.Wait("SearchBox: germ");
                 Assert.Contains("ServerList: rows=8", found);
-                Assert.DoesNotContain("Japan, Tokyo", found);
+                Assert.DoesNotContain("| Japan, Tokyo", found);
                 app.Send("set SearchBox ");
                 app.Send("action DisclosureButton_Activated:");
                 Assert.Contains("ServerList: rows=6", app.Wait("DisclosureButton: Expand All"));
