@@ -78,9 +78,9 @@ else
 	echo "Stand-in API started (pid $(cat "$API_PID"), log $API_LOG)."
 fi
 
-# DataAccess.config in the app-data folder (002 EnvironmentManager.AppDataPathGet:
+# DataAccess.config in the app-data folder (Nornevik.IXRIRA.ProVpn.UI EnvironmentManager.AppDataPathGet:
 # ~/Library/Application Support/<CompanyName>/<ProductName>, ProductName = the bundle's CFBundleDisplayName).
-PRODUCT_NAME="$(tr -d '\n' < "$ROOT/002_NornevikIXRIRAProVpnUI/Info.plist" | sed -n 's/.*<key>CFBundleDisplayName<\/key>[[:space:]]*<string>\([^<]*\)<\/string>.*/\1/p')"
+PRODUCT_NAME="$(tr -d '\n' < "$ROOT/Nornevik.IXRIRA.ProVpn.UI/Info.plist" | sed -n 's/.*<key>CFBundleDisplayName<\/key>[[:space:]]*<string>\([^<]*\)<\/string>.*/\1/p')"
 APP_DATA="$HOME/Library/Application Support/Nornevik/$PRODUCT_NAME"
 mkdir -p "$APP_DATA"
 domains="<add domain=\"127.0.0.1\" appState=\"Disconnected\"/><add domain=\"$TUNNEL_ADDRESS\" appState=\"Connected\"/>"

@@ -1,4 +1,4 @@
-// Stand-in for the vendor's HTTPS API that the engine calls (003 DataAccess/HttpDataLoader.cs, IxriraHttpClient.cs):
+// Stand-in for the vendor's HTTPS API that the engine calls (QUALAREN DataAccess/HttpDataLoader.cs, IxriraHttpClient.cs):
 // IP info, static data and load (gzipped JSON), billing lines, PPTP VerifyLogin, and each
 // server's plain-HTTP speed-test endpoints (ServerTesterNew.cs: payload, upload). Its data is data.json beside this
 // file (accounts, geo by network, servers, groups, plans, version), read on every request; the OpenVPN client config

@@ -20,7 +20,7 @@ namespace Nornevik.Tests.App
     }
 
     /// <summary>
-    /// The app as a user starts it: its apphost in 002's output folder, with the stand-ins up
+    /// The app as a user starts it: its apphost in Nornevik.IXRIRA.ProVpn.UI's output folder, with the stand-ins up
     /// (stubs/start.sh) and a HOME of its own in a temp folder (the app-data folder with the start
     /// step's DataAccess.config, an empty settings folder), so that nothing left by earlier runs
     /// counts. Gestures go to its standard input; its standard output is read as it comes, and
@@ -63,9 +63,9 @@ namespace Nornevik.Tests.App
                 File.Copy(Path.Combine(home, AppDataFolder, "DataAccess.config"), Path.Combine(AppDataPath, "DataAccess.config"));
             }
 
-            // 002's output folder beside this one: tests/bin/<Configuration>/<tfm>/ -> 002_.../bin/<Configuration>/<tfm>/.
+            // The app's output folder beside this one: tests/bin/<Configuration>/<tfm>/ -> Nornevik.IXRIRA.ProVpn.UI/bin/<Configuration>/<tfm>/.
             string outputFolder = Path.GetRelativePath(Path.Combine(root, "tests"), AppContext.BaseDirectory);
-            var startInfo = new ProcessStartInfo(Path.Combine(root, "002_NornevikIXRIRAProVpnUI", outputFolder, "Nornevik.IXRIRA.ProVpn.UI"))
+            var startInfo = new ProcessStartInfo(Path.Combine(root, "Nornevik.IXRIRA.ProVpn.UI", outputFolder, "Nornevik.IXRIRA.ProVpn.UI"))
             {
                 UseShellExecute = false,
                 RedirectStandardInput = true,

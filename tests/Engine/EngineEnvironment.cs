@@ -288,7 +288,7 @@ namespace Nornevik.Tests.Engine
     }
 
     /// <summary>
-    /// The app's ApplicationInfo is internal to 002; the same values as its Info.plist.
+    /// The app's ApplicationInfo is internal to Nornevik.IXRIRA.ProVpn.UI; the same values as its Info.plist.
     /// </summary>
     class ApplicationInfoDouble : IApplicationInfo
     {

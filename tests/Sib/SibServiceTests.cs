@@ -18,7 +18,7 @@ using Xunit;
 namespace Nornevik.Tests.Sib
 {
     /// <summary>
-    /// Secure IP binding through the engine built as the UI builds it (006's SibManagerCore,
+    /// Secure IP binding through the engine built as the UI builds it (Nornevik.OSX.IXRIRA.ProVpn.Engine's SibManagerCore,
     /// SibPersistenceHelper and ApplicationHelper), against the macOS stand-ins. Each test starts
     /// from empty stand-in state files and puts back what was there, and the settings it changes.
     /// </summary>
