@@ -1,46 +1,60 @@
-using System;
-
 namespace QUALAREN
 {
-
 	/// <summary>
-	/// Carries one chunk of client output text; the constructor rejects null, so Output is never
-	/// null.
+	/// Values start at 0 and run with no gaps; reordering or inserting entries shifts every index
+	/// in arrays sized by this enum.
 	/// </summary>
-	public class OutputReceivedEventArgs : EventArgs
+	public enum VPNClientMessage
 	{
+		// values used as array indexes
+		VPNExited = 0,
+		
+		ConnectionEstablished,
+		
+		AuthenticationFailed,
+		
+		ProxyAuthenticationFailed,
+		
+		ProxyConnectionTimeout,
+		
+		ProxyNetworkUnreachable,
+		
+		ServerFull,
+		
+		RemoteHostGracefullyClosedConnection,
+        
+        ConnectionFail,
 
-		private readonly string _output;
-		public OutputReceivedEventArgs(String output)
-		{
-            if (output == null)
-            {
-                throw new ArgumentNullException("output");
-            }
-            _output = output;
-		}
+        ConfigDataNotLoaded,
 
-		public String Output
-		{
-		    get { return _output; }
-		}
+        ServiceFailedToStart,
+
+        ManagementInterfaceNotResponding,
+
+        InitializationSequenceCompletedWithErrors,
+
+        NoTapAdapters,
+
+        ExitedInactivityTimeout,
+
+        ExitedWithMessage,
+
+        LoginVerificationFailed,
+
+        DialOperationFailed,
+
+        UnableToLocateHMAVPNConnection,
+
+        /// <summary>
+        /// Append new messages here so that existing indexes stay the same.
+        /// </summary>
+        ConnectionReset_Restarting,
+
+        /// <summary>
+        /// OpenVPN could not send for lack of buffer space (ENOBUFS); reported once a connection.
+        /// </summary>
+        NoBufferSpaceAvailable
 	}
 
-	/// <summary>
-	/// Unlike OutputReceivedEventArgs, a null message is accepted and passed through as is.
-	/// </summary>
-	public class MessageReceivedEventArgs : EventArgs
-	{
 
-		private readonly VPNClientMessage _vpnMessage;
-		public MessageReceivedEventArgs(VPNClientMessage VpnMessage)
-		{
-		    _vpnMessage = VpnMessage;
-		}
-
-		public VPNClientMessage VpnMessage
-		{
-		    get { return _vpnMessage; }
-		}
-	}
 }
