@@ -245,7 +245,6 @@ namespace QUALAREN.StateMachine
                 {
                     ServiceLocator.ClientLogger.WriteLine("Disconnecting and reconnecting to repair limited or broken VPN connection...");
                     this.ManagerProvider.VpnClientGui.ShowBalloon("Disconnecting and reconnecting to repair limited or broken VPN connection...", true);
-                    // The reason Reconnection is passed with AutoReconnect true.
                     return new TransitionToStateDisconnecting(DisconnectRequestReason.Reconnection, true);
                 }
             }
