@@ -127,13 +127,13 @@ namespace Nornevik.IXRIRA.ProVpn.UI
             alert.MessageText = title;
             alert.ButtonsAdd(buttons);
 
-            int rs = alert.RunSheetModal(CocoaHelper.MainWindow);
+            int buttonReturn = alert.RunSheetModal(CocoaHelper.MainWindow);
             // The sheet result is offset from the first button return, so subtracting it gives the
             // button index.
-            string rsBtnLabel = alert.Buttons[rs- (int)NSAlertButtonReturn.First].Title;
+            string buttonTitle = alert.Buttons[buttonReturn- (int)NSAlertButtonReturn.First].Title;
             // The button title is parsed as a DialogResult name, so button titles must match enum
             // names exactly.
-            DialogResult result = (DialogResult)Enum.Parse(typeof(DialogResult), rsBtnLabel);
+            DialogResult result = (DialogResult)Enum.Parse(typeof(DialogResult), buttonTitle);
 
             return result;
         }
@@ -146,11 +146,11 @@ namespace Nornevik.IXRIRA.ProVpn.UI
             alert.AlertStyle = MessageBoxIconToNSAlertStyle(icon);
             alert.ButtonsAdd(buttons);
 
-            int flat = alert.RunModal();
-            // Yields the numeric value of the first button return, the base for the button index.
-            int delta = (int)Enum.Parse(typeof(NSAlertButtonReturn), NSAlertButtonReturn.First.ToString());
-            string rsBtnLabel = alert.Buttons[flat - delta].Title;
-            DialogResult result = (DialogResult)Enum.Parse(typeof(DialogResult), rsBtnLabel);
+            int buttonReturn = alert.RunModal();
+            // The numeric value of the first button return, the base for the button index.
+            int firstButtonReturn = (int)NSAlertButtonReturn.First;
+            string buttonTitle = alert.Buttons[buttonReturn - firstButtonReturn].Title;
+            DialogResult result = (DialogResult)Enum.Parse(typeof(DialogResult), buttonTitle);
 
             return result;
         }

@@ -224,10 +224,10 @@ namespace Nornevik.IXRIRA.ProVpn.UI
 			try {
 				// The sender is cast to the notification itself, so any other sender type throws
 				// and is passed to the exception manager instead of connecting.
-				var n = (NSNotification)sender;
-				var userInfo = n.UserInfo;
-				var val = (NSNumber)userInfo.ValueForKey((NSString)"NSTextMovement");
-				int textMovementKey = (int)val;
+				var notification = (NSNotification)sender;
+				var userInfo = notification.UserInfo;
+				var textMovement = (NSNumber)userInfo.ValueForKey((NSString)"NSTextMovement");
+				int textMovementKey = (int)textMovement;
 
 				// AppKit reports how editing ended through the "NSTextMovement" entry of the
 				// notification's user info; 16 is the Return movement, so only Return triggers a

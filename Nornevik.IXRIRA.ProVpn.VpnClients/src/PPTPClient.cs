@@ -424,10 +424,10 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
         public override void CancelAuthentication()
         {
             Logger.WriteLine(DebugSink.Vpn, "PPTPClient.CancelAuthentication()");
-            var ret = _dataLoader.PptpAuthenticationCancel();
+            var isCancelled = _dataLoader.PptpAuthenticationCancel();
             // The Cancelled event is queued only when the loader reports that a pending check was
             // actually cancelled.
-            if (ret)
+            if (isCancelled)
             {
                 _vpnClientManager.StateMachine.EnqueueEvent(new PPTPAuthenticationCompletedEvent(false, PPTPAuthenticationCompletiondReason.PPTPAuthenticationCanceled, String.Empty));
             }
