@@ -109,30 +109,11 @@ namespace QUALAREN.DataAccess
 
         private void LoadIpInfoCompleted(HttpClientResponse<string> response)
         {
-            Logger.WriteLine(DebugSink.SessionFlow, "HttpDataLoader.LoadIpInfoCompleted()");
+            // The task-based load's completion reads the response; a failed request or an
+            // unreadable reply both give a failed event.
+            TaskResult<IpInfo> result = IpInfoLoadCompleted(response);
 
-            if (!response.IsSuccess)
-            {
-                _vpnClientManager.StateMachine.EnqueueEvent(new LoadIpInfoCompletedEvent(false, null));
-
-                return;
-            }
-
-            IpInfo ipInfo;
-            try
-            {
-                ipInfo = JsonHelper.Deserialize<IpInfo>(response.Data);
-            }
-            catch (Exception ex)
-            {
-                ServiceLocator.ClientLogger.WriteLine("Failed to read IP info. Fail reason: {0}.", ex.Message);
-                _vpnClientManager.StateMachine.EnqueueEvent(new LoadIpInfoCompletedEvent(false, null));
-
-                return;
-            }
-            IpInfo.PrintFields(ipInfo);
-
-            _vpnClientManager.StateMachine.EnqueueEvent(new LoadIpInfoCompletedEvent(true, ipInfo));
+            _vpnClientManager.StateMachine.EnqueueEvent(new LoadIpInfoCompletedEvent(result.IsSuccess, result.Result));
         }
 
         Task<TaskResult<LoadBalancingInfo>> IDataLoader.LoadBalancingInfoLoad()
