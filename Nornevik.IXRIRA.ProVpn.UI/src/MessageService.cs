@@ -147,9 +147,8 @@ namespace Nornevik.IXRIRA.ProVpn.UI
             alert.ButtonsAdd(buttons);
 
             int buttonReturn = alert.RunModal();
-            // The numeric value of the first button return, the base for the button index.
-            int firstButtonReturn = (int)NSAlertButtonReturn.First;
-            string buttonTitle = alert.Buttons[buttonReturn - firstButtonReturn].Title;
+            // The first button return is the base for the button index.
+            string buttonTitle = alert.Buttons[buttonReturn - (int)NSAlertButtonReturn.First].Title;
             DialogResult result = (DialogResult)Enum.Parse(typeof(DialogResult), buttonTitle);
 
             return result;
