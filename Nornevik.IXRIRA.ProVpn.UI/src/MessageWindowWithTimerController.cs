@@ -33,6 +33,16 @@ namespace Nornevik.IXRIRA.ProVpn.UI
             TimeElapsedChanged += WindowControllerWithTimer_TimeElapsedChanged;
         }
 
+        /// <summary>
+        /// The button chosen, or No when the dialog closed by itself.
+        /// </summary>
+        public DialogResult DialogResult { get; private set; }
+
+        /// <summary>
+        /// The additional option's checkbox as it was when the dialog closed.
+        /// </summary>
+        public bool AdditionalOptionChecked { get; private set; }
+
         // Use the outlet to get the current form's window
         public new MessageWithTimerWindow Window
         {
@@ -97,7 +107,8 @@ namespace Nornevik.IXRIRA.ProVpn.UI
         private void InputProcess(DialogResult dialogResult)
         {
             TimerStop();
-            var dontShownAgain = AdditionalOption.State.ToBoolean();
+            DialogResult = dialogResult;
+            AdditionalOptionChecked = AdditionalOption.State.ToBoolean();
             CocoaHelper.DialogClose(Window);
         }
 

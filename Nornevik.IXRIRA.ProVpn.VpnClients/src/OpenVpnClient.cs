@@ -40,7 +40,7 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
     private readonly IDispatcher _dispatcher;
     private readonly EventWaitHandle _startConnectionCompleted;
     private readonly VpnClientManager _vpnClientManager;
-    private readonly CancellationTokenSource _cancellationSource;
+    private CancellationTokenSource _cancellationSource;
 
     private Process _processOpenVpn;
     private bool _isClosedInternally;
@@ -64,8 +64,7 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
     private VPNClientMessage? _disconnectReason;
 
     /// <summary>
-    /// These are flags, but the code assigns whole values: Started during launch, ProcessNewStarted
-    /// after it.
+    /// Started is set during launch and stays set once ProcessNewStarted is added after it.
     /// </summary>
     [Flags]
     private enum StartingProcessState
@@ -116,6 +115,9 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
         throw new ArgumentNullException("server");
       }
 
+      // A stop cancels only the connection it stops; each start gets a fresh source.
+      _cancellationSource = new CancellationTokenSource();
+
       // A second start stops the running process before a new one is launched.
       if (0 != (_state & StartingProcessState.Started))
       {
@@ -148,7 +150,7 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
         return;
       }
 
-      _state = StartingProcessState.ProcessNewStarted;
+      _state |= StartingProcessState.ProcessNewStarted;
       _startConnectionCompleted.Set();
     }
 
@@ -603,9 +605,9 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
         )
         {
           // The three failure patterns share one counter, and it is also shared with the
-          // unreachable branch below. Every third failure of any of these raises
-          // AutoPathNetworkProblem, and the count then resets.
-          if (++_retryCounter == 3)
+          // unreachable branch below. The third failure of any of these raises ConnectionFail,
+          // and the count then resets.
+          if (++_retryCounter >= 3)
           {
             _retryCounter = 0;
             OnMessageReceived(new MessageReceivedEventArgs(VPNClientMessage.ConnectionFail));
@@ -613,9 +615,9 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
         }
         else if (Regex.Match(newString, "N: TCP: connect to \\[AF_INET\\](?<IP>[^:]+):(?<PORT>[0-9]+) failed(.*)Network is unreachable").Success)
         {
-          // Two hits of the shared counter raise TimeoutError. Because the counter is shared,
-          // earlier failures of the kinds above count toward this too.
-          if (++_retryCounter == 2)
+          // Two hits of the shared counter raise ProxyNetworkUnreachable. Because the counter is
+          // shared, earlier failures of the kinds above count toward this too.
+          if (++_retryCounter >= 2)
           {
             _retryCounter = 0;
             OnMessageReceived(new MessageReceivedEventArgs(VPNClientMessage.ProxyNetworkUnreachable));
@@ -800,6 +802,9 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
       {
         OnConnectionClosedExternally(EventArgs.Empty);
       }
+
+      // The flag was for this exit; a later connection's exit is judged afresh.
+      _isClosedInternally = false;
     }
 
     private void Process_DataReceived(object sender, DataReceivedEventArgs e)

@@ -72,9 +72,10 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
         }
 
         /// <summary>
-        /// Starts PPPDProxy from the bundle with the server's address, the user name and the PPTP
-        /// password. PPPDProxy returns only after pppd exits, so the task completes with the message
-        /// that the exit code settles on; the link itself is reported from the output handler.
+        /// Starts PPPDProxy from the bundle with the server's address and the user name; the PPTP
+        /// password goes to its standard input, so no process listing shows it. PPPDProxy returns
+        /// only after pppd exits, so the task completes with the message that the exit code settles
+        /// on; the link itself is reported from the output handler.
         /// </summary>
         private Task<VPNClientMessage> LaunchAndListenPppd(Server server)
         {
@@ -86,9 +87,9 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
             psi.ArgumentList.Add("-connect");
             psi.ArgumentList.Add(server.IpAddress);
             psi.ArgumentList.Add(_vpnClientManager.CredentialsManager.UserName);
-            psi.ArgumentList.Add(PasswordProtector.DecryptPassword(_pptpPassword));
             psi.UseShellExecute = false;
             psi.CreateNoWindow = true;
+            psi.RedirectStandardInput = true;
             psi.RedirectStandardOutput = true;
             pppdProxy.EnableRaisingEvents = true;
             pppdProxy.OutputDataReceived += PppdProxy_OutputDataReceived;
@@ -103,6 +104,8 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
                 completionSource.TrySetResult(vpnClientMessage);
             };
             pppdProxy.Start();
+            pppdProxy.StandardInput.WriteLine(PasswordProtector.DecryptPassword(_pptpPassword));
+            pppdProxy.StandardInput.Close();
             pppdProxy.BeginOutputReadLine();
             return completionSource.Task;
         }
@@ -143,8 +146,8 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
 
             _pppdErrorCode = 0;
 
-            // Recreated before each attempt; StopConnection awaits this source, so calling
-            // StopConnection before any StartConnection dereferences null.
+            // Recreated before each attempt; StopConnection awaits this source, or nothing when no
+            // attempt has begun.
             _startConnectionCompletionSource = new TaskCompletionSource<object>();
 
             VPNClientMessage vpnClientMessage = 0;
@@ -184,7 +187,7 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
             // source awaited next.
             await ProcessManager.ProcessStop(PppdExecutableName);
 
-            await _startConnectionCompletionSource.Task;
+            await (_startConnectionCompletionSource?.Task ?? Task.CompletedTask);
         }
 
         public override async Task StopConnectionIfExists()
@@ -217,7 +220,7 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
                         break;
                     case PptpExitCode.AuthenticationFailed:
                         exitReason = VpnClientExitReason.Error;
-                        vpnClientMessage = VPNClientMessage.DialOperationFailed;
+                        vpnClientMessage = VPNClientMessage.AuthenticationFailed;
                         break;
                     default:
                         exitReason = VpnClientExitReason.Error;
@@ -300,7 +303,7 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
                     else if (outMsg.Contains("pppd process return code:"))
                     {
                         // pptp add the code of the error received from ppd, which is different to the pptp exit code we want
-                        var processErrorCode = Regex.Match(e.Data, @": ([^.]*).").Groups[1].Value;
+                        var processErrorCode = Regex.Match(outMsg, @": ([^.]*).").Groups[1].Value;
                         _pppdErrorCode = int.Parse(processErrorCode);
                     }
                 } catch (Exception ex)
@@ -374,8 +377,8 @@ namespace Nornevik.IXRIRA.ProVpn.VpnClients
 
 			    Logger.WriteLine(DebugSink.Vpn, "VerifyLoginCompleted(): fields[0] = " + fields[0]);
 
-			    // OnLoginFailed is raised for every kind except ERROR, including PPTP success.
-			    if (fields[0] != "ERROR")
+			    // OnLoginFailed is raised for an ERROR reply only.
+			    if (fields[0] == "ERROR")
 			    {
 				    OnLoginFailed(EventArgs.Empty);
 			    }

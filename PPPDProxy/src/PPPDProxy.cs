@@ -126,7 +126,8 @@ namespace PPPDProxy
 
 			startInfo.CreateNoWindow = true;
 			startInfo.UseShellExecute = false;
-			// Input is redirected but never written, so pppd cannot block waiting for a terminal.
+			// Input carries the password as an options file (file /dev/stdin) and is then closed, so
+			// no process listing shows the password and pppd cannot block waiting for a terminal.
 			startInfo.RedirectStandardInput = true;
 			startInfo.RedirectStandardOutput = true;
 			startInfo.RedirectStandardError = true;
@@ -138,6 +139,8 @@ namespace PPPDProxy
 			if (started)
 			{
 				Logger.WriteLine("pppd started");
+				pppd.StandardInput.WriteLine("password \"" + password.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"");
+				pppd.StandardInput.Close();
 				// Async reads must begin after Start and before WaitForExit, or full pipe buffers
 				// could stall pppd.
 				pppd.BeginOutputReadLine();
@@ -165,7 +168,7 @@ namespace PPPDProxy
 		{
 			//---------------------------------------------------------------------------------------------
 			// MAC OS X
-			string arguments = string.Format("serviceid 5BE14D3A-7B94-4704-ADE0-9883B189199E debug logfile /tmp/ppp.log plugin /System/Library/SystemConfiguration/PPPController.bundle/Contents/PlugIns/PPPDialogs.ppp plugin pptp.ppp remoteaddress {0} redialcount 1 redialtimer 5 idle 1800 mru 1500 mtu 1448 receive-all novj 0:0 noipdefault ipcp-accept-local ipcp-accept-remote user {1} password {2} hide-password noaskpassword looplocal defaultroute usepeerdns mppe-128 nodetach logfd 1", QuoteArgument(remoteAddress), QuoteArgument(userName), QuoteArgument(password));
+			string arguments = string.Format("serviceid 5BE14D3A-7B94-4704-ADE0-9883B189199E debug logfile /tmp/ppp.log plugin /System/Library/SystemConfiguration/PPPController.bundle/Contents/PlugIns/PPPDialogs.ppp plugin pptp.ppp remoteaddress {0} redialcount 1 redialtimer 5 idle 1800 mru 1500 mtu 1448 receive-all novj 0:0 noipdefault ipcp-accept-local ipcp-accept-remote user {1} file /dev/stdin hide-password noaskpassword looplocal defaultroute usepeerdns mppe-128 nodetach logfd 1", QuoteArgument(remoteAddress), QuoteArgument(userName));
 
 			return arguments;
 		}

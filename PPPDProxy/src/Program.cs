@@ -31,9 +31,9 @@ namespace PPPDProxy
 					{
 						case "-connect":
 
-							// Connect needs exactly mode, address, username and password; extra
-							// arguments are rejected too.
-							if (args.Length != 4)
+							// Connect needs exactly mode, address and username, with the password on
+							// standard input; extra arguments are rejected too.
+							if (args.Length != 3)
 							{
 								UsagePrint();
 								returnCode = 2;
@@ -46,7 +46,7 @@ namespace PPPDProxy
 									PPPDProxy pppdProxy = new PPPDProxy();
 									// Returns only after pppd exits, because pppd is started with
 									// nodetach and waited on.
-									pppdProxy.Connect(args[1], args[2], args[3]);
+									pppdProxy.Connect(args[1], args[2], Console.ReadLine());
 								}
 
 								catch (Exception ex)
@@ -102,8 +102,8 @@ namespace PPPDProxy
 
 			for (int i = 0; i < args.Length; ++i)
 			{
-				// Index 3 is the password in "-connect" mode, so it is masked in the log whatever
-				// the mode.
+				// A fourth argument is masked in the log whatever the mode, so a password put there
+				// by mistake is not written out.
 				if (i == 3)
 				{
 					builder.Append("\t\"**********\"" + Environment.NewLine);
@@ -120,7 +120,7 @@ namespace PPPDProxy
 
 		static void UsagePrint()
 		{
-			Logger.WriteLine("Usage: pppdproxy -[connect|disconnect] <IPv4> <username> <password>");
+			Logger.WriteLine("Usage: pppdproxy -[connect|disconnect] <IPv4> <username> (the password on standard input)");
 		}
 	}
 }

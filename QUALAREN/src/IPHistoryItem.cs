@@ -51,9 +51,9 @@ namespace QUALAREN
                 throw new ArgumentNullException("item");
             }
 
-            // The timestamp is formatted with the current culture, and a tab inside any field
-            // would shift the columns when the line is read back.
-            return String.Format("{0}\t{1}\t{2}\t{3}", item.TimeStamp, item.CountryCode, item.ServerName, item.IPAddress);
+            // The timestamp is written as ISO 8601 ("o"), which reads back the same in any culture;
+            // a tab inside any field would shift the columns when the line is read back.
+            return String.Format("{0:o}\t{1}\t{2}\t{3}", item.TimeStamp, item.CountryCode, item.ServerName, item.IPAddress);
         }
     }
 }

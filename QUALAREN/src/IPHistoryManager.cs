@@ -116,8 +116,9 @@ namespace QUALAREN
                     // Field order in the file is timestamp, country code, server name, address,
                     // which is why the constructor is given parts[2], parts[3], parts[1].
                     string[] parts = line.Split('\t');
-                    // The timestamp is parsed with the current culture, the same culture that
-                    // wrote it; a line with fewer than four fields throws here.
+                    // The timestamp is ISO 8601, which the current culture parses whatever it is,
+                    // as it does a line written in that culture; a line with fewer than four
+                    // fields throws here.
                     var dateTime = Convert.ToDateTime(parts[0]);
                     var item = new IPHistoryItem(dateTime, parts[2], parts[3], parts[1]);
                     _ipHistoryItemCollection.Add(item);

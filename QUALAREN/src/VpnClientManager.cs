@@ -658,8 +658,7 @@ namespace QUALAREN
         }
 
         /// <summary>
-        /// A client makes one connection (OpenVpnClient's stop cancels it for good), so the next
-        /// connection gets a new instance.
+        /// The stopped client is let go, so the next connection gets a new instance.
         /// </summary>
         public async Task StopConnection()
         {

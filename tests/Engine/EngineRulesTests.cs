@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using ELDERIA;
@@ -153,6 +154,20 @@ namespace Nornevik.Tests.Engine
             Assert.Equal("127.0.0.3", reloaded.IPHistoryItemGet(1).IPAddress);
             Assert.Equal("DE", reloaded.IPHistoryItemGet(1).CountryCode);
             Assert.Throws<ArgumentOutOfRangeException>(() => reloaded.IPHistoryItemGet(2));
+
+            // Saved under one regional format, read back under another.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("en-US");
+                reloaded.IPHistoryItemAdd(new DateTime(2024, 1, 4, 3, 4, 5), "Japan, Tokyo", "127.0.0.4", "JP");
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                Assert.Equal(new DateTime(2024, 1, 4, 3, 4, 5), new IPHistoryManager(fileName).IPHistoryItemGet(2).TimeStamp);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
 
             reloaded.Clear();
             Assert.False(File.Exists(history.IpHistoryFilePath));

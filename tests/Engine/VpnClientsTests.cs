@@ -104,6 +104,12 @@ namespace Nornevik.Tests.Engine
             client.ProcessString(">LOG:1700000000,N,SIGTERM[soft,init_instance] received, process exiting");
             Assert.Equal(new[] { VPNClientMessage.ConnectionFail, VPNClientMessage.ProxyNetworkUnreachable, VPNClientMessage.ProxyAuthenticationFailed }, messages);
 
+            // The counter is shared: two refused connects and an unreachable network pass the unreachable count.
+            client.ProcessString(">LOG:1700000000,N,TCP: connect to [AF_INET]127.0.0.2:1194 failed: Connection refused");
+            client.ProcessString(">LOG:1700000000,N,TCP: connect to [AF_INET]127.0.0.2:1194 failed: Connection refused");
+            client.ProcessString(">LOG:1700000000,N,TCP: connect to [AF_INET]127.0.0.2:1194 failed: Network is unreachable");
+            Assert.Equal(VPNClientMessage.ProxyNetworkUnreachable, messages.Last());
+
             // Any other exit text goes to the engine with its text.
             var other = new OpenVpnClient(manager, ServiceLocator.Dispatcher, ConfigData);
             other.ProcessString(">LOG:1700000000,N,SIGTERM[hard,tls-error-at-test] received, process exiting");
@@ -137,6 +143,9 @@ namespace Nornevik.Tests.Engine
             Assert.Equal(new[] { "Authentication", "Connecting", "Disconnected" }, log.States.Skip(4));
             Assert.Equal("bob", manager.CredentialsManager.UserName);
             Assert.Equal(0, EngineEnvironment.ProcessCount("pppd"));
+
+            // A stop with no attempt begun (a cancelled login check goes to Disconnecting) completes.
+            Assert.True(new PPTPClient(manager, manager.DataLoader, ServiceLocator.Dispatcher).StopConnection().Wait(30000));
             EngineEnvironment.Terminate(manager);
         }
     }

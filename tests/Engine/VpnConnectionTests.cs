@@ -1,3 +1,5 @@
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using QUALAREN;
@@ -118,6 +120,9 @@ namespace Nornevik.Tests.Engine
             Assert.Equal("nl", manager.IpAddressNew.CountryCode);
             Assert.Equal(manager.NextServer.ConnectionInfoGet().IpAddress, manager.ServerManager.ConnectedServer.IpAddress);
             Assert.Equal(1, EngineEnvironment.ProcessCount("pppd"));
+            // The PPTP password reaches PPPDProxy and pppd on standard input, so no process listing shows it.
+            foreach (Process process in Process.GetProcessesByName("pppd").Concat(Process.GetProcessesByName("PPPDProxy")))
+                Assert.DoesNotContain("pptpAlice7", File.ReadAllText("/proc/" + process.Id + "/cmdline"));
 
             DisconnectAndCheck(manager, log, 2, "pppd");
             Assert.Equal(0, EngineEnvironment.ProcessCount("PPPDProxy"));

@@ -14,12 +14,15 @@ namespace Nornevik.Tests.OsxUtil
     public class PingTests
     {
         [Fact]
-        public async Task SendToLoopbackSucceedsWithAnAverage()
+        public async Task SendToLoopbackSucceedsWithAnAverage_UnknownHostReported()
         {
             var result = await new Ping().Send("127.0.0.1", 1000, 3);
 
             Assert.Equal(PingResultType.Success, result.PingResultType);
             Assert.True(result.AverageRoundtripTime.HasValue);
+
+            // A host that does not resolve: ping says so on standard error.
+            Assert.Equal(PingResultType.UnknownHost, (await new Ping().Send("nosuchhost.invalid", 1000, 3)).PingResultType);
         }
     }
 

@@ -6,8 +6,8 @@ namespace Nornevik.Tests.Programs
     {
         [Theory]
         [InlineData(1)]
-        [InlineData(2, "-connect", "127.0.0.2", "user")]
-        [InlineData(2, "-connect", "127.0.0.2", "user", "password", "extra")]
+        [InlineData(2, "-connect", "127.0.0.2")]
+        [InlineData(2, "-connect", "127.0.0.2", "user", "extra")]
         [InlineData(5, "-reconnect")]
         public void WrongArgumentsExitWithTheirCode(int exitCode, params string[] args)
         {

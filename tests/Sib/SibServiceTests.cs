@@ -198,12 +198,21 @@ namespace Nornevik.Tests.Sib
             Assert.True(result.ExitCode == 0, result.Output);
             Assert.Contains(KextId, Kextstat());
 
-            Assert.Equal(0, ProgramRunner.Run("IXRIRAHelper", folder, "--sib-firewall-enable", enable, "/a/one:/b/two:/c/three").ExitCode);
+            // The firewall commands run from the helper laid out in the bundle, as the engine runs it.
+            const string helper = "Contents/Resources/Applications/IXRIRAHelper.app/Contents/MacOS/IXRIRAHelper";
+            Assert.Equal(0, ProgramRunner.Run(helper, folder, "--sib-firewall-enable", enable, "/a/one:/b/two:/c/three").ExitCode);
             Assert.Equal(new[] { "/a/one", "/b/two", "/c/three" }, StandinStateFiles.Lines("sib-firewall"));
-            Assert.Equal(0, ProgramRunner.Run("IXRIRAHelper", folder, "--sib-firewall-disable-selected", disable, "-s", "/b/two").ExitCode);
+            Assert.Equal(0, ProgramRunner.Run(helper, folder, "--sib-firewall-disable-selected", disable, "-s", "/b/two").ExitCode);
             Assert.Equal(new[] { "/a/one", "/c/three" }, StandinStateFiles.Lines("sib-firewall"));
-            Assert.Equal(0, ProgramRunner.Run("IXRIRAHelper", folder, "--sib-firewall-disable-all", disable, "-a").ExitCode);
+            Assert.Equal(0, ProgramRunner.Run(helper, folder, "--sib-firewall-disable-all", disable, "-a").ExitCode);
             Assert.Empty(StandinStateFiles.Lines("sib-firewall"));
+
+            // A script outside the bundle's SIBScripts folder is not run as root.
+            string script = Path.Combine(folder, "other.sh");
+            File.WriteAllText(script, "#!/bin/sh\ntouch \"$0.ran\"\n");
+            File.SetUnixFileMode(script, UnixFileMode.UserRead | UnixFileMode.UserExecute);
+            Assert.Equal(3, ProgramRunner.Run(helper, folder, "--sib-firewall-enable", script, "/a/one").ExitCode);
+            Assert.False(File.Exists(script + ".ran"));
 
             Assert.Equal(0, ProgramRunner.Run("IXRIRAHelper", folder, "--kextunload", kext).ExitCode);
             Assert.DoesNotContain(KextId, Kextstat());

@@ -77,19 +77,22 @@ namespace Nornevik.OSX.Util.Network
 
                 startInfo.UseShellExecute = false;
                 startInfo.CreateNoWindow = true;
-                // Timeout is in milliseconds and goes to -W in seconds. Anything up to 500 becomes
-                // 1, so 300 gives "-W 1" and 2500 gives "-W 2.5". The interval is rounded to an
-                // int, so 0.1 becomes 0.
+                // Timeout is in milliseconds, as -W takes it. Anything up to 500 becomes 1000, so
+                // 300 gives "-W 1000" and 2500 gives "-W 2500". The interval is written with '.',
+                // so 0.1 gives "-i 0.1" whatever the user's locale is.
                 startInfo.Arguments = string.Format(
+                 _pingTimeFormatProvider,
                  "-i {0} -W {1} -c {2} {3}",
-                 (int)Math.Round(_pingTestInterval),
-                 timeout / 1000f > 0.5f ? timeout / 1000f : 1,
+                 _pingTestInterval,
+                 timeout > 500 ? timeout : 1000,
                  times,
                  CommandArgument.Quote(host)
                  );
 
                 process.EnableRaisingEvents = true;
                 process.OutputDataReceived += Process_OutputDataReceived;
+                // An unknown host is reported on standard error.
+                process.ErrorDataReceived += Process_OutputDataReceived;
                 process.Exited += Process_Exited;
 
                 _pingTaskSource = new TaskCompletionSource<PingResult>();
@@ -202,6 +205,10 @@ namespace Nornevik.OSX.Util.Network
         {
             try
             {
+                // Waiting again lets the asynchronous output reach its end, so every line has been
+                // parsed before the result is computed.
+                ((Process)sender).WaitForExit();
+
                 if (_exceptions.Count > 0)
                 {
                     var exception = new AggregateException(_exceptions);
