@@ -45,6 +45,8 @@ namespace Nornevik.Tests.App
                 Assert.Contains("textFieldOrigIPAddress: 127.0.0.1", connected);
                 Assert.Contains("notification: VPN Connected | IP address: 10.8.", app.Output);
 
+                // A menu can't be used while the account notice is open; its answer is sent once its buttons show.
+                app.OutputWait("alert text: Your account is inactive. Renew it to connect.\nalert buttons: 1 OK");
                 app.Send("action MenuDisconnect:");
                 string disconnected = app.Wait("statusItem: Disconnected");
                 Assert.Contains("LabelConnectionStatus: Disconnected", disconnected);

@@ -56,6 +56,8 @@ namespace Nornevik.Tests.App
                 string connected = app.Wait("statusItem: Connected");
                 Assert.Contains("ServerViewModeMenu: Server {Server | Location | City} [disabled]", connected);
                 Assert.Contains("MapInteractionBlocker:  [hidden]", connected);
+                // A menu can't be used while the account notice is open; its answer is sent once its buttons show.
+                app.OutputWait("alert text: Your account is inactive. Renew it to connect.\nalert buttons: 1 OK");
                 app.Send("action MenuDisconnect:");
                 app.Wait("statusItem: Disconnected");
                 app.Send("quit");

@@ -73,6 +73,8 @@ namespace Nornevik.Tests.App
                 Assert.Contains(proxy.Requests, request => request.StartsWith("CONNECT 127.0.0.") && request.Contains(":1194 ")
                     && request.Contains("Proxy-Authorization: Basic " + basic));
 
+                // A menu can't be used while the account notice is open; its answer is sent once its buttons show.
+                app.OutputWait("alert text: Your account is inactive. Renew it to connect.\nalert buttons: 1 OK");
                 app.Send("action MenuDisconnect:");
                 app.Wait("statusItem: Disconnected");
                 app.Send("quit");
