@@ -122,7 +122,7 @@ namespace PPPDProxy
 			// MAC OS X
 			ProcessStartInfo startInfo = pppd.StartInfo;
 			startInfo.FileName = "/usr/sbin/pppd";
-			startInfo.Arguments = PPPPArgumentsCreate(remoteAddress, userName, password);;
+			startInfo.Arguments = PPPPArgumentsCreate(remoteAddress, userName);;
 
 			startInfo.CreateNoWindow = true;
 			startInfo.UseShellExecute = false;
@@ -164,7 +164,7 @@ namespace PPPDProxy
 			}
 		}
 
-		string PPPPArgumentsCreate(string remoteAddress, string userName, string password)
+		string PPPPArgumentsCreate(string remoteAddress, string userName)
 		{
 			//---------------------------------------------------------------------------------------------
 			// MAC OS X
